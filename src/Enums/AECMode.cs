@@ -1,0 +1,9 @@
+namespace DigitalMicrophoneManager.Enums
+{
+    public enum AECMode
+    {
+        Off,
+        AEC,
+        NC,
+    }
+}

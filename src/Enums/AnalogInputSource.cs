@@ -1,0 +1,8 @@
+namespace DigitalMicrophoneManager.Enums
+{
+    public enum AnalogInputSource
+    { 
+        Mic,
+        Line,
+    }
+}

@@ -1,0 +1,9 @@
+namespace DigitalMicrophoneManager.Enums
+{
+    public enum AnalogOutputUnity
+    {
+        Minus33dBV,
+        Minus10dBV,
+        Plus4dBu = 3,
+    }
+}

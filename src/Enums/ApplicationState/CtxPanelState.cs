@@ -1,0 +1,17 @@
+namespace DigitalMicrophoneManager.Enums.ApplicationState
+{
+    public enum CtxPanelState
+    {
+        DeviceList,
+        GridSetting,
+        ImageSetting,
+        RoomSetting,
+        DynamicAreaSetting,
+        SeparateChannelSetting,
+        ExclusionAreaSetting,
+        CameraAreaSetting,
+        DeviceSelecting,
+        AudioSetting,
+        SpeakerSetting,
+    }
+}

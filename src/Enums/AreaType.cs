@@ -1,0 +1,10 @@
+namespace DigitalMicrophoneManager.Enums
+{
+    public enum AreaType
+    {
+        SeparateChannel,
+        DynamicArea,
+        ExclusionArea,
+        CameraArea,
+    }
+}

@@ -1,0 +1,11 @@
+namespace DigitalMicrophoneManager.Enums
+{
+    public enum BeamEditMode
+    {
+        Neutral,
+        AddDynamicArea,
+        AddSeparateChannel,
+        AddExclusionArea,
+        AddCameraArea,
+    }
+}

@@ -1,0 +1,9 @@
+namespace DigitalMicrophoneManager.Enums
+{
+    public enum BeamSensitivity
+    {
+        Low,
+        Mid,
+        High,
+    }
+}

@@ -1,0 +1,8 @@
+namespace DigitalMicrophoneManager.Enums
+{
+    public enum DanteCh6OutputSource
+    {
+        AutoMix,
+        Priority5,
+    }
+}

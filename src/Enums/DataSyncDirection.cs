@@ -1,0 +1,11 @@
+namespace DigitalMicrophoneManager.Enums
+{
+    /// <summary>
+    /// 環境設定（グローバルパラメータ）の上書き方向
+    /// </summary>
+    public enum DataSyncDirection
+    {
+        AppToDevice,
+        DeviceToApp,
+    }
+}

@@ -1,0 +1,9 @@
+namespace DigitalMicrophoneManager.Enums
+{
+    public enum DeviceModelType
+    {
+        ZALNENIX1061DAN,
+        ZALNENIX1061LK,
+        Unknown,
+    }
+}

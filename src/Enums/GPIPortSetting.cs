@@ -1,0 +1,10 @@
+namespace DigitalMicrophoneManager.Enums
+{
+    public enum GPIPortSetting
+    { 
+        PowerSaveMode,
+        Mute,
+        Reboot,
+        CameraControl,
+    }
+}

@@ -1,0 +1,17 @@
+namespace DigitalMicrophoneManager.Enums
+{
+    public enum LEDColorType
+    { 
+        None,
+        Red,
+        Orange,
+        Yellow,
+        Pink,
+        Purple,
+        Blue,
+        Aqua,
+        Green,
+        Cyan,
+        White,
+    }
+}

@@ -1,0 +1,12 @@
+namespace DigitalMicrophoneManager.Enums
+{
+    public enum RectLocation
+    {
+        LeftTop,
+        LeftBottom,
+        RightTop,
+        RightBottom,
+        Body,
+        Outer,
+    }
+}

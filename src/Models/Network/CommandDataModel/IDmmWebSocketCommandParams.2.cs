@@ -1,0 +1,25 @@
+namespace DigitalMicrophoneManager.Models.Network.CommandDataModel
+{
+    /// <summary>
+    /// WebSocketで送受信するデータモデルのインターフェース
+    /// </summary>
+    public interface IDmmWebSocketCommandParams
+    {
+        /// <summary>
+        /// コマンド名
+        /// </summary>
+        /// <remarks>
+        /// JSON-RPC2.0での規定に従う
+        /// </remarks>
+        string Name { get; }
+        /// <summary>
+        /// コマンドの種類
+        /// </summary>
+        DmmWebSocketCommandType CommandType { get; }
+        /// <summary>
+        /// 返信を待つかどうか
+        /// </summary>
+        /// <remarks>trueの場合は扱わない</remarks>
+        bool IsAwaitable { get; }
+    }
+}

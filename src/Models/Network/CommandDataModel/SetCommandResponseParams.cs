@@ -1,0 +1,6 @@
+namespace DigitalMicrophoneManager.Models.Network.CommandDataModel;
+
+/// <summary>
+/// SetのWebSocketコマンドのレスポンス
+/// </summary>
+public class SetCommandResponseParams : IDmmWebSocketResponseParams;

@@ -1,0 +1,45 @@
+using Reactive.Bindings;
+using Reactive.Bindings.Extensions;
+
+using System.Reactive.Linq;
+using System.Windows;
+
+using DigitalMicrophoneManager.Domains;
+using DigitalMicrophoneManager.Enums;
+using DigitalMicrophoneManager.Models;
+
+namespace DigitalMicrophoneManager.ViewModels;
+
+public class HorizontalRulerControlViewModel : ViewModelBase
+{
+    public HorizontalRulerControlViewModel(ProjectDataModel projectModel, EditorStateModel stateModel)
+    {
+        this.GridInterval = projectModel.RoomDataModel.Value
+                                                      .GridInterval
+                                                      .ToReadOnlyReactiveProperty()
+                                                      .AddTo(this.Disposable);
+
+        this.Offset = projectModel.RoomDataModel.Value
+                                                .RoomOffset
+                                                .Select(p => p.X)
+                                                .ToReadOnlyReactiveProperty()
+                                                .AddTo(this.Disposable);
+
+        this.ZoomScale = stateModel.CurrentZoomScaleFactor.ToReadOnlyReactiveProperty()
+                                                          .AddTo(this.Disposable);
+
+        this.UnitOfLength = projectModel.RoomDataModel.Value
+                                                      .UnitOfLength
+                                                      .ToReadOnlyReactiveProperty()
+                                                      .AddTo(this.Disposable);
+
+        this.RoomRectInScrollViewerPixel = stateModel.RoomRectInScrollViewerPixel.ToReadOnlyReactiveProperty()
+                                                                                 .AddTo(this.Disposable);
+    }
+
+    public ReadOnlyReactiveProperty<Length> GridInterval { get; }
+    public ReadOnlyReactiveProperty<Length> Offset { get; }
+    public ReadOnlyReactiveProperty<double> ZoomScale { get; }
+    public ReadOnlyReactiveProperty<UnitOfLength> UnitOfLength { get; }
+    public ReadOnlyReactiveProperty<Rect> RoomRectInScrollViewerPixel { get; }
+}

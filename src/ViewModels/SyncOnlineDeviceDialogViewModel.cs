@@ -1,0 +1,11 @@
+using DigitalMicrophoneManager.Models.Network;
+
+namespace DigitalMicrophoneManager.ViewModels;
+
+public class SyncOnlineDeviceDialogViewModel : DmmDialogViewModelBase
+{
+    public SyncOnlineDeviceDialogViewModel(DeviceFindService deviceFindService)
+    {
+        deviceFindService.FindAsync();
+    }
+}

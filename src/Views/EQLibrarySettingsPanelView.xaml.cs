@@ -1,0 +1,16 @@
+using DigitalMicrophoneManager.Models.State;
+
+using MahApps.Metro.Controls;
+
+namespace DigitalMicrophoneManager.Views;
+
+/// <summary>
+/// EQLibrarySettingsPanelView.xaml の相互作用ロジック
+/// </summary>
+public partial class EQLibrarySettingsPanelView : DmmDialogUserControl
+{
+    public EQLibrarySettingsPanelView()
+    {
+        InitializeComponent();
+    }
+}
