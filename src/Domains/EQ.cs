@@ -8,14 +8,6 @@ namespace DigitalMicrophoneManager.Domains;
 /// <summary>
 /// EQフィルターの種類
 /// </summary>
-public enum FilterType {
-    LPF, //ローパス
-    HPF, //ハイパス
-    LSH, //ローシェルフ
-    HSH, //ハイシェルフ
-    PEQ  //ピーキング
-}
-
 public struct FilterBand {
     public FilterType FilterType { get; set; }
     public double Frequency { get; set; }

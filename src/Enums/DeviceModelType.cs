@@ -5,5 +5,8 @@ namespace DigitalMicrophoneManager.Enums
         ZALNENIX1061DAN,
         ZALNENIX1061LK,
         Unknown,
+        ESAPM,
+        ZALNENIX103,
+        Refresh,
     }
 }

@@ -90,9 +90,9 @@ public static class Misc
     /// <summary>
     /// 2.3 doubles to 4.6, rounds to 5 and halves to 2.5.
     /// </summary>
-    public static double RoundPoint5Steps(double value) => System.Math.Round(value * 2, MidpointRounding.AwayFromZero) / 2;
+    public static double RoundPoint5Steps(this double value) => System.Math.Round(value * 2, MidpointRounding.AwayFromZero) / 2;
 
-    public static string ClampIPText(string txt)
+    public static string ClampIPText(this string txt)
     {
         // Non-integer text becomes empty. "300" gives "255" and "-5" gives "0".
         if (!int.TryParse(txt, out var i))

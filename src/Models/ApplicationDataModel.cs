@@ -2,7 +2,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Reactive.Linq;
 using DigitalMicrophoneManager.Enums;
 using DigitalMicrophoneManager.Models.Serialize;
-using DigitalMicrophoneManager.Utils;
 using Newtonsoft.Json;
 using Reactive.Bindings;
 

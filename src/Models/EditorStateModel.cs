@@ -272,7 +272,7 @@ namespace DigitalMicrophoneManager.Models
         /// <param name="device">ここにnullをセットすると編集画面を離脱する</param>
         /// <param name="beamArea">ここにnullをセットすると編集画面を離脱する</param>
         /// <exception cref="ApplicationException"></exception>
-        public void UpdateDeviceSelection(ZALNENIXDeviceDataModel? device, ZALNENIXBeamAreaModel? beamArea)
+        public void UpdateDeviceSelection(ZALNENIXDeviceDataModel? device, ZALNENIXBeamAreaModel? beamArea = null)
         {
             if(device == null && beamArea == null)
             {

@@ -1,7 +1,7 @@
 using System.Net.NetworkInformation;
 using System.Threading.Tasks;
 using DigitalMicrophoneManager.Domains;
-using DigitalMicrophoneManager.Domains.CartesianToPolar;
+using static DigitalMicrophoneManager.Domains.CartesianToPolar;
 using DigitalMicrophoneManager.Enums;
 using DigitalMicrophoneManager.Models.Network;
 using DigitalMicrophoneManager.Models.Network.CommandDataModel;

@@ -31,6 +31,8 @@ namespace DigitalMicrophoneManager.Models
         const string DefaultProjectName = "";
 
         readonly string JsonFileName = "Project.json";
+        public static ProjectDataModel Instance => ContainerLocator.Container.Resolve<ProjectDataModel>();
+
 
         [JsonConverter(typeof(ReactivePropertyConverter<string>))]
         public ReactivePropertySlim<string> ProjectName { get; } = new ReactivePropertySlim<string>(DefaultProjectName);

@@ -1,11 +1,10 @@
 using DigitalMicrophoneManager.Domains;
 using DigitalMicrophoneManager.Models.Serialize;
 using DigitalMicrophoneManager.Models.Undo;
-using DigitalMicrophoneManager.UserControls;
 using Newtonsoft.Json;
 using Reactive.Bindings;
 using Reactive.Bindings.Extensions;
-using Reactive.Bindings.TinyLinq;
+using System.Reactive.Linq;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

@@ -7,7 +7,6 @@ using Newtonsoft.Json;
 using Reactive.Bindings;
 using Reactive.Bindings.Extensions;
 using DigitalMicrophoneManager.Domains;
-using DigitalMicrophoneManager.Models.LogFile;
 using DigitalMicrophoneManager.Models.Network;
 using DigitalMicrophoneManager.Models.Serialize;
 
@@ -164,7 +163,7 @@ namespace DigitalMicrophoneManager.Models
 
             foreach (var zalnenix in project.ZALNENIXDataList)
             {
-                await zalnenix.SendSetCommandWhileOnline(new CommandDataModel.SetSpeakerPositionCommandParams()
+                await zalnenix.SendSetCommandWhileOnline(new Network.CommandDataModel.SetSpeakerPositionCommandParams()
                 {
                     Speaker =
                     {

@@ -402,7 +402,7 @@ namespace DigitalMicrophoneManager.Models
                         ParamsRollBack.RollBackToDefaultValue(networkService, this);
                         var currentData = ExportToHttp();
                         var uploadResult = await networkService.AuthenticatedHttpUploadCurrentDataAsync(currentData);
-                        if (uploadResult.Result == AuthProcessResult.Cancel)
+                        if (uploadResult.Result == LoginResult.Cancel)
                         {
                             DmmMessageDialog.ClearDialog();
                             isSucceed = false;
@@ -570,7 +570,7 @@ namespace DigitalMicrophoneManager.Models
         /// Connection with the device after loading project.
         /// </summary>
         /// <returns>If success, true.</returns>
-        public virtual async Task<(bool, bool)> ConnectDeviceAfterLoadProject(bool needToAnalyze)
+        public virtual async Task<(bool success, bool showCompatibilityWarning)> ConnectDeviceAfterLoadProject(bool needToAnalyze)
         {
             if (_applicationDataModel == null)
             {
@@ -1002,8 +1002,8 @@ namespace DigitalMicrophoneManager.Models
                     var param = (GPISettingNotifyCommandParams)x;
                     var presetSystemData = CurrentPresetData.Value.PresetSystemModel.Value;
 
-                    presetSystemData.GpiPortSettingPort1.Value = param.GPISetting.Port1Setting;
-                    presetSystemData.GpiPortSettingPort2.Value = param.GPISetting.Port2Setting;
+                    presetSystemData.GpiPortSettingPort1.Value = param.GPISetting.Value.Port1Setting;
+                    presetSystemData.GpiPortSettingPort2.Value = param.GPISetting.Value.Port2Setting;
 
                     CurrentPresetData.Value.RegisterWebSocketSender();
                 })

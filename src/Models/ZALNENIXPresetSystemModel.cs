@@ -23,7 +23,7 @@ public class ZALNENIXPresetSystemModel : DmmModel
     [JsonConverter(typeof(ReactivePropertyConverter<int>))] public ReactivePropertySlim<int> AttenuationHoldTime { get; } = new(AttenuationHoldTimeDefalut);
     [JsonConverter(typeof(ReactivePropertyConverter<BeamSensitivity>))] public ReactivePropertySlim<BeamSensitivity> BeamSensitivity { get; } = new(Enums.BeamSensitivity.Mid);
 
-    [ParametricReleaseFWVersion("1.3.0", RoomType.Live)]
+    [ParametricReleaseFWVersion("1.3.0", Enums.RoomType.Live)]
     [JsonConverter(typeof(ReactivePropertyConverter<RoomType>))] public ReactivePropertySlim<RoomType> RoomType { get; set; } = new(Enums.RoomType.Live);
 
     [JsonConverter(typeof(ReactivePropertyConverter<LEDColorType>))] public ReactivePropertySlim<LEDColorType> LEDPowerSaveModeColor { get; } = new(LEDColorType.Cyan);

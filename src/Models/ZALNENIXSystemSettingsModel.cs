@@ -12,11 +12,9 @@ using System.Net.NetworkInformation;
 using DigitalMicrophoneManager.Enums;
 using DigitalMicrophoneManager.Models.Extensions;
 using DigitalMicrophoneManager.Models.Serialize;
-using DigitalMicrophoneManager.Utilities;
 using DigitalMicrophoneManager.ViewModels;
 using Newtonsoft.Json;
 using Reactive.Bindings;
-using static DigitalMicrophoneManager.Constants.Constants;
 
 namespace DigitalMicrophoneManager.Models;
 

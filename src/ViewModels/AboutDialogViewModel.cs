@@ -6,7 +6,6 @@ using Reactive.Bindings.Extensions;
 using System;
 using System.Reactive.Linq;
 using LiveCharts.Configurations;
-using DigitalMicrophoneManager.Abstracts;
 using System.Reflection;
 using System.Diagnostics;
 

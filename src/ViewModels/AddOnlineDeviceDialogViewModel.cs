@@ -3,8 +3,6 @@ using System.Linq;
 using System.Net.NetworkInformation;
 using System.Reactive.Linq;
 using System.Windows.Data;
-using DigitalMicrophoneManager.Components;
-using DigitalMicrophoneManager.Controls.Subs;
 using DigitalMicrophoneManager.Models;
 using DigitalMicrophoneManager.Models.Network;
 using DigitalMicrophoneManager.Resources;

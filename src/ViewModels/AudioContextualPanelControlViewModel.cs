@@ -10,7 +10,7 @@ using DigitalMicrophoneManager.Models.ZALNENIX;
 using Prism.Regions;
 using Reactive.Bindings;
 using Reactive.Bindings.Extensions;
-using Reactive.Bindings.TinyLinq;
+using System.Reactive.Linq;
 
 namespace DigitalMicrophoneManager.ViewModels
 {

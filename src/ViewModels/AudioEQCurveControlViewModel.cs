@@ -13,7 +13,6 @@ using LiveCharts.Configurations;
 using LiveCharts.Defaults;
 using LiveCharts.Wpf;
 
-using CyveDexUtil;
 
 using Newtonsoft.Json;
 

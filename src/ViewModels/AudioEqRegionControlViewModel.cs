@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Windows;
-using DigitalMicrophoneManager.Domains.Validations;
 using DigitalMicrophoneManager.Enums;
 using DigitalMicrophoneManager.Models;
 using DigitalMicrophoneManager.Models.ZALNENIX.Audio;
@@ -297,10 +296,10 @@ public class AudioEQRegionControlViewModel : ViewModelBase, IRegionMemberLifetim
 
                 //プロパティの生成
                 IsBand1GainEnabled = expertSetting?.Band1.Value.FilterType
-                            .Select(x => x != EQFilterType.OFF).ToReactiveProperty()
+                            .Select(x => x != EQFilterType.HPFOrLPF).ToReactiveProperty()
                             ?? new ReactiveProperty<bool>().AddTo(Disposable); //関連するフィルターを選択していない場合Gain変更を出来ないようにする
                 IsBand4GainEnabled = expertSetting?.Band4.Value.FilterType
-                            .Select(x => x != EQFilterType.OFF).ToReactiveProperty() ?? new ReactiveProperty<bool>().AddTo(Disposable);
+                            .Select(x => x != EQFilterType.HPFOrLPF).ToReactiveProperty() ?? new ReactiveProperty<bool>().AddTo(Disposable);
 
                 IsBand1QValueEnabled = expertSetting?.Band1.Value.FilterType
                             .Select(x => x == EQFilterType.PEQ).ToReactiveProperty() ?? new ReactiveProperty<bool>().AddTo(Disposable); //関連するフィルターを選択していない場合QValue変更を出来ないようにする

@@ -2,7 +2,7 @@ using DigitalMicrophoneManager.Models;
 using Prism.Regions;
 using Reactive.Bindings;
 using Reactive.Bindings.Extensions;
-using Reactive.Bindings.TinyLinq;
+using System.Reactive.Linq;
 using System;
 using System.Linq;
 

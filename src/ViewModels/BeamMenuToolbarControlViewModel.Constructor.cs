@@ -42,7 +42,7 @@ public partial class BeamMenuToolbarControlViewModel
         ErrorStateVisible = new ReactiveProperty<Visibility>();
         ErrorStateText = new ReactiveProperty<string?>();
         
-        DeviceList = stateModel.DeviceList.ToReactiveCollection();
+        DeviceList = stateModel.CurrentProject.Value!.ZALNENIXDataList;
 
         OpenSettingsDialogCommand = new ReactiveCommand();
         OnlineOfflineChangeCommand = new ReactiveCommand();
@@ -107,7 +107,7 @@ public partial class BeamMenuToolbarControlViewModel
                     if (result.Result != ButtonResult.OK) return;
                     
                     var destination = result.Parameters.GetValue<DataSyncDirection>("Destination");
-                    var isSkipFirmwareAppCheck = destination == DataSyncDirection.Pull;
+                    var isSkipFirmwareAppCheck = destination == DataSyncDirection.DeviceToApp;
                     if (isSkipFirmwareAppCheck)
                     {
                         // マイクの情報を使う場合はApp,Firmのバージョンチェックを行わない
@@ -131,7 +131,7 @@ public partial class BeamMenuToolbarControlViewModel
         {
             var dialogResult = ButtonResult.No;
             
-            dialogService.ShowDialog(nameof(DeviceSettingsDialog.DeviceSettingsDialog), null, result => dialogResult = result.Result);
+            dialogService.ShowDialog(nameof(Views.DeviceSettingsDialog), null, result => dialogResult = result.Result);
         });
 
         ToggleMuteCommand.Subscribe(() =>

@@ -5,7 +5,6 @@ namespace DigitalMicrophoneManager.ViewModels
     using System.Reactive.Linq;
     using System.Linq;
     using Reactive.Bindings.Extensions;
-    using Microsoft.Xaml.Behaviors.Core;
     using DigitalMicrophoneManager.Models;
     using DigitalMicrophoneManager.Enums;
     using DigitalMicrophoneManager.Resources;
@@ -20,7 +19,7 @@ namespace DigitalMicrophoneManager.ViewModels
             var projectModel = ProjectDataModel.Instance;
             var stateModel = EditorStateModel.Instance;
 
-            CurrentDevice = projectModel.CurrentDevice.ToReadOnlyReactiveProperty()!;
+            CurrentDevice = stateModel.CurrentSelectedDevice.ToReadOnlyReactiveProperty()!;
             CurrentArea = stateModel.CurrentSelectedBeamArea.ToReadOnlyReactiveProperty()!;
 
             var localDisposable = new CompositeDisposable();

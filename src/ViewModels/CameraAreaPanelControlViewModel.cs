@@ -3,7 +3,6 @@ using System.Reactive.Linq;
 using System.Linq.Expressions;
 using Reactive.Bindings;
 using Reactive.Bindings.Extensions;
-using Microsoft.Xaml.Behaviors.Core;
 using Prism.Regions;
 using DigitalMicrophoneManager.Models;
 using DigitalMicrophoneManager.Enums;

@@ -27,7 +27,7 @@ public class CameraToolbarControlViewModel : ViewModelBase
             {
                 stateModel.CurrentBeamEditMode.Value = IsCameraAreaEditing.Value
                     ? BeamEditMode.AddCameraArea
-                    : BeamEditMode.None;
+                    : BeamEditMode.Neutral;
             })
             .AddTo(Disposable);
     }

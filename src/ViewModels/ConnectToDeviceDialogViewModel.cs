@@ -173,7 +173,7 @@ public class ConnectToDeviceDialogViewModel : DmmDialogViewModelBase
     private async Task ConnectToDevice(DigitalMicrophoneManager.Models.Network.IATNDDeviceNetworkService networkDevice)
     {
         bool Code = await _selectedDevice!.ConnectDevice(networkDevice, AppToDeviceButtonChecked.Value ? DataSyncDirection.AppToDevice : DataSyncDirection.DeviceToApp);
-        _selectedDevice!.ConnectionState.Value = Code ? DeviceConnectionState.Online : DeviceConnectionState.Offline;
+        _selectedDevice!.ConnectionState.Value = Code ? DeviceConnectionState.ConnectedOnline : DeviceConnectionState.ConnectedOffline;
     }
 
     private bool AllowCompatibility(DigitalMicrophoneManager.Models.Network.IATNDDeviceNetworkService targetDevice)

@@ -142,17 +142,17 @@ public class DeviceAudioSettingsPanelViewModel : ViewModelBase
             setting.AttenuationHoldTime.ForceNotify();
         }).AddTo(Disposable);
 
-        IsDSPModeSelectionEnabled.Value = SettingParameters.FirmwareAppCompatibilityAnalyzer.SetEnableAttribute(
+        IsDSPModeSelectionEnabled.Value = Models.SettingParameters.FirmwareAppCompatibilityAnalyzer.SetEnableAttribute(
             () => dialogStateModel.EditingSystemSettings.Value.DSPModeSetting);
 
         IsAttLevelHoldTimeEnabled.Value =
-            SettingParameters.FirmwareAppCompatibilityAnalyzer.SetEnableAttribute(() => setting.AttenuationLevelDb);
+            Models.SettingParameters.FirmwareAppCompatibilityAnalyzer.SetEnableAttribute(() => setting.AttenuationLevelDb);
 
-        IsVLOutputSelectionEnabled.Value = SettingParameters.FirmwareAppCompatibilityAnalyzer.SetEnableAttribute(
+        IsVLOutputSelectionEnabled.Value = Models.SettingParameters.FirmwareAppCompatibilityAnalyzer.SetEnableAttribute(
             () => dialogStateModel.EditingSystemSettings.Value.VLOutputSetting);
 
         IsRoomTypeEnabled.Value =
-            SettingParameters.FirmwareAppCompatibilityAnalyzer.SetEnableAttribute(() => setting.RoomType);
+            Models.SettingParameters.FirmwareAppCompatibilityAnalyzer.SetEnableAttribute(() => setting.RoomType);
     }
 
     public ReactiveProperty<int> BeamSensitivityTypeSelectionIndex { get; }

@@ -12,7 +12,6 @@ using System.Net.Http;
 using Microsoft.Win32.SafeHandles;
 using Newtonsoft.Json.Linq;
 using System.Linq;
-using DigitalMicrophoneManager.Models.Device;
 using DigitalMicrophoneManager.Models.Network;
 
 namespace DigitalMicrophoneManager.ViewModels

@@ -180,7 +180,7 @@ namespace DigitalMicrophoneManager.ViewModels
             ZALNENIXSystemSettingsModel system = dialogStateModel.EditingSystemSettings.Value;
             bool error = false;
 
-            if (system.IpAddressFetchMode.Value == IpAddressFetchMode.Dhcp) return false;
+            if (system.IpAddressFetchMode.Value == IpAddressFetchMode.Auto) return false;
 
             error |= system.IpAddress.Value == IPAddress.None || !dialogStateModel.IsIpAddressPerfection;
             if (error) return error;
@@ -201,7 +201,7 @@ namespace DigitalMicrophoneManager.ViewModels
             ZALNENIXSystemSettingsModel system = dialogStateModel.EditingSystemSettings.Value;
             bool error = false;
 
-            if (system.DanteIpAddressFetchMode.Value == DanteFetchMode.Dhcp) return false;
+            if (system.DanteIpAddressFetchMode.Value == IpAddressFetchMode.Auto) return false;
 
             error |= system.DanteIpAddress.Value == IPAddress.None || !dialogStateModel.IsDanteIpAddressPerfection;
             if (error) return error;

@@ -9,9 +9,6 @@ using Reactive.Bindings;
 using Reactive.Bindings.Extensions;
 using Misc = DigitalMicrophoneManager.Extensions.Misc;
 using System.IO;
-using Reactive.Bindings.ObjectExtensions;
-using DigitalMicrophoneManager.Views.SubDialog.SettingAndMaintenance.Panel;
-using DigitalMicrophoneManager.Views.SubDialog.SettingAndMaintenance;
 using DigitalMicrophoneManager.Enums;
 
 

@@ -102,15 +102,15 @@ public class DeviceToolbarControlViewModel : ViewModelBase {
             .AddTo(Disposable);
 
         DynamicAreaButtonPressedCommand
-            .Subscribe(() => stateModel.CurrentBeamEditMode.Value = IsDynamicAreaEditing.Value ? BeamEditMode.AddDynamicArea : BeamEditMode.None)
+            .Subscribe(() => stateModel.CurrentBeamEditMode.Value = IsDynamicAreaEditing.Value ? BeamEditMode.AddDynamicArea : BeamEditMode.Neutral)
             .AddTo(Disposable);
 
         SeparateChButtonPressedCommand
-            .Subscribe(() => stateModel.CurrentBeamEditMode.Value = IsSeparateChannelEditing.Value ? BeamEditMode.AddSeparateChannel : BeamEditMode.None)
+            .Subscribe(() => stateModel.CurrentBeamEditMode.Value = IsSeparateChannelEditing.Value ? BeamEditMode.AddSeparateChannel : BeamEditMode.Neutral)
             .AddTo(Disposable);
 
         ExclusionAreaButtonPressedCommand
-            .Subscribe(() => stateModel.CurrentBeamEditMode.Value = IsExclusionAreaEditing.Value ? BeamEditMode.AddExclusionArea : BeamEditMode.None)
+            .Subscribe(() => stateModel.CurrentBeamEditMode.Value = IsExclusionAreaEditing.Value ? BeamEditMode.AddExclusionArea : BeamEditMode.Neutral)
             .AddTo(Disposable);
 
         MarkerCommand = markerProvider.IsIssuable.ToReactiveCommand();

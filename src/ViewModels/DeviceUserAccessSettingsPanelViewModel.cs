@@ -5,7 +5,6 @@ using System.Reactive.Linq;
 using Reactive.Bindings.Extensions;
 using System.Windows;
 using static System.Formats.Asn1.AsnWriter;
-using DigitalMicrophoneManager.Views.SubDialog.SettingAndMaintenance;
 
 namespace DigitalMicrophoneManager.ViewModels
 {

@@ -80,7 +80,7 @@ public class DeviceUtilitiesSettingsPanelViewModel : ViewModelBase, INavigationA
 
             if (await net.UploadFirmware(FirmwarePath.Value))
             {
-                await currentDevice.DisconnectDevice(updateMode: true);
+                await currentDevice.DisconnectDevice(force: true);
                 OnRequestClose?.Invoke(new DialogResult(ButtonResult.Cancel));
             }
         }).AddTo(Disposable);

@@ -87,10 +87,10 @@ public class DynamicAreaPanelControlViewModel : ViewModelBase,
                 .ToReactiveCommand().AddTo(Disposable);
             ApplyTextBoxCommand.Subscribe(() =>
             {
-                AdjustLengthValue(PositionXString, area.BeamArea, min: -100000, max: 100000, oldMin: -328.1, oldMax: 328.1);
-                AdjustLengthValue(PositionYString, area.BeamArea, min: -100000, max: 100000, oldMin: -328.1, oldMax: 328.1);
-                AdjustLengthValue(SizeWidthString, area.BeamArea, min: 100, max: 100000, oldMin: 0.3, oldMax: 328.1);
-                AdjustLengthValue(SizeDepthString, area.BeamArea, min: 100, max: 100000, oldMin: 0.3, oldMax: 328.1);
+                AdjustLengthValue(PositionXString, area.BeamArea, minValueMm: -100000, maxValueMm: 100000, minValueFeet: -328.1, maxValueFeet: 328.1);
+                AdjustLengthValue(PositionYString, area.BeamArea, minValueMm: -100000, maxValueMm: 100000, minValueFeet: -328.1, maxValueFeet: 328.1);
+                AdjustLengthValue(SizeWidthString, area.BeamArea, minValueMm: 100, maxValueMm: 100000, minValueFeet: 0.3, maxValueFeet: 328.1);
+                AdjustLengthValue(SizeDepthString, area.BeamArea, minValueMm: 100, maxValueMm: 100000, minValueFeet: 0.3, maxValueFeet: 328.1);
 
                 var unit = projectModel.RoomDataModel.Value.UnitOfLength.Value;
 
@@ -105,8 +105,8 @@ public class DynamicAreaPanelControlViewModel : ViewModelBase,
                 .ToReactiveCommand().AddTo(Disposable);
             ApplyZCommand.Subscribe(() =>
             {
-                AdjustLengthValue(PositionHeightString, area.ViewLevel, min: 0.0,
-                    max: (parentDevice.GetDeviceHeightLength() - Length.FromMm(100)).Mm, oldMin: Length.FromMm(0.0).Feet, oldMax: (parentDevice.GetDeviceHeightLength() - Length.FromFeet(0.3)).Feet);
+                AdjustLengthValue(PositionHeightString, area.ViewLevel, minValueMm: 0.0,
+                    maxValueMm: (parentDevice.GetDeviceHeightLength() - Length.FromMm(100)).Mm, minValueFeet: Length.FromMm(0.0).Feet, maxValueFeet: (parentDevice.GetDeviceHeightLength() - Length.FromFeet(0.3)).Feet);
 
                 var unit = projectModel.RoomDataModel.Value.UnitOfLength.Value;
 

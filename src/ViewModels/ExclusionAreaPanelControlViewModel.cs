@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Reactive.Linq;
-using DigitalMicrophonePanelKitController.Utils;
 using DigitalMicrophoneManager.Domains;
 using DigitalMicrophoneManager.Enums;
 using DigitalMicrophoneManager.Models;

@@ -5,8 +5,6 @@ using Prism.Mvvm;
 using Reactive.Bindings;
 using Reactive.Bindings.Extensions;
 using DigitalMicrophoneManager.Enums;
-using DigitalMicrophoneManager.Interface;
-using DigitalMicrophoneManager.Resource;
 using DigitalMicrophoneManager.Domains;
 using DigitalMicrophoneManager.Models;
 using DigitalMicrophoneManager.Models.Undo;

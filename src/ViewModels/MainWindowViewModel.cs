@@ -3,10 +3,9 @@ using System.Net;
 using System.Net.NetworkInformation;
 using DigitalMicrophoneManager.Enums;
 using DigitalMicrophoneManager.Models;
-using DigitalMicrophoneManager.Models.FileAccess;
 using DigitalMicrophoneManager.Models.Network;
 using DigitalMicrophoneManager.Models.SettingParameters;
-using DigitalMicrophoneManager.Enums.ApplicationState;
+using static DigitalMicrophoneManager.Enums.ApplicationState;
 using DigitalMicrophoneManager.Models.Undo;
 using DigitalMicrophoneManager.Models.Update;
 using DigitalMicrophoneManager.Resources;
@@ -132,7 +131,7 @@ namespace DigitalMicrophoneManager.ViewModels
             
             NewProjectCommand.Subscribe(async skipDialog =>
             {
-                while (stateModel.IsDialogFreeze.Value)
+                while (stateModel.IsDialogOpening.Value)
                 {
                     await Task.Delay(50);
                 }

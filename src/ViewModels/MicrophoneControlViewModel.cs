@@ -115,7 +115,7 @@ public class MicrophoneControlViewModel : ViewModelBase
             .AddTo(Disposable);
 
         IsAreaAdding = stateModel.CurrentBeamEditMode
-            .Select(x => x != BeamEditMode.Edit)
+            .Select(x => x != BeamEditMode.Neutral)
             .ToReadOnlyReactiveProperty()
             .AddTo(Disposable);
 

@@ -71,7 +71,7 @@ namespace DigitalMicrophoneManager.ViewModels
                 stateModel.RoomRectInScrollViewerPixel.ToReactivePropertyAsSynchronized(p => p.Value).AddTo(Disposable);
             RoomEditControlSize = stateModel.RoomEditControlSizePixel.ToReactivePropertyAsSynchronized(p => p.Value)
                 .AddTo(Disposable);
-            DeviceTabState = stateModel.DeviceTabState.ToReadOnlyReactiveProperty(DeviceTabState.Beam).AddTo(Disposable);
+            DeviceTabState = stateModel.DeviceTabState.ToReadOnlyReactiveProperty(Enums.DeviceTabState.Beam).AddTo(Disposable);
 
             IsBackgroundImageEditing = stateModel.IsBackgroundEditMode
                 .ToReadOnlyReactiveProperty(false)

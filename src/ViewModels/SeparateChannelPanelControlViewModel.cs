@@ -11,7 +11,6 @@ using DigitalMicrophoneManager.Enums;
 using DigitalMicrophoneManager.Models;
 using DigitalMicrophoneManager.Models.ZALNENIX.Audio;
 using DigitalMicrophoneManager.Resources;
-using DigitalMicrophoneManager.Utils;
 using DigitalMicrophoneManager.ViewModels;
 using DigitalMicrophoneManager.Views;
 using DigitalMicrophoneManager.Domains;
@@ -175,7 +174,7 @@ public class SeparateChannelPanelControlViewModel : ViewModelBase, IRegionMember
                 localDisposable.Dispose();
                 localDisposable = new CompositeDisposable();
                 
-                if (area?.AreaType.Value != ZALNENIXBeamAreaModel.AreaTypes.Area) return;
+                if (area?.AreaType.Value != AreaType.SeparateChannel) return;
 
                 var parentDevice = area.GetParent<ZALNENIXDeviceDataModel>();
                 if (parentDevice == null)

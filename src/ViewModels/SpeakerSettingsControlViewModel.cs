@@ -6,14 +6,13 @@ using System.Reactive;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using Prism.Regions;
-using Reactive.Bindings.Disposables;
+using System.Reactive.Disposables;
 using Prism.Commands;
 using Prism.Mvvm;
 using DigitalMicrophoneManager.Enums;
 using DigitalMicrophoneManager.Models;
 using DigitalMicrophoneManager.Models.Undo;
 using System.Linq;
-using DigitalMicrophoneManager.Abstracts;
 using DigitalMicrophoneManager.Domains;
 
 namespace DigitalMicrophoneManager.ViewModels

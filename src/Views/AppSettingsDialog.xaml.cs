@@ -10,7 +10,6 @@ using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using DigitalMicrophoneManager.Services;
 using Prism.Ioc;
 using Prism.Regions;
 using Reactive.Bindings.Extensions;

@@ -4,7 +4,6 @@
  */
 using System.Windows;
 using System.Windows.Controls;
-using DigitalMicrophoneManager.DataModels;
 using MaterialDesignThemes.Wpf;
 
 namespace DigitalMicrophoneManager.Views

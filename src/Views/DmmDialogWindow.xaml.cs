@@ -11,7 +11,6 @@ using DigitalMicrophoneManager.Views;
 using MahApps.Metro.Controls;
 using Prism.Services.Dialogs;
 using System.Windows.Threading;
-using DigitalMicrophoneManager.Services;
 using Prism.Mvvm;
 using System;
 

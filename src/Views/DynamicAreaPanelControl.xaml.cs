@@ -5,7 +5,6 @@
  */
 using DigitalMicrophoneManager.Enums;
 using DigitalMicrophoneManager.Models;
-using DigitalMicrophoneManager.Utilities;
 using DigitalMicrophoneManager.ViewModels;
 using System;
 using System.Windows;

@@ -7,7 +7,7 @@
  * editor. When the DataContext is not a MainWindowViewModel, the constructor returns before any of
  * this is set up.
  */
-using DigitalMicrophoneManager.Enums.ApplicationState;
+using static DigitalMicrophoneManager.Enums.ApplicationState;
 using DigitalMicrophoneManager.ViewModels;
 using MahApps.Metro.Controls;
 using Prism.Ioc;

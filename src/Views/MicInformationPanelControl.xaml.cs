@@ -3,7 +3,6 @@
  * colour combo box picks to DeviceColorTypeChangeCommand. The first selection after the box goes
  * empty is swallowed, so the value restored by rebinding is not recorded as an edit.
  */
-using DigitalMicrophoneManager.Models.APIResponces;
 using DigitalMicrophoneManager.Models;
 using DigitalMicrophoneManager.ViewModels;
 using System;

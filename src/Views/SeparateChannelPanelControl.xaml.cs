@@ -24,7 +24,7 @@ public partial class SeparateChannelPanelControl
         vm.CurrentArea.Subscribe(x =>
         {
             if (x is null) return;
-            if (x.AreaType.Value is not ZALNENIXBeamAreaType.SEPARATE_CHANNEL) return;
+            if (x.AreaType.Value is not Enums.AreaType.SeparateChannel) return;
             // Clearing and restoring the same view model makes every binding re-read its values;
             // null areas and other area types are ignored.
             DataContext = null;

@@ -15,7 +15,7 @@ using System.Windows.Media;
 using DigitalMicrophoneManager.Extensions;
 using DigitalMicrophoneManager.Resources;
 using DigitalMicrophoneManager.ViewModels;
-using Reactive.Bindings.Disposables;
+using System.Reactive.Disposables;
 using Reactive.Bindings.Extensions;
 
 namespace DigitalMicrophoneManager.Views;

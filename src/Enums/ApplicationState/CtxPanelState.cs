@@ -1,17 +1,20 @@
-namespace DigitalMicrophoneManager.Enums.ApplicationState
+namespace DigitalMicrophoneManager.Enums
 {
-    public enum CtxPanelState
+    public static class ApplicationState
     {
-        DeviceList,
-        GridSetting,
-        ImageSetting,
-        RoomSetting,
-        DynamicAreaSetting,
-        SeparateChannelSetting,
-        ExclusionAreaSetting,
-        CameraAreaSetting,
-        DeviceSelecting,
-        AudioSetting,
-        SpeakerSetting,
+        public enum CtxPanelState
+        {
+            DeviceList,
+            GridSetting,
+            ImageSetting,
+            RoomSetting,
+            DynamicAreaSetting,
+            SeparateChannelSetting,
+            ExclusionAreaSetting,
+            CameraAreaSetting,
+            DeviceSelecting,
+            AudioSetting,
+            SpeakerSetting,
+        }
     }
 }

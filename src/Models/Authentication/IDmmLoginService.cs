@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using DigitalMicrophoneManager.Models.Network;
-using DigitalMicrophoneManager.Utils;
 using RestSharp;
 using static DigitalMicrophoneManager.Models.Authentication.DmmLoginService;
 

@@ -20,7 +20,7 @@ namespace DigitalMicrophoneManager.Models.Extensions
 
     public static class DmmJson
     {
-        public static bool HasIdentifier(string jsonText, string identifier)
+        public static bool HasIdentifier(this string jsonText, string identifier)
         {
             try
             {
@@ -40,7 +40,7 @@ namespace DigitalMicrophoneManager.Models.Extensions
             return true;
         }
 
-        public static bool ExistsModelTypeError(string jsonText, ZALNENIXDeviceDataModel deviceDataModel)
+        public static bool ExistsModelTypeError(this string jsonText, ZALNENIXDeviceDataModel deviceDataModel)
         {
             try
             {
@@ -54,7 +54,7 @@ namespace DigitalMicrophoneManager.Models.Extensions
                 }
 
                 //1080チェック(既存jsonを読み込んだ場合は空もしくは1061が入ってるので読み込みのため条件に追加)
-                if ((HttpZALNENIXDataModel.ModelType.Refresh == deviceDataModel.ModelType.Value))
+                if ((Enums.DeviceModelType.Refresh == deviceDataModel.ModelType.Value))
                 {
                     if ((val.ToString() == "") || (val.ToString() == "ZALNENIX1061DAN"))
                     {
@@ -73,7 +73,7 @@ namespace DigitalMicrophoneManager.Models.Extensions
             return true;
         }
 
-        public static bool NeedsSendGeneralSettings(string jsonText, ZALNENIXDeviceDataModel deviceDataModel)
+        public static bool NeedsSendGeneralSettings(this string jsonText, ZALNENIXDeviceDataModel deviceDataModel)
         {
             try
             {
@@ -109,7 +109,7 @@ namespace DigitalMicrophoneManager.Models.Extensions
             return true;
         }
 
-        public static bool NeedsSendNetworkSettings(string jsonText, ZALNENIXDeviceDataModel deviceDataModel)
+        public static bool NeedsSendNetworkSettings(this string jsonText, ZALNENIXDeviceDataModel deviceDataModel)
         {
             try
             {

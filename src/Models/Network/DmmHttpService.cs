@@ -11,7 +11,7 @@ using Newtonsoft.Json.Linq;
 
 using RestSharp;
 
-using static DigitalMicrophoneManager.Models.Network.HttpCommandDataModel;
+using DigitalMicrophoneManager.Models.Network.HttpCommandDataModel;
 
 
 
@@ -156,7 +156,7 @@ public class DmmHttpService
       {
          return new HttpResponse<Models.Update.UpdateFileDataModel>()
          {
-            Result = result.ResponseStatus == ResponseStatus.TimedOut ? HttpResponseResult.Timeout : HttpResponseResult.NetworkError,
+            Result = result.ResponseStatus == ResponseStatus.TimedOut ? HttpResponseResult.NetworkTimedOut : HttpResponseResult.NetworkError,
             ErrorReason = result.ErrorMessage,
          };
       }
@@ -189,7 +189,7 @@ public class DmmHttpService
       {
          return new HttpResponse<string>()
          {
-            Result = result.ResponseStatus == ResponseStatus.TimedOut ? HttpResponseResult.Timeout : HttpResponseResult.NetworkError,
+            Result = result.ResponseStatus == ResponseStatus.TimedOut ? HttpResponseResult.NetworkTimedOut : HttpResponseResult.NetworkError,
             ErrorReason = result.ErrorMessage,
          };
       }

@@ -100,9 +100,9 @@ public class ZALNENIXPositionMarkersModel : DmmModel {
         Markers.Add(markerProvider.Issue(CurrentPositionDOA.Value.Position));
     }
 
-    public void UpdateTalkerPositions(CommandDataModel.TalkerPositionNotifyCommandParams positionParams, double distanceFromMic, int deviceRotation){
+    public void UpdateTalkerPositions(Network.CommandDataModel.TalkerPositionNotifyCommandParams positionParams, double distanceFromMic, int deviceRotation){
 
-        TalkerPosition Convert(CommandDataModel.TalkerPositionNotifyCommandParams.TalkerPosition pos) {
+        TalkerPosition Convert(Network.CommandDataModel.TalkerPositionNotifyCommandParams.TalkerPosition pos) {
             return new TalkerPosition(pos.IsTalking, pos.Elevation, pos.Rotation, deviceRotation, distanceFromMic);
         }
 

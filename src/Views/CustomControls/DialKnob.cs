@@ -68,7 +68,7 @@ internal class DialKnob : UserControl, IDisposable
 
     public DialKnob()
     {
-        HandleDrag(
+        DMMMouseEvents.HandleDrag(
             this,
             new DragArgs(this, Disposable)
             {

@@ -60,6 +60,11 @@ namespace DigitalMicrophoneManager.Views.CustomControls
                 });
         }
 
+        // 目盛り (ERLMeterScaleLabels) は 1 ブロック 1 dB、-40 dB から始まる
+        protected override double LevelMeterValueToDbfs(int value) => value - 40;
+
+        protected override int DbfsToLevelMeterValue(double dbfs) => (int)Math.Ceiling(dbfs + 40);
+
         // メーターの色
         private readonly SolidColorBrush[] _erlMeterBrushes =
         [

@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using DigitalMicrophoneManager.Extensions;
-using MahApps.Metro.IconPacks;
 using MaterialDesignThemes.Wpf;
 
 namespace DigitalMicrophoneManager.Views.CustomControls;

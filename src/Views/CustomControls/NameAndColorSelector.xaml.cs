@@ -6,7 +6,6 @@
  * EditingName and SelectedIndex and supplies the command that OK runs. IsColorSelectorVisible
  * hides the colour grid by collapsing its row.
  */
-using DigitalMicrophoneManager.Util;
 using Reactive.Bindings;
 using System;
 using System.Windows;

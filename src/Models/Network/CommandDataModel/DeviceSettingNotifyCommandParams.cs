@@ -2,7 +2,6 @@
  * Newtonsoft.Json maps the device-setting notification's JSON keys onto these properties, and the
  * attribute ties the class to the command name with the Notify type.
  */
-using DigitalMicrophoneManager.Models.WebSocket;
 using Newtonsoft.Json;
 
 namespace DigitalMicrophoneManager.Models.Network.CommandDataModel
