@@ -9,6 +9,12 @@
 using DigitalMicrophoneManager.Enums;
 using DigitalMicrophoneManager.Extensions;
 using DigitalMicrophoneManager.Models;
+using DigitalMicrophoneManager.Models.Network;
+using DigitalMicrophoneManager.Models.SettingParameters;
+using DigitalMicrophoneManager.Models.State;
+using DigitalMicrophoneManager.Models.Undo;
+using DigitalMicrophoneManager.Models.ZALNENIX;
+using DigitalMicrophoneManager.ViewModels;
 using DigitalMicrophoneManager.Models.Update;
 using DigitalMicrophoneManager.Resources;
 using DigitalMicrophoneManager.Views;
@@ -169,6 +175,66 @@ namespace DigitalMicrophoneManager
             // StartMenuWindow表示
             return this.Container.Resolve<StartMenuWindow>();
 
+        }
+
+        /// <summary>
+        /// コンテナへの登録 (共有するモデル、ダイアログ、ナビゲーション先のビュー)
+        /// </summary>
+        protected override void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            containerRegistry.RegisterSingleton<EditorStateModel>();
+            containerRegistry.RegisterSingleton<AudioEditorStateModel>();
+            containerRegistry.RegisterSingleton<AudioTempSingleton>();
+            containerRegistry.RegisterSingleton<UndoManager>();
+            containerRegistry.RegisterSingleton<ApplicationBehavior>();
+            containerRegistry.RegisterSingleton<ParametricCompatibleFWverTable>();
+            containerRegistry.RegisterSingleton<ProjectDataModel>();
+            containerRegistry.RegisterSingleton<DeviceFindService>();
+            containerRegistry.RegisterSingleton<ApplicationDataModel>();
+            containerRegistry.RegisterSingleton<MarkerPositionProvider>();
+            containerRegistry.RegisterSingleton<DataManager>();
+            containerRegistry.RegisterSingleton<AppSettingsDialogStateModel>();
+            containerRegistry.RegisterSingleton<SettingsAndMaintenanceDialogStateModel>();
+            containerRegistry.Register<IATNDDeviceNetworkService, ZALNENIXDeviceNetworkService>();
+            containerRegistry.RegisterSingleton<IDmmUpdateService, DmmUpdateService>();
+
+            containerRegistry.RegisterDialogWindow<DmmDialogWindow>();
+            containerRegistry.RegisterDialog<MessageBoxDialog, MessageBoxDialogViewModel>();
+            containerRegistry.RegisterDialog<CreateProjectDialog, CreateProjectDialogViewModel>();
+            containerRegistry.RegisterDialog<AddOnlineDeviceDialog, AddOnlineDeviceDialogViewModel>();
+            containerRegistry.RegisterDialog<ConnectToDeviceDialog, ConnectToDeviceDialogViewModel>();
+            containerRegistry.RegisterDialog<ChangeToOnlineDialog, ChangeToOnlineDialogViewModel>();
+            containerRegistry.RegisterDialog<SyncOnlineDeviceDialog, SyncOnlineDeviceDialogViewModel>();
+            containerRegistry.RegisterDialog<LoginDialog, LoginDialogViewModel>();
+            containerRegistry.RegisterDialog<PresetSelectWindow, PresetSelectWindowViewModel>();
+            containerRegistry.RegisterDialog<DeviceSettingsDialog, DeviceSettingsDialogViewModel>();
+            containerRegistry.RegisterDialog<AppSettingsDialog, AppSettingsDialogViewModel>();
+            containerRegistry.RegisterDialog<AboutDialog, AboutDialogViewModel>();
+
+            foreach (var view in new[]
+            {
+                // ToolbarRegion, RoomEditControlRegion, DeviceToolbarRegion
+                typeof(ToolbarControl), typeof(BeamMenuToolbarControl), typeof(RoomEditControl), typeof(AudioMainAreaControl),
+                typeof(DeviceToolbarControl), typeof(CameraToolbarControl),
+                // ContextualPanelRegion
+                typeof(DeviceListControl), typeof(GridSettingsControl), typeof(PlanImageSettingsControl), typeof(SpeakerSettingsControl),
+                typeof(RoomSettingsControl), typeof(DynamicAreaPanelControl), typeof(SeparateChannelPanelControl),
+                typeof(ExclusionAreaPanelControl), typeof(MicInformationPanelControl), typeof(CameraAreaPanelControl),
+                typeof(AudioContextualPanelControl),
+                // AudioChannelDetailRegion
+                typeof(AudioBlankRegionControl), typeof(AudioEQRegionControl), typeof(AudioAGCRegionControl), typeof(AudioGainShareRegionControl),
+                typeof(AudioAECRegionControl), typeof(AudioNCRegionControl), typeof(AudioVoiceLiftRegionControl),
+                // SystemSettingsPanelRegion
+                typeof(DeviceGeneralSettingsPanel), typeof(DeviceNetworkSettingsPanel), typeof(DeviceUserAccessSettingsPanel),
+                typeof(DeviceAudioSettingsPanel), typeof(DeviceLEDSettingsPanel), typeof(DeviceIrRemoteControllerSettingsPanel),
+                typeof(DeviceUtilitiesSettingsPanel), typeof(DevicePresetsSettingsPanel), typeof(DeviceCameraGeneralSettingsPanel),
+                typeof(DeviceLoggingSettingsPanel), typeof(DeviceSystemInfoSettingsPanel),
+                // AppSettingsPanelRegion
+                typeof(AppGeneralSettingsPanel), typeof(BeamLibrarySettingsPanel), typeof(EQLibrarySettingsPanel),
+            })
+            {
+                containerRegistry.RegisterForNavigation(view, view.Name);
+            }
         }
 
         /// <summary>

@@ -21,6 +21,7 @@ public partial class BeamMenuToolbarControlViewModel
         IsBeamRadioButtonSelected = CurrentTabState.Select(x => x == DeviceTabState.Beam).ToReactiveProperty();
         IsAudioRadioButtonSelected = CurrentTabState.Select(x => x == DeviceTabState.Audio).ToReactiveProperty();
         IsCameraRadioButtonSelected = CurrentTabState.Select(x => x == DeviceTabState.Camera).ToReactiveProperty();
+        CurrentTabState.Subscribe(x => stateModel.DeviceTabState.Value = x);
 
         IsDeviceConnected = new ReactiveProperty<bool>();
         IsDeviceOnline = new ReactiveProperty<bool>();

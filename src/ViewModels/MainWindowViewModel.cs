@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using System.Diagnostics;
 using System.Net;
 using System.Net.NetworkInformation;
 using DigitalMicrophoneManager.Enums;
@@ -59,6 +60,7 @@ namespace DigitalMicrophoneManager.ViewModels
         public ReactiveCommand DeleteKeyCommand { get; } = new ReactiveCommand();
         public ReactiveCommand EscapeKeyCommand { get; } = new ReactiveCommand();
         public ReactiveCommand F1KeyCommand { get; } = new ReactiveCommand();
+        public ReactiveCommand<string> ShowDialogCommand { get; } = new ReactiveCommand<string>();
         public ReactiveCommand UndoCommand { get; } = new ReactiveCommand();
         public ReactiveCommand RedoCommand { get; } = new ReactiveCommand();
 
@@ -300,8 +302,9 @@ namespace DigitalMicrophoneManager.ViewModels
                 stateModel.CurrentBeamEditMode.Value = BeamEditMode.Neutral;
             }).AddTo(Disposable);
             
-            //未実装
-            F1KeyCommand.Subscribe(async () => { }).AddTo(Disposable);
+            F1KeyCommand.Subscribe(() => Process.Start(new ProcessStartInfo(new ApplicationInfo().HelpUrl) { UseShellExecute = true })).AddTo(Disposable);
+            // メニューから名前で開くダイアログ (AboutDialog, AppSettingsDialog)
+            ShowDialogCommand.Subscribe(name => dialogService.ShowDialog(name, null, _ => { })).AddTo(Disposable);
             
             // Undo/Redo関連
             UndoCommand.Subscribe(undoManager.ExecuteUndo).AddTo(Disposable);
