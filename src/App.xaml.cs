@@ -233,7 +233,7 @@ namespace DigitalMicrophoneManager
                 typeof(AppGeneralSettingsPanel), typeof(BeamLibrarySettingsPanel), typeof(EQLibrarySettingsPanel),
             })
             {
-                containerRegistry.RegisterForNavigation(view, view.Name);
+                containerRegistry.Register(typeof(object), view, view.Name);
             }
         }
 

@@ -1,7 +1,6 @@
 using DigitalMicrophoneManager.Models;
 using DigitalMicrophoneManager.Models.State;
 using DigitalMicrophoneManager.Resources;
-using Prism.Commands;
 using Prism.Ioc;
 using Prism.Services.Dialogs;
 using Reactive.Bindings;

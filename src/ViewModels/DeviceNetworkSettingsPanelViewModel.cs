@@ -2,7 +2,6 @@ using DigitalMicrophoneManager.Enums;
 using DigitalMicrophoneManager.Extensions;
 using DigitalMicrophoneManager.Models;
 using DigitalMicrophoneManager.Models.State;
-using Prism.Commands;
 using Reactive.Bindings;
 using Reactive.Bindings.Extensions;
 using System;

@@ -14,7 +14,6 @@ using DigitalMicrophoneManager.Resources;
 using DigitalMicrophoneManager.ViewModels;
 using DigitalMicrophoneManager.Views;
 using DigitalMicrophoneManager.Domains;
-using Prism.Commands;
 using Prism.Regions;
 using Reactive.Bindings;
 using Reactive.Bindings.Extensions;

@@ -7,7 +7,6 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using Prism.Regions;
 using System.Reactive.Disposables;
-using Prism.Commands;
 using Prism.Mvvm;
 using DigitalMicrophoneManager.Enums;
 using DigitalMicrophoneManager.Models;

@@ -3,7 +3,6 @@ using System.Reactive.Linq;
 using DigitalMicrophoneManager.Domains;
 using DigitalMicrophoneManager.Enums;
 using DigitalMicrophoneManager.Models;
-using Prism.Commands;
 using Reactive.Bindings;
 using Reactive.Bindings.Extensions;
 
