@@ -1,14 +1,15 @@
 /*
  * Static helpers used by views and view models: display formatting of IP and MAC addresses,
  * parsing and clamping of dotted address text, rectangle-versus-circle tests based on the
- * rectangle's corners, alpha scaling of colours, half-step rounding and trimming a version to
- * three parts.
+ * rectangle's corners, alpha scaling of colours, half-step rounding, trimming a version to
+ * three parts and comparing firmware versions.
  */
 using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Windows;
 using System.Windows.Media;
+using DigitalMicrophoneManager.Domains;
 
 namespace DigitalMicrophoneManager.Extensions;
 
@@ -106,4 +107,23 @@ public static class Misc
             return version;
         return new Version(version.Major, version.Minor, version.Build);
     }
+
+    /// <summary>
+    /// Compares firmware versions by Major, Minor and the third part (Revision / Build):
+    /// negative, 0 or positive as the left side is older, equal or newer.
+    /// Text such as "1.1.0" is parsed here, since VersionInformation(string) wants four parts.
+    /// </summary>
+    public static int CompareVersion(this string self, VersionInformation other) => Compare(ParseVersion(self), other);
+
+    public static int CompareVersion(this VersionInformation self, string other) => Compare(self, ParseVersion(other));
+
+    public static int CompareVersion(this VersionInformation self, Version other) => Compare(self, ToVersionInformation(other));
+
+    public static int CompareVersion(this Version self, VersionInformation other) => Compare(ToVersionInformation(self), other);
+
+    private static VersionInformation ParseVersion(string text) => ToVersionInformation(Version.Parse(text));
+
+    private static VersionInformation ToVersionInformation(Version version) => new(version.Major, version.Minor, Math.Max(version.Build, 0));
+
+    private static int Compare(VersionInformation lhs, VersionInformation rhs) => lhs < rhs ? -1 : lhs > rhs ? 1 : 0;
 }
