@@ -128,7 +128,7 @@ public class ZALNENIXSystemSettingsModel : DmmModel
     /// Dante IP Address Fetch Mode Settings.
     /// </summary>
     [JsonConverter(typeof(ReactivePropertyConverter<IpAddressFetchMode>))]
-    public ReactivePropertySlim<IpAddressFetchMode> DanteIpAddressFetchMode { get; set; } = new(IpAddressFetchMode.Auto);
+    public ReactivePropertySlim<IpAddressFetchMode> DanteIpAddressFetchMode { get; set; } = new(Enums.IpAddressFetchMode.Auto);
 
     /// <summary>
     /// Dante IP Address.
