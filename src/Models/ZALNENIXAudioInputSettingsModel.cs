@@ -3,12 +3,14 @@ using DigitalMicrophoneManager.Models.ZALNENIX;
 using DigitalMicrophoneManager.Models.ZALNENIX.Audio;
 using DigitalMicrophoneManager.Models.Extensions;
 using DigitalMicrophoneManager.Models.Network.CommandDataModel;
+using DigitalMicrophoneManager.Models.Network.HttpCommandDataModel;
 using DigitalMicrophoneManager.Models.Serialize;
 using Newtonsoft.Json;
 using Reactive.Bindings;
 using Reactive.Bindings.Extensions;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using SetAECAndNCSettingCommandParams = DigitalMicrophoneManager.Models.Network.CommandDataModel.SetAECAndNCSettingCommandParams;
@@ -289,6 +291,88 @@ public class ZALNENIXAudioInputSettingsModel : DmmModel
         base.Dispose();
 
         _webSocketDisposable.Dispose();
+    }
+
+    private ZALNENIXAudioInputChannelModel[] BeamChannels => new[]
+    {
+        DynamicChannelSetting.Value,
+        SeparateChannel1Setting.Value,
+        SeparateChannel2Setting.Value,
+        SeparateChannel3Setting.Value,
+        SeparateChannel4Setting.Value,
+        SeparateChannel5Setting.Value,
+    };
+
+    /// <summary>
+    /// Reads the "input" section of the device's current data or preset.
+    /// </summary>
+    public void ImportFromHttp(Input http)
+    {
+        var channels = BeamChannels;
+        foreach (var (channel, i) in http.BeamchList.Select((x, i) => (x, i)))
+        {
+            var number = channel.Key ?? i + 1;
+            if (1 <= number && number <= channels.Length)
+            {
+                channels[number - 1].ImportFromHttp(channel);
+            }
+        }
+        AnalogChannelSetting.Value.ImportFromHttp(http.Analog1);
+
+        var voiceLift = VoiceliftChannelSetting.Value;
+        voiceLift.IsMuteEnabled.Value = http.VoiceliftCh.Mute;
+        voiceLift.MicInputGain.Value = http.VoiceliftCh.InputGain;
+        voiceLift.Level.Value = http.VoiceliftCh.Level;
+        voiceLift.ChannelColor.Value = (ChannelColorType)http.VoiceliftCh.Color;
+        voiceLift.ChannelName.Value = http.VoiceliftCh.Name;
+        voiceLift.EQSettings.Value.ImportFromHttp(http.VoiceliftCh.Eq);
+
+        // AEC first: switching it also switches NC.
+        IsAECEnabled.Value = http.Aec.Enabled;
+        AECReferenceType.Value = (AECReferenceType)http.Aec.Reference;
+        IsAECNonLinearProcessingEnabled.Value = http.Aec.Nonlinearprocessing.Enabled;
+        AECNonLinearProcessingSensitivity.Value = (NonLinearProcessingSensitivity)http.Aec.Nonlinearprocessing.Sensitivity;
+        IsNCEnabled.Value = http.Nc.Enabled;
+        NCAttenuationLevel.Value = http.Nc.NcAttenuationLevel;
+        IsAGCEnabled.Value = http.Agc.Enabled;
+        AGCTargetLevel.Value = http.Agc.TargetLevel;
+        GainShareMode.Value = (GainShareMode)http.Gainshare.Mode;
+        // 0-4 based value to 1-5 based value
+        ProcessingLevel.Value = http.VoiceLift.ProcessingLevel + 1;
+    }
+
+    public Input ExportToHttp()
+    {
+        var voiceLift = VoiceliftChannelSetting.Value;
+        return new Input
+        {
+            BeamchList = BeamChannels.Select((x, i) => x.ExportToHttp(i + 1)).ToList(),
+            Analog1 = AnalogChannelSetting.Value.ExportToHttp(null),
+            VoiceliftCh =
+            {
+                Mute = voiceLift.IsMuteEnabled.Value,
+                InputGain = voiceLift.MicInputGain.Value,
+                Level = voiceLift.Level.Value,
+                Color = (int)voiceLift.ChannelColor.Value,
+                Name = voiceLift.ChannelName.Value,
+                Eq = voiceLift.EQSettings.Value.ExportToHttp(),
+            },
+            Aec =
+            {
+                Enabled = IsAECEnabled.Value,
+                Reference = (int)AECReferenceType.Value,
+                Nonlinearprocessing =
+                {
+                    Enabled = IsAECNonLinearProcessingEnabled.Value,
+                    Sensitivity = (int)AECNonLinearProcessingSensitivity.Value,
+                },
+            },
+            Nc = { Enabled = IsNCEnabled.Value, NcAttenuationLevel = NCAttenuationLevel.Value },
+            Agc = { Enabled = IsAGCEnabled.Value, TargetLevel = AGCTargetLevel.Value },
+            Gainshare = { Mode = (int)GainShareMode.Value },
+            // 1-5 based value to 0-4 based value
+            VoiceLift = { ProcessingLevel = ProcessingLevel.Value - 1 },
+        };
     }
 
     public void SendGainShareModeSetting(int identifier)

@@ -6,6 +6,7 @@ using System.Reactive.Subjects;
 using DigitalMicrophoneManager.Enums;
 using DigitalMicrophoneManager.Models.Network;
 using DigitalMicrophoneManager.Models.Network.CommandDataModel;
+using DigitalMicrophoneManager.Models.Network.HttpCommandDataModel;
 using DigitalMicrophoneManager.Models.Serialize;
 using Newtonsoft.Json;
 using Reactive.Bindings;
@@ -55,6 +56,34 @@ public class ZALNENIXAudioOutputSettingsModel : DmmModel
         IsAnalogOutputMute.Value = false;
         AnalogOutputChannelName.Value = "Analog Out";
     }
+
+    /// <summary>
+    /// Reads the "output" section of the device's current data or preset.
+    /// </summary>
+    public void ImportFromHttp(Output http)
+    {
+        AnalogOutputUnity.Value = http.Output1.Unity;
+        AnalogOutputLevel.Value = http.Output1.Level;
+        IsAnalogOutputMute.Value = http.Output1.Mute;
+        AnalogOutputColorType.Value = (ChannelColorType)http.Output1.Color;
+        AnalogOutputChannelName.Value = http.Output1.Name;
+        AutoMixLevel.Value = http.Mix.Level;
+        IsAutoMixMute.Value = http.Mix.Mute;
+        AutoMixChannelName.Value = http.Mix.Name;
+    }
+
+    public Output ExportToHttp() => new()
+    {
+        Output1 =
+        {
+            Unity = AnalogOutputUnity.Value,
+            Level = AnalogOutputLevel.Value,
+            Mute = IsAnalogOutputMute.Value,
+            Color = (int)AnalogOutputColorType.Value,
+            Name = AnalogOutputChannelName.Value,
+        },
+        Mix = { Level = AutoMixLevel.Value, Mute = IsAutoMixMute.Value, Name = AutoMixChannelName.Value },
+    };
 
     // ReSharper disable once MemberCanBePrivate.Global
     // ReSharper disable once MemberCanBeProtected.Global

@@ -7,7 +7,6 @@ using DigitalMicrophoneManager.Enums;
 using DigitalMicrophoneManager.Models.Network.HttpCommandDataModel;
 using DigitalMicrophoneManager.Models.Serialize;
 using DigitalMicrophoneManager.Models.Undo;
-using DigitalMicrophoneManager.Models.ZALNENIX.Audio;
 using DigitalMicrophoneManager.Resources;
 using Newtonsoft.Json;
 using Reactive.Bindings;
@@ -302,62 +301,9 @@ public class ZALNENIXPresetDataModel : DmmModel
         };
     }
 
-    public Input ExportAudioInputData()
-    {
-        var input = AudioInputSettings.Value;
-        var voiceLift = input.VoiceliftChannelSetting.Value;
-        return new Input
-        {
-            BeamchList = BeamChannels(input).Select((x, i) => ExportChannel(x, i + 1)).ToList(),
-            Analog1 = ExportChannel(input.AnalogChannelSetting.Value, null),
-            VoiceliftCh =
-            {
-                Mute = voiceLift.IsMuteEnabled.Value,
-                InputGain = voiceLift.MicInputGain.Value,
-                Level = voiceLift.Level.Value,
-                Color = (int)voiceLift.ChannelColor.Value,
-                Name = voiceLift.ChannelName.Value,
-                Eq = ExportEq(voiceLift.EQSettings.Value),
-            },
-            Aec =
-            {
-                Enabled = input.IsAECEnabled.Value,
-                Reference = (int)input.AECReferenceType.Value,
-                Nonlinearprocessing =
-                {
-                    Enabled = input.IsAECNonLinearProcessingEnabled.Value,
-                    Sensitivity = (int)input.AECNonLinearProcessingSensitivity.Value,
-                },
-            },
-            Nc = { Enabled = input.IsNCEnabled.Value, NcAttenuationLevel = input.NCAttenuationLevel.Value },
-            Agc = { Enabled = input.IsAGCEnabled.Value, TargetLevel = input.AGCTargetLevel.Value },
-            Gainshare = { Mode = (int)input.GainShareMode.Value },
-            // 1-5 based value to 0-4 based value
-            VoiceLift = { ProcessingLevel = input.ProcessingLevel.Value - 1 },
-        };
-    }
+    public Input ExportAudioInputData() => AudioInputSettings.Value.ExportToHttp();
 
-    public Output ExportAudioOutputData()
-    {
-        var output = AudioOutputSettings.Value;
-        return new Output
-        {
-            Output1 =
-            {
-                Unity = output.AnalogOutputUnity.Value,
-                Level = output.AnalogOutputLevel.Value,
-                Mute = output.IsAnalogOutputMute.Value,
-                Color = (int)output.AnalogOutputColorType.Value,
-                Name = output.AnalogOutputChannelName.Value,
-            },
-            Mix =
-            {
-                Level = output.AutoMixLevel.Value,
-                Mute = output.IsAutoMixMute.Value,
-                Name = output.AutoMixChannelName.Value,
-            },
-        };
-    }
+    public Output ExportAudioOutputData() => AudioOutputSettings.Value.ExportToHttp();
 
     /// <summary>
     /// The polar coordinate data of the zones: one entry per depression angle ("0".."89"),
@@ -404,8 +350,8 @@ public class ZALNENIXPresetDataModel : DmmModel
         system.DefaultCameraPosition.Value = camera.Silence.Position;
         system.TimeToGoBackHome.Value = camera.Silence.TimeToGoBackHome;
 
-        ImportAudioInput(AudioInputSettings.Value, input);
-        ImportAudioOutput(AudioOutputSettings.Value, output);
+        AudioInputSettings.Value.ImportFromHttp(input);
+        AudioOutputSettings.Value.ImportFromHttp(output);
 
         var beamSettings = BeamSettings.Value;
         ImportAreas(beamSettings, beamSettings.DynamicAreaList, beam.DynamicbeamList, AreaType.DynamicArea);
@@ -458,148 +404,6 @@ public class ZALNENIXPresetDataModel : DmmModel
         No = no,
         Location = { X = (int)area.BeamArea.Value.X.Mm, Y = (int)area.BeamArea.Value.Y.Mm, Z = (int)area.ViewLevel.Value.Mm },
         Size = { Width = (int)area.BeamArea.Value.Width.Mm, Depth = (int)area.BeamArea.Value.Height.Mm },
-    };
-
-    private static ZALNENIXAudioInputChannelModel[] BeamChannels(ZALNENIXAudioInputSettingsModel input) => new[]
-    {
-        input.DynamicChannelSetting.Value,
-        input.SeparateChannel1Setting.Value,
-        input.SeparateChannel2Setting.Value,
-        input.SeparateChannel3Setting.Value,
-        input.SeparateChannel4Setting.Value,
-        input.SeparateChannel5Setting.Value,
-    };
-
-    private static void ImportAudioInput(ZALNENIXAudioInputSettingsModel input, Input http)
-    {
-        var channels = BeamChannels(input);
-        foreach (var (channel, i) in http.BeamchList.Select((x, i) => (x, i)))
-        {
-            var number = channel.Key ?? i + 1;
-            if (1 <= number && number <= channels.Length)
-            {
-                ImportChannel(channels[number - 1], channel);
-            }
-        }
-        ImportChannel(input.AnalogChannelSetting.Value, http.Analog1);
-
-        var voiceLift = input.VoiceliftChannelSetting.Value;
-        voiceLift.IsMuteEnabled.Value = http.VoiceliftCh.Mute;
-        voiceLift.MicInputGain.Value = http.VoiceliftCh.InputGain;
-        voiceLift.Level.Value = http.VoiceliftCh.Level;
-        voiceLift.ChannelColor.Value = (ChannelColorType)http.VoiceliftCh.Color;
-        voiceLift.ChannelName.Value = http.VoiceliftCh.Name;
-        ImportEq(voiceLift.EQSettings.Value, http.VoiceliftCh.Eq);
-
-        // AEC first: turning it on or off also sets NC
-        input.IsAECEnabled.Value = http.Aec.Enabled;
-        input.AECReferenceType.Value = (AECReferenceType)http.Aec.Reference;
-        input.IsAECNonLinearProcessingEnabled.Value = http.Aec.Nonlinearprocessing.Enabled;
-        input.AECNonLinearProcessingSensitivity.Value = (NonLinearProcessingSensitivity)http.Aec.Nonlinearprocessing.Sensitivity;
-        input.IsNCEnabled.Value = http.Nc.Enabled;
-        input.NCAttenuationLevel.Value = http.Nc.NcAttenuationLevel;
-        input.IsAGCEnabled.Value = http.Agc.Enabled;
-        input.AGCTargetLevel.Value = http.Agc.TargetLevel;
-        input.GainShareMode.Value = (GainShareMode)http.Gainshare.Mode;
-        // 0-4 based value to 1-5 based value
-        input.ProcessingLevel.Value = http.VoiceLift.ProcessingLevel + 1;
-    }
-
-    private static void ImportAudioOutput(ZALNENIXAudioOutputSettingsModel output, Output http)
-    {
-        output.AnalogOutputUnity.Value = http.Output1.Unity;
-        output.AnalogOutputLevel.Value = http.Output1.Level;
-        output.IsAnalogOutputMute.Value = http.Output1.Mute;
-        output.AnalogOutputColorType.Value = (ChannelColorType)http.Output1.Color;
-        output.AnalogOutputChannelName.Value = http.Output1.Name;
-        output.AutoMixLevel.Value = http.Mix.Level;
-        output.IsAutoMixMute.Value = http.Mix.Mute;
-        output.AutoMixChannelName.Value = http.Mix.Name;
-    }
-
-    private static void ImportChannel(ZALNENIXAudioInputChannelModel channel, Analog1 http)
-    {
-        channel.InputSource.Value = (AnalogInputSource)http.Mode;
-        channel.IsLowCutEnabled.Value = http.Lowcut;
-        channel.IsMuteEnabled.Value = http.Mute;
-        channel.IsGainShareEnabled.Value = http.Smartmix;
-        channel.IsPhantomEnabled.Value = http.Phantom;
-        channel.IsIncludeInDynamicChannel.Value = http.DynamicInc;
-        channel.MicInputGain.Value = http.Mic.Gain;
-        channel.Level.Value = http.Level;
-        channel.GainShareWeight.Value = http.GainShare.Weight;
-        channel.ChannelColor.Value = (ChannelColorType)http.Color;
-        channel.ChannelName.Value = http.Name;
-        ImportEq(channel.EQSettings.Value, http.Eq);
-    }
-
-    private static Analog1 ExportChannel(ZALNENIXAudioInputChannelModel channel, int? key) => new()
-    {
-        Key = key,
-        Mode = (int)channel.InputSource.Value,
-        Lowcut = channel.IsLowCutEnabled.Value,
-        Mute = channel.IsMuteEnabled.Value,
-        Smartmix = channel.IsGainShareEnabled.Value,
-        Phantom = channel.IsPhantomEnabled.Value,
-        DynamicInc = channel.IsIncludeInDynamicChannel.Value,
-        Mic = { Gain = channel.MicInputGain.Value },
-        Level = channel.Level.Value,
-        GainShare = { Weight = channel.GainShareWeight.Value },
-        Color = (int)channel.ChannelColor.Value,
-        Name = channel.ChannelName.Value,
-        Eq = ExportEq(channel.EQSettings.Value),
-    };
-
-    // Same order as the WebSocket notice: mode and easy setting first, the expert bands last.
-    private static void ImportEq(ATNDEQSettingsModel eq, Eq http)
-    {
-        eq.IsEnabled.Value = http.Full.Enabled;
-        eq.CurrentEQMode.Value = (EQMode)http.Eqmode;
-        eq.EasySetting.Value.EQType.Value = (EQEasyType)http.Easy.Type;
-        eq.EasySetting.Value.EQTone.Value = http.Easy.Tone;
-        var expert = eq.ExpertSetting.Value;
-        expert.PresetName.Value = http.Full.Name;
-        ImportBand(expert.Band1.Value, http.Full.Band1);
-        ImportBand(expert.Band2.Value, http.Full.Band2);
-        ImportBand(expert.Band3.Value, http.Full.Band3);
-        ImportBand(expert.Band4.Value, http.Full.Band4);
-    }
-
-    private static void ImportBand(ATNDEQSettingsModel.ATNDEQBandModel band, Band http)
-    {
-        band.FilterType.Value = (EQFilterType?)http.FilterType ?? EQFilterType.PEQ;
-        band.FrequencyIndex.Value = http.Frequency;
-        band.GainIndex.Value = http.Gain;
-        band.QValueIndex.Value = http.Qvalue;
-    }
-
-    private static Eq ExportEq(ATNDEQSettingsModel eq)
-    {
-        var expert = eq.ExpertSetting.Value;
-        return new Eq
-        {
-            Eqmode = (int)eq.CurrentEQMode.Value,
-            Easy = { Type = (int)eq.EasySetting.Value.EQType.Value, Tone = eq.EasySetting.Value.EQTone.Value },
-            Full =
-            {
-                Enabled = eq.IsEnabled.Value,
-                Index = 1,
-                Name = expert.PresetName.Value,
-                Band1 = ExportBand(expert.Band1.Value),
-                Band2 = ExportBand(expert.Band2.Value),
-                Band3 = ExportBand(expert.Band3.Value),
-                Band4 = ExportBand(expert.Band4.Value),
-            },
-        };
-    }
-
-    private static Band ExportBand(ATNDEQSettingsModel.ATNDEQBandModel band) => new()
-    {
-        Enabled = 1,
-        Frequency = band.FrequencyIndex.Value,
-        Gain = band.GainIndex.Value,
-        Qvalue = band.QValueIndex.Value,
-        FilterType = (int)band.FilterType.Value,
     };
 
     #endregion

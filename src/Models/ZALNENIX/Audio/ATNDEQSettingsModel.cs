@@ -6,6 +6,7 @@ using System.Reactive.Linq;
 using DigitalMicrophoneManager.Domains;
 using DigitalMicrophoneManager.Domains.Tables;
 using DigitalMicrophoneManager.Enums;
+using DigitalMicrophoneManager.Models.Network.HttpCommandDataModel;
 using DigitalMicrophoneManager.Models.Serialize;
 using Newtonsoft.Json;
 using Reactive.Bindings;
@@ -139,6 +140,44 @@ public class ATNDEQSettingsModel : DmmModel
         dstExpert.Band4.Value.FrequencyIndex.Value = srcExpert.Band4.Value.FrequencyIndex.Value;
         dstExpert.Band4.Value.GainIndex.Value = srcExpert.Band4.Value.GainIndex.Value;
         dstExpert.Band4.Value.QValueIndex.Value = srcExpert.Band4.Value.QValueIndex.Value;
+    }
+
+    /// <summary>
+    /// Reads the "eq" section of the device's data; mode and easy setting first, the expert bands last
+    /// (same order as the WebSocket notice).
+    /// </summary>
+    public void ImportFromHttp(Eq http)
+    {
+        IsEnabled.Value = http.Full.Enabled;
+        CurrentEQMode.Value = (EQMode)http.Eqmode;
+        EasySetting.Value.EQType.Value = (EQEasyType)http.Easy.Type;
+        EasySetting.Value.EQTone.Value = http.Easy.Tone;
+        var expert = ExpertSetting.Value;
+        expert.PresetName.Value = http.Full.Name;
+        expert.Band1.Value.ImportFromHttp(http.Full.Band1);
+        expert.Band2.Value.ImportFromHttp(http.Full.Band2);
+        expert.Band3.Value.ImportFromHttp(http.Full.Band3);
+        expert.Band4.Value.ImportFromHttp(http.Full.Band4);
+    }
+
+    public Eq ExportToHttp()
+    {
+        var expert = ExpertSetting.Value;
+        return new Eq
+        {
+            Eqmode = (int)CurrentEQMode.Value,
+            Easy = { Type = (int)EasySetting.Value.EQType.Value, Tone = EasySetting.Value.EQTone.Value },
+            Full =
+            {
+                Enabled = IsEnabled.Value,
+                Index = 1,
+                Name = expert.PresetName.Value,
+                Band1 = expert.Band1.Value.ExportToHttp(),
+                Band2 = expert.Band2.Value.ExportToHttp(),
+                Band3 = expert.Band3.Value.ExportToHttp(),
+                Band4 = expert.Band4.Value.ExportToHttp(),
+            },
+        };
     }
 
     private void ApplyEasySetting(EQEasyType eqType, int tone)
@@ -445,6 +484,23 @@ public class ATNDEQSettingsModel : DmmModel
                 })
                 .AddTo(Disposable);
         }
+
+        public void ImportFromHttp(Band http)
+        {
+            FilterType.Value = (EQFilterType?)http.FilterType ?? EQFilterType.PEQ;
+            FrequencyIndex.Value = http.Frequency;
+            GainIndex.Value = http.Gain;
+            QValueIndex.Value = http.Qvalue;
+        }
+
+        public Band ExportToHttp() => new()
+        {
+            Enabled = 1,
+            Frequency = FrequencyIndex.Value,
+            Gain = GainIndex.Value,
+            Qvalue = QValueIndex.Value,
+            FilterType = (int)FilterType.Value,
+        };
 
         public override void SetupChildren()
         {

@@ -6,6 +6,7 @@ using System.Windows;
 using DigitalMicrophoneManager.Enums;
 using DigitalMicrophoneManager.Extensions;
 using DigitalMicrophoneManager.Models.Network.CommandDataModel;
+using DigitalMicrophoneManager.Models.Network.HttpCommandDataModel;
 using DigitalMicrophoneManager.Models.Serialize;
 using Newtonsoft.Json;
 using Reactive.Bindings;
@@ -458,6 +459,43 @@ namespace DigitalMicrophoneManager.Models.ZALNENIX.Audio
             destination.Level.Value = Level.Value;
             destination.IsMuteEnabled.Value = IsMuteEnabled.Value;
         }
+
+        /// <summary>
+        /// Reads a channel entry ("beamch_list" item or "analog1") of the device's data.
+        /// </summary>
+        public void ImportFromHttp(Analog1 http)
+        {
+            InputSource.Value = (AnalogInputSource)http.Mode;
+            IsLowCutEnabled.Value = http.Lowcut;
+            IsMuteEnabled.Value = http.Mute;
+            IsGainShareEnabled.Value = http.Smartmix;
+            IsPhantomEnabled.Value = http.Phantom;
+            IsIncludeInDynamicChannel.Value = http.DynamicInc;
+            MicInputGain.Value = http.Mic.Gain;
+            Level.Value = http.Level;
+            GainShareWeight.Value = http.GainShare.Weight;
+            ChannelColor.Value = (ChannelColorType)http.Color;
+            ChannelName.Value = http.Name;
+            EQSettings.Value.ImportFromHttp(http.Eq);
+        }
+
+        /// <param name="key">Channel number for a beam channel, null for the analog input.</param>
+        public Analog1 ExportToHttp(int? key) => new()
+        {
+            Key = key,
+            Mode = (int)InputSource.Value,
+            Lowcut = IsLowCutEnabled.Value,
+            Mute = IsMuteEnabled.Value,
+            Smartmix = IsGainShareEnabled.Value,
+            Phantom = IsPhantomEnabled.Value,
+            DynamicInc = IsIncludeInDynamicChannel.Value,
+            Mic = { Gain = MicInputGain.Value },
+            Level = Level.Value,
+            GainShare = { Weight = GainShareWeight.Value },
+            Color = (int)ChannelColor.Value,
+            Name = ChannelName.Value,
+            Eq = EQSettings.Value.ExportToHttp(),
+        };
 
         public void SendBeamChannelSetting(int identifier)
         {
