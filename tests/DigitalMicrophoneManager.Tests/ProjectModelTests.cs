@@ -1,0 +1,53 @@
+using DigitalMicrophoneManager.Domains;
+using DigitalMicrophoneManager.Models;
+using Newtonsoft.Json;
+
+namespace DigitalMicrophoneManager.Tests;
+
+// ProjectDataModel, the devices, their presets (ZALNENIXPresetSystemModel's brushes) and zones (Rect, Color),
+// EditorStateModel and UndoManager (MessageBoxResult) need WPF assemblies at run time, which are absent here;
+// these tests run the deepest parts of each job that do not. Beam presets (J48/J49) copy zone settings by
+// serializing them (ReactivePropertyConverter.WriteJson), so no part of them runs here.
+public class ProjectModelTests
+{
+    [Fact]
+    public void ProjectFilePresetAudioSettingsAreReadBack()
+    {
+        // J09: DoDeserialize populates the models from Project.json through their property converters.
+        // (Writing, DoSerialize, runs ReactivePropertyConverter.WriteJson, which tests for WPF Point/Rect/Size.)
+        const string json = """
+            {"DynamicChannelSetting":{"MicInputGain":12,"EQSettings":{"ExpertSetting":{"Band2":{"GainIndex":44}}}},
+             "SeparateChannel3Setting":{"ChannelName":"Lectern"},"AnalogChannelSetting":{"InputSource":0},
+             "IsAECEnabled":true,"IsNCEnabled":false,"ProcessingLevel":5}
+            """;
+        var loaded = new ZALNENIXAudioInputSettingsModel();
+        JsonConvert.PopulateObject(json, loaded);
+
+        ModelTestData.AssertEdited(loaded);
+    }
+
+    [Fact]
+    public void UndoStackKeepsTheLatestTwentySnapshots()
+    {
+        // J14: UndoManager's undo stack, a Deque<Memento> of 20.
+        var undoStack = new Deque<Memento>(20);
+        var snapshots = Enumerable.Range(0, 21).Select(i => new Memento { Project = { ProjectName = $"step {i}" } }).ToList();
+        snapshots.ForEach(undoStack.PushBack);
+
+        Assert.Equal(20, undoStack.Count);
+        Assert.Equal("step 20", undoStack.PopBack().Project.ProjectName);
+        Assert.Equal("step 1", undoStack[0].Project.ProjectName);
+    }
+
+    [Fact]
+    public void ZonesPastSixteenDynamicAreasAreRefused()
+    {
+        // J42: the zones go through CartesianToPolar to the device's polar data, which takes at most 16 per kind.
+        var zone = new CartesianToPolar.BeamArea { StateTypeDynamic = 1, StateHeight = 1.5, X1 = -1, X2 = 1, Y1 = -1, Y2 = 1 };
+        var buffer = new CartesianToPolar.AngleStateBuffer();
+
+        CartesianToPolar.Convert(Enumerable.Repeat(zone, 16).ToList(), new List<CartesianToPolar.CameraArea>(), 0, 0, ref buffer);
+        Assert.Throws<ApplicationException>(() =>
+            CartesianToPolar.Convert(Enumerable.Repeat(zone, 17).ToList(), new List<CartesianToPolar.CameraArea>(), 0, 0, ref buffer));
+    }
+}
