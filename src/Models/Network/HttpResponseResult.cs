@@ -27,4 +27,15 @@ namespace DigitalMicrophoneManager.Models.Network
         NetworkTimedOut = int.MaxValue - 1,
         JSONDeserializeError = int.MaxValue,
     }
+
+    /// <summary>
+    /// 機器の応答の"rcode"の値
+    /// </summary>
+    public static class HttpDmmStatus
+    {
+        /// <summary>
+        /// 要求が受け付けられた
+        /// </summary>
+        public const int Request_Success = 1;
+    }
 }

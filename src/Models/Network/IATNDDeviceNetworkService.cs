@@ -74,12 +74,12 @@ namespace DigitalMicrophoneManager.Models.Network
 
         bool DownloadLatestVersion();
         Task<bool> FetchDeviceInformationAsync();
-        Task<(int currentPresetNum, string currentPresetName)> FetchPresetInformationAsync();
+        Task<(int bankNumber, string presetName)> FetchPresetInformationAsync();
         /// <summary>
         /// Both int members of the tuple are nullable, so callers must handle a missing value
-        /// separately from the exists flag.
+        /// separately from the LAN state.
         /// </summary>
-        Task<(int? isSilenceModeEnabled, bool exists, int? duration)> FetchErrorIndicatorStateAsync();
+        Task<(int? errorCode, bool lanState, int? internalErrorCode)> FetchErrorIndicatorStateAsync();
         #endregion
 
         #region Websocket

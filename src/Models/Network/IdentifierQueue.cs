@@ -36,17 +36,17 @@ public class IdentifierQueue<T> where T : class
             // 初期化コマンドは辞書サイズに関係なくKeyを上書きして格納する
             if (identifier == 55934)
             {
-                _innerDictionary[identifier] = item;
+                _innerDictionary[(object)identifier] = item;
                 return;
             }
             if (_innerDictionary.Count > _maxDictSize)
             {
                 _innerDictionary.RemoveAt(0);
-                _innerDictionary[identifier] = item;
+                _innerDictionary[(object)identifier] = item;
                 return;
             }
 
-            _innerDictionary[identifier] = item;
+            _innerDictionary[(object)identifier] = item;
         }
     }
 

@@ -101,7 +101,7 @@ namespace DigitalMicrophoneManager.Models.Network
             return (1, "Test Preset");
         }
 
-        public async Task<(int? DeviceError, bool IsLinkOk, int? LanroRioError)> FetchErrorIndicatorStateAsync()
+        public async Task<(int? errorCode, bool lanState, int? internalErrorCode)> FetchErrorIndicatorStateAsync()
         {
             return (0, false, 0);
         }

@@ -22,4 +22,18 @@ namespace DigitalMicrophoneManager.Models.Network.CommandDataModel
         /// <remarks>trueの場合は扱わない</remarks>
         bool IsAwaitable { get; }
     }
+
+    /// <summary>
+    /// WebSocketで受信する通知(notify)のパラメータを表すインターフェース
+    /// </summary>
+    public interface IDmmWebSocketNotifyParams
+    {
+    }
+
+    /// <summary>
+    /// WebSocketで受信するコマンド応答(answer)のパラメータを表すインターフェース
+    /// </summary>
+    public interface IDmmWebSocketResponseParams
+    {
+    }
 }

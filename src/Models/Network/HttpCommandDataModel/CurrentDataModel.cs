@@ -77,6 +77,22 @@ namespace DigitalMicrophoneManager.Models.Network.HttpCommandDataModel
         [JsonProperty("output1")]           public Output1 Output1 { get; set; } = new Output1();
         [JsonProperty("mix")]               public Mix Mix { get; set; } = new Mix();
     }
+
+    public class Output1
+    {
+        [JsonProperty("unity")]             public Enums.AnalogOutputUnity Unity { get; set; } = Enums.AnalogOutputUnity.Plus4dBu;
+        [JsonProperty("level")]             public int Level { get; set; }
+        [JsonProperty("mute")]              public bool Mute { get; set; }
+        [JsonProperty("color")]             public int Color { get; set; }
+        [JsonProperty("name")]              public string Name { get; set; } = "";
+    }
+
+    public class Mix
+    {
+        [JsonProperty("level")]             public int Level { get; set; }
+        [JsonProperty("mute")]              public bool Mute { get; set; }
+        [JsonProperty("name")]              public string Name { get; set; } = "";
+    }
     public class Polar
     {
         [JsonProperty("coordinate")]        public Dictionary<string, string> Coordinate { get; set; } = new Dictionary<string, string>();
