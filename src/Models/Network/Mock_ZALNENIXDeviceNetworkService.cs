@@ -191,9 +191,9 @@ namespace DigitalMicrophoneManager.Models.Network
             return Task.FromResult(new HttpResponse<HttpCommandDataModel.HttpZALNENIXCurrentDataModel>());
         }
 
-        public Task<AuthProcessResponse<string?>> AuthenticatedHttpUploadCurrentDataAsync(HttpCommandDataModel.HttpZALNENIXCurrentDataModel current)
+        public Task<AuthProcessResponse<string>> AuthenticatedHttpUploadCurrentDataAsync(HttpCommandDataModel.HttpZALNENIXCurrentDataModel current)
         {
-            return Task.FromResult(new AuthProcessResponse<string?>());
+            return Task.FromResult(new AuthProcessResponse<string>());
         }
     }
 }
