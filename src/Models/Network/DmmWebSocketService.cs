@@ -40,7 +40,17 @@ namespace DigitalMicrophoneManager.Models.Network
         public DmmWebSocketService(Action discardDeviceAction)
         {
             var assembly = Assembly.GetExecutingAssembly();
-            List<Type> notifyParamTypes = assembly.GetTypes()
+            Type[] types;
+            try
+            {
+                types = assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                // 画面の型はWPFのない環境(テスト)では読み込めない。通知パラメータではないので除く
+                types = e.Types.OfType<Type>().ToArray();
+            }
+            List<Type> notifyParamTypes = types
                 .Where(t => typeof(IDmmWebSocketNotifyParams).IsAssignableFrom(t))
                 .Where(t => t != typeof(IDmmWebSocketNotifyParams)).ToList();
             _notifyParamTable = notifyParamTypes
