@@ -1,0 +1,54 @@
+using DigitalMicrophoneManager.Models;
+using DigitalMicrophoneManager.Models.Update;
+
+namespace DigitalMicrophoneManager.Tests;
+
+/// <summary>The application update check and download (issue 7) against the stand-in's update routes.</summary>
+public class DmmUpdateServiceTests : StandInTest, IDisposable
+{
+    readonly string? _server = Environment.GetEnvironmentVariable("DMM_UPDATE_SERVER");
+    readonly ApplicationDataModel _appData = new();
+    readonly DmmUpdateService _update;
+
+    public DmmUpdateServiceTests() : base("127.0.0.33")
+    {
+        Environment.SetEnvironmentVariable("DMM_UPDATE_SERVER", $"http://{Device.Address}/");
+        _appData.ApplicationConfig.FileDownloadLocation.Value = Directory.CreateTempSubdirectory().FullName;
+        _update = new DmmUpdateService(new ApplicationInfo(), _appData);
+    }
+
+    public void Dispose()
+    {
+        Environment.SetEnvironmentVariable("DMM_UPDATE_SERVER", _server);
+        Directory.Delete(_appData.ApplicationConfig.FileDownloadLocation.Value, true);
+    }
+
+    [Fact]
+    public async Task NewerVersionServedIsNotLatestAndItsFilesAreDownloaded()
+    {
+        Device.LatestAppVersion = "1.4.0";
+
+        Assert.False(await _update.IsLatestCurrentVersionAsync());
+        Assert.True(_update.DownloadLatestVersion());
+
+        var file = Path.Combine(_appData.ApplicationConfig.FileDownloadLocation.Value, "DigitalMicrophoneManager_1.4.0.zip");
+        Assert.Equal(Device.UpdateFiles["DigitalMicrophoneManager_1.4.0.zip"], File.ReadAllBytes(file));
+    }
+
+    [Fact]
+    public void SameVersionServedIsLatest()
+    {
+        Device.LatestAppVersion = new ApplicationInfo().Version.ToString();
+
+        Assert.True(_update.IsLatestCurrentVersion());
+    }
+
+    [Fact]
+    public async Task ServerNotAnsweringFailsTheCheckAndTheDownload()
+    {
+        Environment.SetEnvironmentVariable("DMM_UPDATE_SERVER", $"http://{Device.Address}:1/");
+
+        await Assert.ThrowsAsync<Exception>(_update.IsLatestCurrentVersionAsync);
+        Assert.False(_update.DownloadLatestVersion());
+    }
+}
