@@ -173,6 +173,8 @@ public partial class MainWindow : MetroWindow
 
         // Window closing is forwarded to the view model's handler.
         Closing += vm.WindowClosing;
+        // The first render starts the start-up flow (create, open or connect).
+        ContentRendered += (_, _) => vm.ContentRenderedCommand.Execute();
     }
 
     /// <summary>
