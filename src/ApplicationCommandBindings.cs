@@ -197,9 +197,6 @@ namespace DigitalMicrophoneManager
                     e.CanExecute = command.CanExecute(null);
                 });
 
-            // A class binding applies to every instance of the element's runtime type, and each
-            // call here registers one more.
-            CommandManager.RegisterClassCommandBinding(element.GetType(), commandBinding);
             // The instance binding lets this element handle the command when it is raised within
             // it.
             element.CommandBindings.Add(commandBinding);

@@ -6,6 +6,7 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
 using Prism.Ioc;
+using Prism.Mvvm;
 
 namespace Prism.Regions;
 
@@ -76,7 +77,7 @@ public class RegionManager : IRegionManager
     {
         if (_regions.ContainsRegionWithName(regionName))
         {
-            _regions[regionName].Add(_container.Resolve(viewType));
+            _regions[regionName].Add(CreateView(viewType, null));
         }
         else
         {
@@ -99,11 +100,20 @@ public class RegionManager : IRegionManager
         foreach (var active in ((Region)region).ActiveViews) ForNavigationAware(active, n => n.OnNavigatedFrom(context));
         if (view == null)
         {
-            view = _container.Resolve(typeof(object), source);
+            view = CreateView(typeof(object), source);
             region.Add(view);
         }
         region.Activate(view);
         ForNavigationAware(view, n => n.OnNavigatedTo(context));
+    }
+
+    /// <summary>Builds a view from the container and wires its view model when the view left that unset, as Prism does.</summary>
+    private object CreateView(Type type, string? name)
+    {
+        var view = name == null ? _container.Resolve(type) : _container.Resolve(type, name);
+        if (view is FrameworkElement { DataContext: null } element && ViewModelLocator.GetAutoWireViewModel(element) is null)
+            ViewModelLocator.SetAutoWireViewModel(element, true);
+        return view;
     }
 
     private static bool IsNavigationTarget(object view, NavigationContext context)
@@ -133,7 +143,7 @@ public class RegionManager : IRegionManager
         }
         if (_viewsForLaterRegions.Remove(name, out var viewTypes))
         {
-            foreach (var viewType in viewTypes) region.Add(_container.Resolve(viewType));
+            foreach (var viewType in viewTypes) region.Add(CreateView(viewType, null));
         }
     }
 
