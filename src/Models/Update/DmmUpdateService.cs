@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using System.Net;
 using System.Threading.Tasks;
+using DigitalMicrophoneManager.Extensions;
 using DigitalMicrophoneManager.Models.Network;
 
 namespace DigitalMicrophoneManager.Models.Update
@@ -45,7 +46,7 @@ namespace DigitalMicrophoneManager.Models.Update
         {
             var latest = await FetchLatestVersionInfo();
 
-            return new Version(_appInfo.Version.ToString()) >= new Version(latest.Downloads.Version);
+            return _appInfo.Version.CompareVersion(new Version(latest.Downloads.Version)) >= 0;
         }
 
         public bool DownloadLatestVersion()
