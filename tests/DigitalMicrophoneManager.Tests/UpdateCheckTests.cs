@@ -1,16 +1,17 @@
 using DigitalMicrophoneManager.Models;
+using DigitalMicrophoneManager.Models.Network;
 using DigitalMicrophoneManager.Models.Update;
 
 namespace DigitalMicrophoneManager.Tests;
 
-/// <summary>The application update check and download (issue 7) against the stand-in's update routes.</summary>
-public class DmmUpdateServiceTests : StandInTest, IDisposable
+/// <summary>The application (issue 7) and firmware update checks against the stand-in's update routes.</summary>
+public class UpdateCheckTests : StandInTest, IDisposable
 {
     readonly string? _server = Environment.GetEnvironmentVariable("DMM_UPDATE_SERVER");
     readonly ApplicationDataModel _appData = new();
     readonly DmmUpdateService _update;
 
-    public DmmUpdateServiceTests() : base("127.0.0.33")
+    public UpdateCheckTests() : base("127.0.0.33")
     {
         Environment.SetEnvironmentVariable("DMM_UPDATE_SERVER", $"http://{Device.Address}/");
         _appData.ApplicationConfig.FileDownloadLocation.Value = Directory.CreateTempSubdirectory().FullName;
@@ -50,5 +51,16 @@ public class DmmUpdateServiceTests : StandInTest, IDisposable
 
         await Assert.ThrowsAsync<Exception>(_update.IsLatestCurrentVersionAsync);
         Assert.False(_update.DownloadLatestVersion());
+    }
+
+    [Fact]
+    public async Task DeviceFirmwareOlderThanServedIsNotLatest()
+    {
+        Device.LatestFirmwareVersion = "1.5.0";
+        var service = new ZALNENIXDeviceNetworkService(Ip, "");
+        Assert.True(await service.FetchDeviceInformationAsync());
+
+        Assert.False(await service.IsLatestCurrentVersionAsync());
+        Assert.Equal(new Version(1, 5, 0), service.LatestFirmwareVersion.Value);
     }
 }
