@@ -54,6 +54,7 @@ namespace DigitalMicrophoneManager.ViewModels
         public ReactiveCommand SaveCommand { get; } = new ReactiveCommand();
         public ReactiveCommand SaveAsCommand { get; } = new ReactiveCommand();
         public ReactiveCommand<string> LoadCommand { get; } = new ReactiveCommand<string>();
+        public ReactiveCollection<string> RecentOpenedProjectPaths { get; }
         public ReactiveCommand CloseCommand { get; } = new ReactiveCommand();
         public ReactiveCommand ExitCommand { get; } = new ReactiveCommand();
         public ReactiveCommand ReturnToStartWindowCommand { get; } = new ReactiveCommand();
@@ -81,6 +82,7 @@ namespace DigitalMicrophoneManager.ViewModels
         {
             _project = project;
             _stateModel = stateModel;
+            RecentOpenedProjectPaths = appDataModel.RecentOpenedProjectPaths;
             Title = new ReactiveProperty<string>{Value = "Digital Microphone Manager"};
 
             Task.Run(async () =>

@@ -23,6 +23,7 @@ public class ToolbarControlViewModel : ViewModelBase
     public ReactiveProperty<bool> IsGridVisible { get; }
     public ReactiveProperty<bool> IsPlanImageVisible { get; }
     public ReactiveProperty<bool> IsSpeakerVisible { get; }
+    public ReactivePropertySlim<bool> IsAllMute { get; }
     public ReactiveCommand AddDeviceToRoomCommand { get; }
     public ReactiveCommand AddDanteDeviceToRoomCommand { get; }
     public ReactiveCommand AddLanroRioDeviceToRoomCommand { get; }
@@ -47,6 +48,7 @@ public class ToolbarControlViewModel : ViewModelBase
         OpenImageSettingsCommand = new ReactiveCommand();
         OpenRoomSettingsCommand = new ReactiveCommand();
         OpenSpeakerSettingsCommand = new ReactiveCommand();
+        IsAllMute = projectModel.IsAllMute;
 
         IsGridVisible =
             stateModel.IsGridShowing.ToReactivePropertyAsSynchronized(p => p.Value,
