@@ -96,6 +96,9 @@ public class ZALNENIXPresetDataModel : DmmModel
         BeamSettings.Value.Parent = this;
         BeamSettings.Value.SetupChildren();
         UpdateRefCameraGroupPresetList();
+        // Deserializing (project file, preset recall) replaces the channel models, whose senders
+        // were registered on the replaced ones: register them on the current children.
+        RegisterWebSocketSender();
     }
 
     public override void Dispose()
@@ -109,6 +112,8 @@ public class ZALNENIXPresetDataModel : DmmModel
 
     public void RegisterWebSocketSender()
     {
+        // The children register themselves when built; drop those subscriptions so no change is sent twice.
+        UnregisterWebSocketSender();
         AudioInputSettings.Value.RegisterWebSocketSender();
         AudioOutputSettings.Value.RegisterWebSocketSender();
     }
