@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using DigitalMicrophoneManager.Domains;
 using DigitalMicrophoneManager.Enums;
+using DigitalMicrophoneManager.Models.Extensions;
 using DigitalMicrophoneManager.Models.Network.HttpCommandDataModel;
 using DigitalMicrophoneManager.Models.Serialize;
 using DigitalMicrophoneManager.Models.Undo;
@@ -49,6 +50,7 @@ public class ZALNENIXPresetDataModel : DmmModel
     /// Camera preset per camera group (groups 1..15), shared with the camera zones for binding.
     /// </summary>
     [JsonConverter(typeof(ReactiveCollectionConverter<CameraPair>))]
+    [ParametricReleaseFWVersion("1.1.0", new[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15 })]
     public ReactiveCollection<CameraPair> CameraGroupPresetList { get; } = new();
 
     /// <summary>
@@ -69,7 +71,7 @@ public class ZALNENIXPresetDataModel : DmmModel
 
         for (var group = ZALNENIXBeamAreaModel.CameraGroupNumberMin; group <= ZALNENIXBeamAreaModel.CameraGroupNumberMax; group++)
         {
-            CameraGroupPresetList.Add(new CameraPair { Group = group, Preset = ZALNENIXBeamAreaModel.CameraPresetNumberMin });
+            CameraGroupPresetList.Add(new CameraPair { Group = group, Preset = group });
         }
 
         PresetName.Subscribe(_ => UpdateDirtyFlag(true)).AddTo(Disposable);
