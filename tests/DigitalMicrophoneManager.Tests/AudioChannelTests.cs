@@ -1,8 +1,10 @@
 using DigitalMicrophoneManager.Domains.Tables;
+using DigitalMicrophoneManager.Enums;
 using DigitalMicrophoneManager.Models;
 using DigitalMicrophoneManager.Models.Network;
 using DigitalMicrophoneManager.Models.Network.CommandDataModel;
 using DigitalMicrophoneManager.Models.ZALNENIX.Audio;
+using Newtonsoft.Json.Linq;
 
 namespace DigitalMicrophoneManager.Tests;
 
@@ -22,6 +24,64 @@ public class AudioEqTests
         Assert.Equal(6.0, curve[EQFrequencyTable.ValueToIndex(1000)], 0.01);
         Assert.Equal(0.0, curve[EQFrequencyTable.ValueToIndex(20)], 0.1);
         Assert.Equal(0.0, curve[EQFrequencyTable.ValueToIndex(20000)], 0.1);
+    }
+
+    [Fact]
+    public void ChannelEqSavedAsLibraryPresetIsRecalledOntoAnotherChannel()
+    {
+        // J51: AudioEQRegionControlViewModel's save/recall copy between a channel EQ and EQLibraryModel.EQSettings[i].
+        var library = new EQLibraryModel();
+        var channel = new ATNDEQSettingsModel();
+        channel.ExpertSetting.Value.Band2.Value.GainIndex.Value = 50;
+        channel.ExpertSetting.Value.Band4.Value.FilterType.Value = EQFilterType.HPFOrLPF;
+        channel.CopyTo(library.EQSettings[4]);
+        library.EQSettings[4].ExpertSetting.Value.PresetName.Value = "Speech";
+
+        var other = new ATNDEQSettingsModel();
+        library.EQSettings[4].CopyTo(other);
+
+        Assert.Equal(50, other.ExpertSetting.Value.Band2.Value.GainIndex.Value);
+        Assert.Equal(EQFilterType.HPFOrLPF, other.ExpertSetting.Value.Band4.Value.FilterType.Value);
+        Assert.Equal("Speech", other.ExpertSetting.Value.PresetName.Value);
+    }
+
+    [Fact]
+    public void EqLibraryAndOnePresetAreExportedWithTheirBands()
+    {
+        // J52: the "EQLIB" files of the library and of one preset. (Import can show DmmMessageDialog: WPF.)
+        var library = new EQLibraryModel();
+        var preset = library.EQSettings[2].ExpertSetting.Value;
+        preset.PresetName.Value = "Hall";
+        preset.Band3.Value.FrequencyIndex.Value = 100;
+        preset.Band3.Value.GainIndex.Value = 40;
+        var folder = Directory.CreateTempSubdirectory();
+        try
+        {
+            var whole = JObject.Parse(File.ReadAllText(library.ExportToFileLibrary(Path.Combine(folder.FullName, "library.json"))))["EQLIB"]!;
+            var one = JObject.Parse(File.ReadAllText(library.ExportToFilePreset(2, Path.Combine(folder.FullName, "preset.json"))))["EQLIB"]!;
+
+            Assert.Equal((20, 1), ((int)whole["count"]!, (int)one["count"]!));
+            Assert.All(new[] { whole["EQ3"]!, one["EQ1"]! }, saved =>
+                Assert.Equal(("Hall", 100, 40), ((string)saved["name"]!, (int)saved["band3"]!["frequency"]!, (int)saved["band3"]!["gain"]!)));
+        }
+        finally
+        {
+            folder.Delete(true);
+        }
+    }
+
+    [Fact]
+    public void ChannelSettingsAreCopiedToAnotherChannelAndResetThere()
+    {
+        // J57: DoAudioChCopy copies with CopyTo, ChannelResetCommand calls Reset. (AudioEditorStateModel needs WPF.)
+        var input = ModelTestData.EditedAudioInput();
+        var target = input.SeparateChannel4Setting.Value;
+
+        input.DynamicChannelSetting.Value.CopyTo(target);
+        Assert.Equal((12, 44), (target.MicInputGain.Value, target.EQSettings.Value.ExpertSetting.Value.Band2.Value.GainIndex.Value));
+
+        target.Reset();
+        Assert.Equal((0, 36), (target.MicInputGain.Value, target.EQSettings.Value.ExpertSetting.Value.Band2.Value.GainIndex.Value));
     }
 }
 

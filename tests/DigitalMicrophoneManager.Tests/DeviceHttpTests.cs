@@ -1,3 +1,4 @@
+using DigitalMicrophoneManager.Models.Authentication;
 using DigitalMicrophoneManager.Models.Network;
 using DigitalMicrophoneManager.Models.Network.HttpCommandDataModel;
 using Newtonsoft.Json.Linq;
@@ -17,7 +18,8 @@ public class DeviceHttpTests() : StandInTest("127.0.0.31")
 
         Assert.Equal(HttpResponseResult.AuthenticationError, wrong.Result);
         Assert.Equal(HttpResponseResult.OK, right.Result);
-        Assert.Equal(1, (int)JObject.Parse(right.Value)["auth"]!);
+        Assert.False(DmmLoginService.ConfirmAuth(wrong));
+        Assert.True(DmmLoginService.ConfirmAuth(right));
     }
 
     [Fact]
@@ -76,5 +78,22 @@ public class DeviceHttpTests() : StandInTest("127.0.0.31")
 
         Assert.Equal(HttpDmmStatus.Request_Success, rcode);
         Assert.Equal(image, Device.FirmwareImage);
+    }
+}
+
+/// <summary>A device with login on (as J63 sets it): its data CGIs answer -16 until a login (J36) gives the session.</summary>
+public class DeviceLoginTests() : StandInTest("127.0.0.51", loginEnabled: true)
+{
+    [Fact]
+    public async Task DataRequestsAreRefusedAsAuthenticationErrorUntilLogin()
+    {
+        // What DmmLoginService.ExecuteWithAuthentication reacts to: the download's Result and the upload reply's rcode.
+        var http = new DmmHttpService(Ip);
+        Assert.Equal(HttpResponseResult.AuthenticationError, (await http.DownloadCurrentDataAsync()).Result);
+        Assert.Equal(-16, DmmHttpService.GetRcodeFromContent((await http.UploadCurrentDataAsync(new HttpZALNENIXCurrentDataModel())).Content));
+
+        Assert.Equal(HttpResponseResult.OK, (await http.HttpLoginAsync("admin", "admin")).Result);
+
+        Assert.Equal(HttpResponseResult.OK, (await http.DownloadCurrentDataAsync()).Result);
     }
 }

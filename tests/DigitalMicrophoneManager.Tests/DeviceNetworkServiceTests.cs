@@ -1,3 +1,4 @@
+using System.Net;
 using System.Net.NetworkInformation;
 using DigitalMicrophoneManager.Domains;
 using DigitalMicrophoneManager.Enums;
@@ -65,5 +66,100 @@ public class DeviceNetworkServiceTests() : StandInTest("127.0.0.32")
         await service.SendRebootCommand();
 
         await Until(() => Device.RebootCount == 1);
+    }
+
+    [Fact]
+    public async Task DeviceThatDoesNotAnswerIsNotFetched()
+    {
+        // J28: nothing listens there, so the device is not added.
+        Assert.False(await new ZALNENIXDeviceNetworkService(IPAddress.Parse("127.0.0.59"), "").FetchDeviceInformationAsync());
+    }
+
+    [Fact]
+    public async Task DisconnectClosesTheDeviceConnections()
+    {
+        // J33: DiscardNetworkService closes both WebSockets and ends keep-login.
+        var service = await Connect();
+        service.StartReceiveNotify();
+        await Until(() => Device.NotifyConnectionCount == 1);
+
+        await service.DiscardAllWebSocketConnections();
+        await service.StopKeepLogin();
+
+        await Until(() => Device.NotifyConnectionCount == 0);
+        Assert.Equal(WebSocketResponseResult.Rejected, (await service.SendSetWebSocketCommand(WebSocketCommand.Create(new SetIdentifyCommandParams()), 0)).Result);
+    }
+
+    [Fact]
+    public async Task ReloadReadsTheDeviceDataAndItsCurrentPreset()
+    {
+        // J35: SyncDeviceToApp downloads the current data through the login service, then asks for the preset in use.
+        var service = await Connect();
+        service.InitializeHttpService(Ip);
+
+        var current = await service.AuthenticatedHttpDownloadCurrentDataAsync();
+        var preset = await service.FetchPresetInformationAsync();
+
+        Assert.Equal((HttpResponseResult.OK, 1, "Preset 1"), (current.Result, preset.bankNumber, preset.presetName));
+    }
+
+    [Fact]
+    public async Task SetCommandsRightAfterACurrentDataDownloadAreRefused()
+    {
+        // For a second after HttpDownloadCurrentDataAsync set commands are Rejected, not sent.
+        var service = await Connect();
+        await service.HttpDownloadCurrentDataAsync();
+
+        var response = await service.SendSetWebSocketCommand(WebSocketCommand.Create(new SetIdentifyCommandParams()), 0);
+
+        Assert.Equal(WebSocketResponseResult.Rejected, response.Result);
+        Assert.Equal(0, Device.IdentifyCount);
+    }
+
+    [Fact]
+    public async Task PowerSaveModeReachesTheDevice()
+    {
+        // J37: TurnOnPowerSaveMode sends SetPowerSaveModeCommandParams.
+        var service = await Connect();
+
+        await service.SendSetWebSocketCommand(WebSocketCommand.Create(new SetPowerSaveModeCommandParams { IsPowerSaveModeOn = true }), 0);
+
+        Assert.True(Device.PowerSaveMode);
+    }
+
+    [Fact]
+    public async Task ErrorIndicationIsReadAndCleared()
+    {
+        // J39: UpdateIndicatorState reads the error; ClearErrorIndication deletes that code.
+        Device.IndicatorError = 544;
+        var service = await Connect();
+
+        var (error, _, _) = await service.FetchErrorIndicatorStateAsync();
+        await service.SendSetWebSocketCommand(WebSocketCommand.Create(new SetDeleteErrorCommandParams { ErrorCode = error!.Value }), 0);
+
+        Assert.Equal(544, error);
+        Assert.Equal(0, (await service.FetchErrorIndicatorStateAsync()).errorCode);
+    }
+
+    [Fact]
+    public async Task PresetRecallReachesTheDevice()
+    {
+        // J54: RecallPreset(index) sends recall_preset with bank index + 1.
+        var service = await Connect();
+
+        await service.SendSetWebSocketCommand(WebSocketCommand.Create(new SetRecallPresetCommandParams { BankNumber = 4 }), 0);
+
+        Assert.Equal(4, Device.PresetNumber);
+    }
+
+    [Fact]
+    public async Task FactoryResetReachesTheDevice()
+    {
+        // J70: DeviceUtilitiesSettingsPanel's ResetCommand.
+        var service = await Connect();
+
+        await service.SendFactoryResetCommand();
+
+        Assert.Equal(1, Device.FactoryResetCount);
     }
 }

@@ -18,6 +18,9 @@ internal static class ModelTestData
         input.IsAECEnabled.Value = true; // also switches NC on
         input.IsNCEnabled.Value = false;
         input.ProcessingLevel.Value = 5;
+        input.IsAGCEnabled.Value = true;
+        input.AGCTargetLevel.Value = -4;
+        input.GainShareMode.Value = GainShareMode.Link;
         return input;
     }
 
@@ -30,5 +33,6 @@ internal static class ModelTestData
         Assert.True(input.IsAECEnabled.Value);
         Assert.False(input.IsNCEnabled.Value);
         Assert.Equal(5, input.ProcessingLevel.Value);
+        Assert.Equal((true, -4, GainShareMode.Link), (input.IsAGCEnabled.Value, input.AGCTargetLevel.Value, input.GainShareMode.Value));
     }
 }

@@ -1,5 +1,6 @@
 using DigitalMicrophoneManager.Domains;
 using DigitalMicrophoneManager.Models;
+using DigitalMicrophoneManager.Models.ZALNENIX;
 using Newtonsoft.Json;
 
 namespace DigitalMicrophoneManager.Tests;
@@ -18,7 +19,7 @@ public class ProjectModelTests
         const string json = """
             {"DynamicChannelSetting":{"MicInputGain":12,"EQSettings":{"ExpertSetting":{"Band2":{"GainIndex":44}}}},
              "SeparateChannel3Setting":{"ChannelName":"Lectern"},"AnalogChannelSetting":{"InputSource":0},
-             "IsAECEnabled":true,"IsNCEnabled":false,"ProcessingLevel":5}
+             "IsAECEnabled":true,"IsNCEnabled":false,"ProcessingLevel":5,"IsAGCEnabled":true,"AGCTargetLevel":-4,"GainShareMode":1}
             """;
         var loaded = new ZALNENIXAudioInputSettingsModel();
         JsonConvert.PopulateObject(json, loaded);
@@ -49,5 +50,36 @@ public class ProjectModelTests
         CartesianToPolar.Convert(Enumerable.Repeat(zone, 16).ToList(), new List<CartesianToPolar.CameraArea>(), 0, 0, ref buffer);
         Assert.Throws<ApplicationException>(() =>
             CartesianToPolar.Convert(Enumerable.Repeat(zone, 17).ToList(), new List<CartesianToPolar.CameraArea>(), 0, 0, ref buffer));
+    }
+
+    [Fact]
+    public void SpeakersTakeTheLowestFreeKeyUpToSixteen()
+    {
+        // J18: AddSpeaker keys a new speaker with IssueNewKey while IsIssuable. (It then selects it in EditorStateModel: WPF.)
+        var markers = new RoomSpeakerMarkersModel();
+        for (var i = 0; i < 20 && markers.IsIssuable.Value; i++)
+        {
+            markers.Speakers.Add(new SpeakerModel { Key = { Value = markers.IssueNewKey(markers.Speakers) } });
+        }
+
+        Assert.Equal(Enumerable.Range(1, 16), markers.Speakers.Select(s => s.Key.Value));
+        markers.Speakers.RemoveAt(2);
+        Assert.True(markers.IsIssuable.Value);
+        Assert.Equal(3, markers.IssueNewKey(markers.Speakers));
+    }
+
+    [Fact]
+    public void TalkerMarkersStopAtSixteenUntilCleared()
+    {
+        // J27: MarkerPositionProvider numbers the markers AddMarker drops; ClearAllPositionMarkers resets it.
+        // (The talker position itself is a WPF Point.)
+        var provider = new MarkerPositionProvider();
+        var issued = Enumerable.Range(0, 16).Select(_ => provider.Issue(new LengthPoint()).MarkerIndex).ToList();
+
+        Assert.Equal(Enumerable.Range(1, 16), issued);
+        Assert.False(provider.IsIssuable.Value);
+        provider.Reset();
+        Assert.True(provider.IsIssuable.Value);
+        Assert.Equal(1, provider.Issue(new LengthPoint()).MarkerIndex);
     }
 }

@@ -14,14 +14,17 @@ public abstract class StandInTest : IAsyncLifetime
 {
     protected static readonly TimeSpan Timeout = TimeSpan.FromSeconds(10);
 
-    protected StandInTest(string address)
+    protected StandInTest(string address, bool loginEnabled = false)
     {
         if (ContainerLocator.Current == null)
         {
             ContainerLocator.SetContainerExtension(() => new UnityContainerExtension());
         }
 
-        Device = new StandInDevice(new StandInOptions { Address = address, MacAddress = "02:00:00:00:00:31", FirmwareUpdateDuration = TimeSpan.FromSeconds(1) });
+        Device = new StandInDevice(new StandInOptions
+        {
+            Address = address, MacAddress = "02:00:00:00:00:31", FirmwareUpdateDuration = TimeSpan.FromSeconds(1), LoginEnabled = loginEnabled,
+        });
     }
 
     protected StandInDevice Device { get; }

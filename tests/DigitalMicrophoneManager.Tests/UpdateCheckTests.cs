@@ -37,11 +37,12 @@ public class UpdateCheckTests : StandInTest, IDisposable
     }
 
     [Fact]
-    public void SameVersionServedIsLatest()
+    public async Task SameVersionServedIsLatest()
     {
+        // J01: App.CreateShell's check; an equal version counts as latest.
         Device.LatestAppVersion = new ApplicationInfo().Version.ToString();
 
-        Assert.True(_update.IsLatestCurrentVersion());
+        Assert.True(await _update.IsLatestCurrentVersionAsync());
     }
 
     [Fact]
