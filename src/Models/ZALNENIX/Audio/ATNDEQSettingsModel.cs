@@ -42,21 +42,7 @@ public class ATNDEQSettingsModel : DmmModel
         EasySetting = new ReactivePropertySlim<ATNDEQEasyModel>(new ATNDEQEasyModel { Parent = this });
         ExpertSetting = new ReactivePropertySlim<ATNDEQExpertModel>(new ATNDEQExpertModel { Parent = this });
 
-        // Combine Easy mode settings to update Expert mode
-        EasySetting.Value.EQType.CombineLatest(
-                EasySetting.Value.EQTone,
-                CurrentEQMode,
-                (type, tone, mode) => (type, tone, mode)
-            )
-            .Skip(1)
-            .Subscribe(x =>
-            {
-                var (type, tone, mode) = x;
-                if (mode != EQMode.Easy) return;
-
-                ApplyEasySetting(type, tone);
-            })
-            .AddTo(Disposable);
+        RegisterEasySettings();
 
         RegisterChartSettings();
 
@@ -86,7 +72,28 @@ public class ATNDEQSettingsModel : DmmModel
         ExpertSetting.Value.Parent = this;
         ExpertSetting.Value.SetupChildren();
 
+        // 読み込みで Easy/Expert の設定が置き換わるため、購読し直す
+        RegisterEasySettings();
         RegisterChartSettings();
+    }
+
+    private void RegisterEasySettings()
+    {
+        // Combine Easy mode settings to update Expert mode
+        EasySetting.Value.EQType.CombineLatest(
+                EasySetting.Value.EQTone,
+                CurrentEQMode,
+                (type, tone, mode) => (type, tone, mode)
+            )
+            .Skip(1)
+            .Subscribe(x =>
+            {
+                var (type, tone, mode) = x;
+                if (mode != EQMode.Easy) return;
+
+                ApplyEasySetting(type, tone);
+            })
+            .AddTo(Disposable);
     }
 
     public void Reset()
