@@ -29,7 +29,11 @@ public class PresetDataTests
     [Fact]
     public void EasyEqToneSetsTheExpertBandsFromTheTable()
     {
-        var eq = new ATNDEQSettingsModel { CurrentEQMode = { Value = EQMode.Easy } };
+        // The easy settings of a loaded project (J09) replace the constructed ones: the tone must still reach the bands.
+        var eq = new ATNDEQSettingsModel();
+        JsonConvert.PopulateObject("""{"EasySetting":{"EQTone":3}}""", eq);
+        eq.SetupChildren();
+        eq.CurrentEQMode.Value = EQMode.Easy;
         eq.EasySetting.Value.EQType.Value = EQEasyType.Low;
         eq.EasySetting.Value.EQTone.Value = 0; // Warm
         var expert = eq.ExpertSetting.Value;
