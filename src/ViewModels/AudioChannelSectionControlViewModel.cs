@@ -309,7 +309,7 @@ namespace DigitalMicrophoneManager.ViewModels
                 IsChannelCopyMode.Value = x;
                 IsChannelCopyMenuEnabled.Value = !x;
                 CopyChannelVisibility.Value = Show(x && isBeamChannel);
-                if (x && isBeamChannel)
+                if (x && isBeamChannel && audioState.SelectingChIndex.Value >= 0)
                 {
                     CopyChannelColorBrush.Value = ToBrush(AudioChannelColorScheme.GetColor(device.GetChannelColorType(audioState.SelectingChIndex.Value + 1)));
                 }
