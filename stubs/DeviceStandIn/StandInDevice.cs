@@ -238,13 +238,13 @@ public sealed partial class StandInDevice : IAsyncDisposable
     /// <summary>Factory state: default current data, 16 default presets, preset 1, no settings held.</summary>
     void ResetState()
     {
-        const string zero = "000.000.000.000", band = """{"enabled":0,"frequency":1000,"gain":0,"qvalue":1,"filtertype":0}""";
+        const string zero = "000.000.000.000", band = """{"enabled":0,"frequency":272,"gain":36,"qvalue":8,"filtertype":0}""";
         var ip = $$"""{"mode":0,"ipaddress":"{{zero}}","subnetmask":"{{zero}}","gateway":"{{zero}}"}""";
         var camera = $$"""{"enable":false,"protocol":1,"ipaddress":"{{zero}}","port":52381}""";
         var eq = $$$"""{"eqmode":0,"easy":{"type":0,"tone":0},"full":{"enabled":false,"index":0,"name":"","band1":{{{band}}},"band2":{{{band}}},"band3":{{{band}}},"band4":{{{band}}}}}""";
         string Channel(int key, string name) => $$"""
             {"key":{{key}},"name":"{{name}}","mode":0,"lowcut":false,"aec":false,"mute":false,"smartmix":false,"phantom":false,"dynamicinc":false,
-             "mic":{"gain":0},"level":0,"line":{"gain":0},"eq":{{eq}},"gainshare":{"weight":0},"color":0}
+             "mic":{"gain":0},"level":0,"line":{"gain":0},"eq":{{eq}},"gainshare":{"weight":60},"color":0}
             """;
         var channels = string.Join(",", Enumerable.Range(1, 6).Select(k => Channel(k, k == 1 ? "Dynamic" : $"Separate {k - 1}")));
         var current = JObject.Parse($$$"""
