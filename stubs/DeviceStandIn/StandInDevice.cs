@@ -235,7 +235,7 @@ public sealed partial class StandInDevice : IAsyncDisposable
         Options.Trace?.Invoke($"[{Address}] {line}");
     }
 
-    /// <summary>Factory state: default current data, 16 default presets, preset 1, no settings held.</summary>
+    /// <summary>Factory state: default current data (channel levels at 0 dB, mounted at 2.6 m, as the program's own defaults), 16 default presets, preset 1, no settings held.</summary>
     void ResetState()
     {
         const string zero = "000.000.000.000", band = """{"enabled":0,"frequency":272,"gain":36,"qvalue":8,"filtertype":0}""";
@@ -244,7 +244,7 @@ public sealed partial class StandInDevice : IAsyncDisposable
         var eq = $$$"""{"eqmode":0,"easy":{"type":0,"tone":0},"full":{"enabled":false,"index":0,"name":"","band1":{{{band}}},"band2":{{{band}}},"band3":{{{band}}},"band4":{{{band}}}}}""";
         string Channel(int key, string name) => $$"""
             {"key":{{key}},"name":"{{name}}","mode":0,"lowcut":false,"aec":false,"mute":false,"smartmix":false,"phantom":false,"dynamicinc":false,
-             "mic":{"gain":0},"level":0,"line":{"gain":0},"eq":{{eq}},"gainshare":{"weight":60},"color":0}
+             "mic":{"gain":0},"level":411,"line":{"gain":0},"eq":{{eq}},"gainshare":{"weight":60},"color":0}
             """;
         var channels = string.Join(",", Enumerable.Range(1, 6).Select(k => Channel(k, k == 1 ? "Dynamic" : $"Separate {k - 1}")));
         var current = JObject.Parse($$$"""
@@ -258,11 +258,11 @@ public sealed partial class StandInDevice : IAsyncDisposable
                 "login":{"login":{{{Options.LoginEnabled.ToString().ToLowerInvariant()}}},"userid":"","pswd":""},
                 "logging":{"enabled":false,"destination":0},"voicelift":{"outputselect":0},
                 "sync":{"power":false,"mute":false,"preset":false,"group":1,"internal":0},"camera1":{{{camera}}},"camera2":{{{camera}}}},
-              "room":{"rotate":0,"angle":0,"location":{"x":0,"y":0,"z":0}},
+              "room":{"rotate":0,"angle":0,"location":{"x":0,"y":0,"z":2600}},
               "beam":{"sensitivity":0,"autoattenuation":false,"attenuationlevel":17,"holdtime":15,"roomtype":1,
                 "dynamicbeam_list":[],"separatech_list":[],"exclusion_list":[],"cameraarea_list":[],"camerapreset_list":[]},
               "dante":{"tx6":0},
-              "input":{"voiceliftch":{"mute":false,"gain":0,"level":0,"color":0,"eq":{{{eq}}},"name":"VoiceLift"},
+              "input":{"voiceliftch":{"mute":false,"gain":0,"level":411,"color":0,"eq":{{{eq}}},"name":"VoiceLift"},
                 "beamch_list":[{{{channels}}}],"analog1":{{{Channel(0, "Analog In")}}},
                 "aec":{"enabled":false,"reference":0,"nonlinearprocessing":{"enabled":false,"sensitivity":0}},
                 "nc":{"enabled":false,"ncattenuationlevel":0},"agc":{"enabled":false,"level":0,"targetlevel":0},
