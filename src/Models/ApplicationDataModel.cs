@@ -44,7 +44,9 @@ namespace DigitalMicrophoneManager.Models
         {
             try
             {
-                JsonConvert.PopulateObject(await File.ReadAllTextAsync(ConfigPath).ConfigureAwait(false), this);
+                // Read on the caller's thread: the settings dialog calls this on the UI thread without awaiting,
+                // and File > Recent Projects binds RecentOpenedProjectPaths, which this refills.
+                JsonConvert.PopulateObject(File.ReadAllText(ConfigPath), this);
             }
             catch (Exception)
             {

@@ -51,6 +51,14 @@ public class AppConfigTests : IDisposable
     public void SettingsDialogEditsACopyUntilApplied()
     {
         // J07: the dialog edits a copy; Cancel asks while IsDirty; OK/Apply copies it back.
+        // It first reloads Config.json, unawaited, on the UI thread that File > Recent Projects binds the list on:
+        // the list is refilled there before the dialog goes on.
+        File.WriteAllText(_app.ConfigPath, """{"RecentOpenedProjectPaths":["b.dmmproj","a.dmmproj"]}""");
+        var threads = new List<int>();
+        _app.RecentOpenedProjectPaths.CollectionChanged += (_, _) => threads.Add(Environment.CurrentManagedThreadId);
+        _app.LoadAsync();
+        Assert.Equal(["b.dmmproj", "a.dmmproj"], _app.RecentOpenedProjectPaths);
+        Assert.All(threads, id => Assert.Equal(Environment.CurrentManagedThreadId, id));
         _app.LoadConfigForDialog();
         Assert.False(_app.IsDirty.Value);
 
