@@ -21,6 +21,14 @@ public partial class BeamMenuToolbarControlViewModel
         IsBeamRadioButtonSelected = CurrentTabState.Select(x => x == DeviceTabState.Beam).ToReactiveProperty();
         IsAudioRadioButtonSelected = CurrentTabState.Select(x => x == DeviceTabState.Audio).ToReactiveProperty();
         IsCameraRadioButtonSelected = CurrentTabState.Select(x => x == DeviceTabState.Camera).ToReactiveProperty();
+        // The tab that the program sets itself (project reset, undo) shows here too, without what a click on it does
+        var isTakingTabState = false;
+        stateModel.DeviceTabState.Subscribe(x =>
+        {
+            isTakingTabState = true;
+            CurrentTabState.Value = x;
+            isTakingTabState = false;
+        }).AddTo(Disposable);
         CurrentTabState.Subscribe(x => stateModel.DeviceTabState.Value = x);
 
         IsDeviceConnected = new ReactiveProperty<bool>();
@@ -59,7 +67,7 @@ public partial class BeamMenuToolbarControlViewModel
 
         IsBeamRadioButtonSelected.Subscribe(x =>
         {
-            if (!x) return;
+            if (!x || isTakingTabState) return;
             CurrentTabState.Value = DeviceTabState.Beam;
             stateModel.CurrentBeamEditMode.Value = BeamEditMode.Neutral;
             stateModel.ContextualPanelState.Value = ApplicationState.CtxPanelState.DeviceSelecting;
@@ -72,7 +80,7 @@ public partial class BeamMenuToolbarControlViewModel
         
         IsAudioRadioButtonSelected.Subscribe(x =>
         {
-            if (!x) return;
+            if (!x || isTakingTabState) return;
             CurrentTabState.Value = DeviceTabState.Audio;
             stateModel.CurrentBeamEditMode.Value = BeamEditMode.Neutral;
             stateModel.ContextualPanelState.Value = ApplicationState.CtxPanelState.AudioSetting;
@@ -80,7 +88,7 @@ public partial class BeamMenuToolbarControlViewModel
         
         IsCameraRadioButtonSelected.Subscribe(x =>
         {
-            if (!x) return;
+            if (!x || isTakingTabState) return;
             CurrentTabState.Value = DeviceTabState.Camera;
             stateModel.CurrentBeamEditMode.Value = BeamEditMode.Neutral;
             stateModel.ContextualPanelState.Value = ApplicationState.CtxPanelState.DeviceSelecting;
