@@ -21,7 +21,7 @@ public partial class BeamMenuToolbarControlViewModel
         IsBeamRadioButtonSelected = CurrentTabState.Select(x => x == DeviceTabState.Beam).ToReactiveProperty();
         IsAudioRadioButtonSelected = CurrentTabState.Select(x => x == DeviceTabState.Audio).ToReactiveProperty();
         IsCameraRadioButtonSelected = CurrentTabState.Select(x => x == DeviceTabState.Camera).ToReactiveProperty();
-        // The tab that the program sets itself (project reset, undo) shows here too, without what a click on it does
+        // プロジェクトのリセットやUndoで設定されたタブもここに反映する（タブをクリックした時の処理は行わない）
         var isTakingTabState = false;
         stateModel.DeviceTabState.Subscribe(x =>
         {
