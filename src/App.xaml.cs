@@ -97,6 +97,7 @@ namespace DigitalMicrophoneManager
                 // 二重起動時エラー
                 DmmMessageDialog.Show(DmmDialogMessage.DoubleLaunchError);
                 this.Shutdown();
+                return null;
             }
 
             // Resolved before the branches because the launch-argument branch writes the start
