@@ -264,7 +264,10 @@ public static class CartesianToPolar {
                 ushort state = 0;
                 for (int i = 0; i < roop_cnt; i++) {
                     _ = idx[i];
-                    state |= CheckCameraAngleState(tmp_area[i, height, angle]);
+                    ushort cameraState = CheckCameraAngleState(tmp_area[i, height, angle]);
+                    if (cameraState != 0) {
+                        state = cameraState;
+                    }
                 }
                 angleStateBuffer[height, angle] = SetCameraAngleState(state, angleStateBuffer[height, angle]);
             }
