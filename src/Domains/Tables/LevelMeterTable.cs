@@ -62,6 +62,11 @@ namespace DigitalMicrophoneManager.Domains.Tables
                 return DbfsTable.Length - 1;
             }
 
+            if (dbfs < DbfsTable[0])
+            {
+                return 0;
+            }
+
             return Enumerable.Select(DbfsTable, (x, i) => (x, i))
                         .FirstOrDefault(x => x.x > dbfs).i - 1;
         }
