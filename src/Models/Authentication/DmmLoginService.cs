@@ -173,7 +173,8 @@ public class DmmLoginService : IDmmLoginService
                 return;
             }
 
-            var ret = await SendLoginCommand(uid, pswd);
+            HttpResponse<string> ret;
+            try { ret = await SendLoginCommand(uid, pswd); } catch (Newtonsoft.Json.JsonReaderException) { ret = new HttpResponse<string> { Result = HttpResponseResult.JSONDeserializeError }; }
             if (ConfirmAuth(ret))
             {
                 tcs.SetResult(LoginResult.Success);
