@@ -83,6 +83,7 @@ namespace DigitalMicrophoneManager.Models
             }
             catch (Exception)
             {
+                DmmMessageDialog.Show(DmmDialogMessage.InvalidDataError);
                 return null;
             }
         }
