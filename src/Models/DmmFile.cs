@@ -17,7 +17,7 @@ namespace DigitalMicrophoneManager.Models
         {
             using OpenFileDialog openFileDialog = new()
             {
-                InitialDirectory = "%userprofile%\\Desktop",
+                InitialDirectory = Environment.ExpandEnvironmentVariables("%userprofile%\\Desktop"),
                 RestoreDirectory = true,
                 Filter = filter,
             };
@@ -28,7 +28,7 @@ namespace DigitalMicrophoneManager.Models
         {
             using SaveFileDialog openFileDialog = new()
             {
-                InitialDirectory = "%userprofile%\\Desktop",
+                InitialDirectory = Environment.ExpandEnvironmentVariables("%userprofile%\\Desktop"),
                 RestoreDirectory = true,
                 Filter = filter,
                 FileName = fileName,
