@@ -87,6 +87,7 @@ namespace DigitalMicrophoneManager.Models
             }
             catch (Exception)
             {
+                DmmMessageDialog.Show(DmmDialogMessage.InvalidDataError);
                 return null;
             }
         }
@@ -250,11 +251,14 @@ namespace DigitalMicrophoneManager.Models
                 if (libCount != 20) { return false; }
 
 
+                //copy eq bands as json to objects
+                var exSettings = Enumerable.Range(0, 20).Select(i => eqLib[$"EQ{i + 1}"].ToObject<EQSettingToExport>()).ToArray();
+                if (exSettings.Any(s => s.Band1 == null || s.Band2 == null || s.Band3 == null || s.Band4 == null)) { return false; }
+
                 //foreach eq list
                 foreach (var index in Enumerable.Range(0, 20))
                 {
-                    //copy eq band as json to object
-                    EQSettingToExport exSetting = eqLib[$"EQ{index + 1}"].ToObject<EQSettingToExport>();
+                    EQSettingToExport exSetting = exSettings[index];
 
                     //apply to model
                     var model = EQSettings[index].ExpertSetting.Value;
