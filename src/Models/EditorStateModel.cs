@@ -231,7 +231,7 @@ namespace DigitalMicrophoneManager.Models
 
                     proj.RoomDataModel.Value.RoomVerticalHeight.Subscribe(h =>
                     {
-                        if (CurrentSelectedDevice.Value == null)
+                        if (CurrentSelectedDevice.Value != null)
                         {
                             return;
                         }
