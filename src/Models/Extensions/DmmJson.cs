@@ -56,7 +56,7 @@ namespace DigitalMicrophoneManager.Models.Extensions
                 //1080チェック(既存jsonを読み込んだ場合は空もしくは1061が入ってるので読み込みのため条件に追加)
                 if ((Enums.DeviceModelType.Refresh == deviceDataModel.ModelType.Value))
                 {
-                    if ((val.ToString() == "") || (val.ToString() == "ZALNENIX1061DAN"))
+                    if ((val.ToString() == "") || (val.ToString() == "ZALNENIX1061DAN") || (deviceDataModel.ModelName.Value == val.ToString()))
                     {
                         return false;
                     }
