@@ -33,6 +33,7 @@ public class WebSocketResponse<T> where T : class, IDmmWebSocketResponseParams
     {
         if (fixedResult != WebSocketResponseResult.Undefined)
         {
+            Result = fixedResult;
             return;
         }
 
