@@ -34,6 +34,7 @@ public class DeviceFindService : IUPnPDeviceFinderCallback, IDeviceFindService
     private readonly UPnPDeviceFinder _finder = new UPnPDeviceFinderClass();
     private int _deviceFindId;
     private IDmmDispatcher _dispatcher;
+    private readonly SemaphoreSlim _addSemaphore = new(1, 1);
 
     public DeviceFindService()
     {
@@ -74,8 +75,8 @@ public class DeviceFindService : IUPnPDeviceFinderCallback, IDeviceFindService
             }
 
             var taskCompletionSource = new TaskCompletionSource<IATNDDeviceNetworkService>();
-            var cts = new CancellationTokenSource(TimeSpan.FromSeconds(5));
-            cts.Token.Register(() => taskCompletionSource.TrySetCanceled());
+            using var cts = new CancellationTokenSource(TimeSpan.FromSeconds(5));
+            using var registration = cts.Token.Register(() => taskCompletionSource.TrySetCanceled());
             using var disposable = new CompositeDisposable();
             _networkDevices.ObserveAddChanged()
                 .Subscribe(d =>
@@ -131,25 +132,34 @@ public class DeviceFindService : IUPnPDeviceFinderCallback, IDeviceFindService
                     return;
                 }
 
-                // リストに乗っているサービスのIPアドレスを参照し、既に登録済みであれば再取得させる
-                var existingService = _networkDevices.FirstOrDefault(x => x.IPAddress.Value.Equals(ipaddress));
-                if (existingService != null)
+                await _addSemaphore.WaitAsync();
+                try
                 {
-                    await existingService.FetchDeviceInformationAsync();
-                    return;
+                    // リストに乗っているサービスのIPアドレスを参照し、既に登録済みであれば再取得させる
+                    var existingService = await Application.Current.Dispatcher.InvokeAsync(
+                        () => _networkDevices.FirstOrDefault(x => x.IPAddress.Value.Equals(ipaddress)));
+                    if (existingService != null)
+                    {
+                        await existingService.FetchDeviceInformationAsync();
+                        return;
+                    }
+
+                    // 新規デバイスのサービスを作成して、再構成する
+                    var newService = CreateNetworkService(ipaddress);
+                    newService.UUID = uuid;
+
+                    if (!await newService.FetchDeviceInformationAsync())
+                    {
+                        return;
+
+                    }
+
+                    await Application.Current.Dispatcher.InvokeAsync(() => _networkDevices.Add(newService));
                 }
-
-                // 新規デバイスのサービスを作成して、再構成する
-                var newService = CreateNetworkService(ipaddress);
-                newService.UUID = uuid;
-
-                if (!await newService.FetchDeviceInformationAsync())
+                finally
                 {
-                    return;
-
+                    _addSemaphore.Release();
                 }
-
-                _networkDevices.AddOnScheduler(newService);
             });
         }
         Marshal.ReleaseComObject(pDevice);
