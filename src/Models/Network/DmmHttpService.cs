@@ -44,7 +44,7 @@ public class DmmHttpService
    }
 
    /// <summary>アップロード時のHTTPリクエスト同時発行数を"1"に制限する。</summary>
-   readonly SemaphoreSlim _semaphore = new(1, 1);
+   static readonly SemaphoreSlim _semaphore = new(1, 1);
 
    /// <summary>コンストラクタ</summary>
    public DmmHttpService(IPAddress ipAddress)
@@ -117,7 +117,27 @@ public class DmmHttpService
          };
       }
 
+      var rcode = GetRcodeFromContent(result.Content!);
+
+      if (rcode != HttpDmmStatus.Request_Success)
+      {
+         return new HttpResponse<HttpZALNENIXPresetDataModel>
+         {
+            Result = SpecifyHttpResponseResult(rcode),
+            ErrorReason = result.ErrorMessage,
+         };
+      }
+
       var (value, errors) = HttpZALNENIXPresetDataModel.FromJson(result.Data!);
+
+      if (errors.Any())
+      {
+         return new HttpResponse<HttpZALNENIXPresetDataModel>()
+         {
+            Result = HttpResponseResult.JSONDeserializeError,
+            ErrorReason = "JSON Deserialize Error",
+         };
+      }
 
       return new HttpResponse<HttpZALNENIXPresetDataModel>()
       {
@@ -338,29 +358,38 @@ public class DmmHttpService
 
    public async Task<IRestResponse<string>> FetchFirmwareUploadState(int taskId)
    {
-      var hostUriBuilder = new UriBuilder()
+      await _semaphore.WaitAsync();
+
+      try
       {
-         Scheme = "http",
-         Host = _ipAddress.ToString(),
-      };
+         var hostUriBuilder = new UriBuilder()
+         {
+            Scheme = "http",
+            Host = _ipAddress.ToString(),
+         };
 
-      _client.BaseUrl = hostUriBuilder.Uri;
+         _client.BaseUrl = hostUriBuilder.Uri;
 
-      var state = new RestRequest("cgi-bin/cmfwupdate.cgi")
+         var state = new RestRequest("cgi-bin/cmfwupdate.cgi")
+         {
+            Timeout = ApplicationBehavior.Instance.FWUpdateAppTimeoutMs,
+         };
+
+         state.AddHeader("Content-type", "application/json");
+
+         state.AddJsonBody(new
+         {
+            cmd = 1,
+            timeout = ApplicationBehavior.Instance.FWUpdateDeviceTimeOutMs,
+            taskid = taskId,
+         });
+
+         return await _client.ExecutePostAsync<string>(state);
+      }
+      finally
       {
-         Timeout = ApplicationBehavior.Instance.FWUpdateAppTimeoutMs,
-      };
-
-      state.AddHeader("Content-type", "application/json");
-
-      state.AddJsonBody(new
-      {
-         cmd = 1,
-         timeout = ApplicationBehavior.Instance.FWUpdateDeviceTimeOutMs,
-         taskid = taskId,
-      });
-
-      return await _client.ExecutePostAsync<string>(state);
+         _semaphore.Release();
+      }
    }
 
    public async Task<IRestResponse<string>> GetLatestVersionAsync(Models.Update.UpdateServiceBase updateParam)
@@ -370,16 +399,25 @@ public class DmmHttpService
 
       var param = Path.Combine(updateParam.ApiApplications, updateParam.AppCode, updateParam.Versions, updateParam.UrlPrefix);
 
-      _client.BaseUrl = new Uri(domain);
+      await _semaphore.WaitAsync();
 
-      var request = new RestRequest(param);
+      try
+      {
+         _client.BaseUrl = new Uri(domain);
 
-      _client.Timeout = ApplicationBehavior.Instance.HttpTimeoutMs + 30000;
-      request.Timeout = ApplicationBehavior.Instance.HttpTimeoutMs + 30000;
+         var request = new RestRequest(param);
 
-      var result = await _client.ExecuteAsync<string>(request);
+         _client.Timeout = ApplicationBehavior.Instance.HttpTimeoutMs + 30000;
+         request.Timeout = ApplicationBehavior.Instance.HttpTimeoutMs + 30000;
 
-      return result;
+         var result = await _client.ExecuteAsync<string>(request);
+
+         return result;
+      }
+      finally
+      {
+         _semaphore.Release();
+      }
    }
 
    public async Task<bool> HttpDownloadData(string url, string downloadPath)
@@ -605,20 +643,29 @@ public class DmmHttpService
    {
       byte[] response = [];
 
-      await Task.Run(() =>
-      {
-         try
-         {
-            _client.BaseUrl = new Uri(domain);
-            var request = new RestRequest(filepath);
+      await _semaphore.WaitAsync();
 
-            response = _client.DownloadData(request);
-         }
-         catch (Exception)
+      try
+      {
+         await Task.Run(() =>
          {
-            ;
-         }
-      });
+            try
+            {
+               _client.BaseUrl = new Uri(domain);
+               var request = new RestRequest(filepath);
+
+               response = _client.DownloadData(request, true);
+            }
+            catch (Exception)
+            {
+               throw;
+            }
+         });
+      }
+      finally
+      {
+         _semaphore.Release();
+      }
 
       return response;
    }
