@@ -88,6 +88,7 @@ namespace DigitalMicrophoneManager.Models.Network
                     return true;
                 }
 
+                _settingClient?.Dispose();
                 _settingClient = new ClientWebSocket();
                 await _settingClient.ConnectAsync(uri.Uri, CancellationToken.None);
             }
@@ -122,12 +123,12 @@ namespace DigitalMicrophoneManager.Models.Network
 
         public async Task DisconnectSettingEndPoint()
         {
-            await _settingClient?.CloseAsync(WebSocketCloseStatus.NormalClosure, "OK", CancellationToken.None);
+            await (_settingClient?.CloseAsync(WebSocketCloseStatus.NormalClosure, "OK", CancellationToken.None) ?? Task.CompletedTask);
         }
 
         public void DisconnectDevice()
         {
-            Task.Run((() =>
+            Task.Run((async () =>
             {
                 if (_settingClient?.State == WebSocketState.Closed)
                 {
@@ -136,13 +137,17 @@ namespace DigitalMicrophoneManager.Models.Network
 
                 try
                 {
-                    _settingClient?.CloseAsync(WebSocketCloseStatus.NormalClosure, "OK", CancellationToken.None);
+                    await (_settingClient?.CloseAsync(WebSocketCloseStatus.NormalClosure, "OK", CancellationToken.None) ?? Task.CompletedTask);
                 }
                 catch (ObjectDisposedException)
                 {
 
                 }
+                catch (WebSocketException)
+                {
+                }
 
+                _settingClient?.Dispose();
                 _settingClient = null;
             }));
 
@@ -207,23 +212,21 @@ namespace DigitalMicrophoneManager.Models.Network
         public async Task<WebSocketResponse<SetCommandResponseParams>> SendSetCommand(WebSocketCommand command,
             int identifier)
         {
-            using (var cond = new SemaphoreSlim(0))
+            var cond = new SemaphoreSlim(0);
+            var response = new WebSocketResponse<SetCommandResponseParams>();
+            var queueObject = new WebSocketQueueObject
             {
-                var response = new WebSocketResponse<SetCommandResponseParams>();
-                var queueObject = new WebSocketQueueObject
-                {
-                    Command = command,
-                    Response = response,
-                    Condition = cond
-                };
-                _commandQueue.Enqueue(queueObject, identifier);
-                if (command.IsAwaitable)
-                {
-                    await cond.WaitAsync();
-                }
-
-                return queueObject.Response;
+                Command = command,
+                Response = response,
+                Condition = cond
+            };
+            _commandQueue.Enqueue(queueObject, identifier);
+            if (command.IsAwaitable)
+            {
+                await cond.WaitAsync();
             }
+
+            return queueObject.Response;
         }
 
         public async Task<WebSocketResponse<T>> SendCommand<T>(WebSocketCommand command)
@@ -296,11 +299,6 @@ namespace DigitalMicrophoneManager.Models.Network
                 return "";
             }
 
-            if (_isMessageReceiving)
-            {
-                return "";
-            }
-
             await _semaphore.WaitAsync();
             _isMessageReceiving = true;
             try
@@ -354,6 +352,10 @@ namespace DigitalMicrophoneManager.Models.Network
                 // If less than 1024 bytes were received, this will not be executed.
                 while (!result.EndOfMessage)
                 {
+                    if (areaLength == buffer.Length)
+                    {
+                        Array.Resize(ref buffer, buffer.Length * 2);
+                    }
                     responseBuffer = new ArraySegment<byte>(buffer, areaLength, buffer.Length - areaLength);
                     result = await client.ReceiveAsync(responseBuffer, CancellationToken.None);
                     areaLength += result.Count;
@@ -431,6 +433,10 @@ namespace DigitalMicrophoneManager.Models.Network
                 // If less than 1024 bytes were received, this will not be executed.
                 while (!result.EndOfMessage)
                 {
+                    if (areaLength == buffer.Length)
+                    {
+                        Array.Resize(ref buffer, buffer.Length * 2);
+                    }
                     responseBuffer = new ArraySegment<byte>(buffer, areaLength, buffer.Length - areaLength);
                     try
                     {
