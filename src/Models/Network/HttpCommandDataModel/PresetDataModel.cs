@@ -8,7 +8,12 @@ namespace DigitalMicrophoneManager.Models.Network.HttpCommandDataModel
     {
         public static (HttpZALNENIXPresetDataModel, IEnumerable<Exception>) FromJson(string json)
         {
-            JsonSerializerSettings s = PresetDataConverter.Settings;
+            JsonSerializerSettings s = new JsonSerializerSettings
+            {
+                MetadataPropertyHandling = PresetDataConverter.Settings.MetadataPropertyHandling,
+                DateParseHandling = PresetDataConverter.Settings.DateParseHandling,
+                Converters = PresetDataConverter.Settings.Converters,
+            };
             var errors = new List<Exception>();
             s.Error = delegate (object _, Newtonsoft.Json.Serialization.ErrorEventArgs args) {
                 errors.Add(args.ErrorContext.Error);
@@ -16,7 +21,7 @@ namespace DigitalMicrophoneManager.Models.Network.HttpCommandDataModel
             };
 
             return (
-                JsonConvert.DeserializeObject<HttpZALNENIXPresetDataModel>(json, PresetDataConverter.Settings),
+                JsonConvert.DeserializeObject<HttpZALNENIXPresetDataModel>(json, s),
                 errors
                 );
         }
