@@ -70,7 +70,7 @@ namespace DigitalMicrophoneManager.Models.Network
         public ReactivePropertySlim<IPAddress?> DanteDefaultGateway { get; } = new ReactivePropertySlim<IPAddress?>(System.Net.IPAddress.None);
         /// <summary>
         /// Holds the periodic keep-login timer subscription so that StopKeepLogin can end it by
-        /// disposing this container.
+        /// clearing this container.
         /// </summary>
         private readonly CompositeDisposable _keep_login_disposable = new CompositeDisposable();
 
@@ -683,7 +683,7 @@ namespace DigitalMicrophoneManager.Models.Network
         {
             // Sends one last keep-login request before the timer subscription is disposed.
             await HttpService.KeepLogin();
-            _keep_login_disposable.Dispose();
+            _keep_login_disposable.Clear();
         }
     }
 }
