@@ -109,15 +109,17 @@ public class RoomImageDataModel : DmmModel
             var openFilePath = DmmFile.ShowOpenFileDialog("Image files(*.png; *.jpg; *.jpeg; *.bmp)|*.png;*.jpg;*.jpeg;*.bmp|PNG files (*.png)|*.png|JPEG files (*.jpg;*.jpeg)|*.jpg;*.jpeg|BMP files (*.bmp)|*.bmp");
             if (string.IsNullOrEmpty(openFilePath)) return;
 
-            ImageFileName.Value = openFilePath;
-            BitmapResource.Value = new BitmapImage();
+            var bitmapImage = new BitmapImage();
 
             using var fileStream = File.OpenRead(openFilePath);
-            BitmapResource.Value.BeginInit();
-            BitmapResource.Value.CacheOption = BitmapCacheOption.OnLoad;
-            BitmapResource.Value.UriSource = new Uri(openFilePath);
-            BitmapResource.Value.EndInit();
+            bitmapImage.BeginInit();
+            bitmapImage.CacheOption = BitmapCacheOption.OnLoad;
+            bitmapImage.UriSource = new Uri(openFilePath);
+            bitmapImage.EndInit();
             fileStream.Close();
+
+            ImageFileName.Value = openFilePath;
+            BitmapResource.Value = bitmapImage;
 
             // 原寸大の大きさ
             var origWidthPx = BitmapResource.Value.Width;
