@@ -122,7 +122,7 @@ public class ApplicationBehavior
         {
             JsonConvert.PopulateObject(await File.ReadAllTextAsync(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\DorveNex\DMM\ApplicationBehavior.json"), this);
         }
-        catch (Exception)
+        catch (Exception ex) when (ex is FileNotFoundException || ex is DirectoryNotFoundException)
         {
             // エラーが発生する(ファイルが見つからない)場合は、AppDataフォルダに設定ファイルを新規に作成して、デフォルト値でファイル作成
             Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\DorveNex\DMM");
@@ -130,6 +130,10 @@ public class ApplicationBehavior
             var path = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\DorveNex\DMM\ApplicationBehavior.json";
             var serializedJson = JsonConvert.SerializeObject(this, Formatting.Indented);
             await File.WriteAllTextAsync(path, serializedJson);
+        }
+        catch (Exception)
+        {
+            // ファイルは存在するが読み込みに失敗した場合は、既存ファイルを上書きせずに現在の値のまま使用
         }
     }
 
