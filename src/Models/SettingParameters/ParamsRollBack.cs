@@ -23,6 +23,7 @@ public static class ParamsRollBack
     /// <param name="networkService"></param>
     public static void RollBackToDefaultValue(IATNDDeviceNetworkService networkService, ZALNENIXDeviceDataModel device)
     {
+        if (device is null) { device = EditorStateModel.Instance?.CurrentSelectedDevice.Value; }
         RollBackUnsupportedValue(networkService, device);
         RollBackOutOfRangeValue(networkService, device);
     }
@@ -196,10 +197,15 @@ public static class ParamsRollBack
     }
     private static void SetDefaultCameraPresetList(object instance, ParametricCompatibleFWverTable.PropertyMetaData prop)
     {
-        if (prop.Property.GetValue(instance) is ReactiveCollection<CameraPair>)
+        if (prop.Property.GetValue(instance) is ReactiveCollection<CameraPair> list)
         {
             var newlist = new ReactiveCollection<CameraPair>();
             Enumerable.Range(1, ZALNENIXBeamAreaModel.CameraGroupNumberMax).ForEach(i => newlist.Add(new CameraPair() { Group = i, Preset = i }));
+            list.Clear();
+            foreach (var pair in newlist)
+            {
+                list.Add(pair);
+            }
         }
         else
         {
