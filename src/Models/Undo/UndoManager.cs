@@ -422,6 +422,7 @@ namespace DigitalMicrophoneManager.Models.Undo
                 setupData.InstallationHeight.Value = dc.InstallationHeight;
                 setupData.HorizontalAngle.Value = dc.HorizontalAngle;
                 preset.AngleOfSoundCollectionArea.Value = dc.AngleOfSoundCollectionArea;
+                device.SystemSettings.Value.DeviceName.Value = dc.DeviceName;
 
                 device.CurrentPresetData.Value.CameraGroupPresetList.Clear();
                 foreach (var p in dc.CameraGroupPresetList)
