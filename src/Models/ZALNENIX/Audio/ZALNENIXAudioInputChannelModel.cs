@@ -400,7 +400,7 @@ namespace DigitalMicrophoneManager.Models.ZALNENIX.Audio
             Level.Value = LevelDefault;
             IsGainShareEnabled.Value = false;
             GainShareWeight.Value = GainShareWeightDefault;
-            InputSource.Value = AnalogInputSource.Line;
+            InputSource.Value = GetParent<ZALNENIXAudioInputSettingsModel>()?.AnalogChannelSetting.Value == this ? AnalogInputSource.Line : AnalogInputSource.Mic;
         }
 
         /// <summary>
