@@ -223,7 +223,7 @@ namespace DigitalMicrophoneManager.Models
                 return Math.Cos(angleInRadians) * checkHeight;
             }
             else
-                return Math.Sqrt(1 - (Math.Pow(height / radius, 2))) * radius;
+                return Math.Sqrt(Math.Max(0, 1 - (Math.Pow(height / radius, 2)))) * radius;
         }
 
         public async Task RecallPreset(int index, bool fromUi, string presetName = null)
@@ -1461,6 +1461,11 @@ namespace DigitalMicrophoneManager.Models
                 return;
             }
 
+            if (ErrorStateList.Contains((int)errorCode))
+            {
+                return;
+            }
+
             if (ErrorStateList.Count >= ErrorStateListMax)
             {
                 //Remove oldest error
@@ -1601,7 +1606,13 @@ namespace DigitalMicrophoneManager.Models
 
         public async Task<bool> AwaitFlashWriteNotifyBasedOnFirmware()
         {
-            Version firmware = new Version($"{NetworkService.Value.FirmwareVersion.Value}.0");
+            var networkService = NetworkService.Value;
+            if (networkService == null)
+            {
+                UpdateDialogForFinishingFlashWrite(null, timeout: true);
+                return false;
+            }
+            Version firmware = new Version($"{networkService.FirmwareVersion.Value}.0");
             if (firmware.CompareTo(TIMER_COMPATI_VERSION) < 0)
             {
                 await Task.Delay(TimeSpan.FromSeconds(
@@ -1612,7 +1623,7 @@ namespace DigitalMicrophoneManager.Models
 
                 UpdateDialogForFinishingFlashWrite(true, false);
 
-                await RebootByNetworkSettingFlag(NetworkService.Value);
+                await RebootByNetworkSettingFlag(networkService);
 
                 return true;
             }
@@ -1684,7 +1695,12 @@ namespace DigitalMicrophoneManager.Models
             {
                 return;
             }
-            await NetworkService.Value?.HttpUploadPolarCoordinateDataAsync(polarBuffer.Buffer);
+            var networkService = NetworkService.Value;
+            if (networkService == null)
+            {
+                return;
+            }
+            await networkService.HttpUploadPolarCoordinateDataAsync(polarBuffer.Buffer);
         }
 
         public async Task RequestUpdatePolarData()
@@ -2464,27 +2480,33 @@ namespace DigitalMicrophoneManager.Models
             SystemSettings.Value.DanteIpAddress.Value = IPAddress.None;
             SystemSettings.Value.DanteSubnetMask.Value = IPAddress.None;
             SystemSettings.Value.DanteDefaultGateway.Value = IPAddress.None;
-            var json = JsonConvert.SerializeObject(this, Formatting.None, Serialize.CustomConvertSetting.Setting);
-
-            // Do not export login settings from file.
-            JObject jsonContent = JObject.Parse(json);
-            if (jsonContent["SystemSettings"] is JObject jobj)
+            try
             {
-                jobj.Remove("IsLoginEnabled");
-                jobj.Remove("UserId");
-                jobj.Remove("Password");
-                json = jsonContent.ToString(Formatting.None, Array.Empty<JsonConverter>());
-            }
+                var json = JsonConvert.SerializeObject(this, Formatting.None, Serialize.CustomConvertSetting.Setting);
 
-            File.WriteAllText(newPath, json);
-            //reset mac address variables
-            SystemSettings.Value.MacAddress.Value = macAddressVar;
-            SystemSettings.Value.IpAddress.Value = ipAddress;
-            SystemSettings.Value.SubnetMask.Value = subnetMask;
-            SystemSettings.Value.DefaultGateway.Value = defaultGateway;
-            SystemSettings.Value.DanteIpAddress.Value = danteIpAddress;
-            SystemSettings.Value.DanteSubnetMask.Value = danteSubnetMask;
-            SystemSettings.Value.DanteDefaultGateway.Value = danteDefaultGateway;
+                // Do not export login settings from file.
+                JObject jsonContent = JObject.Parse(json);
+                if (jsonContent["SystemSettings"] is JObject jobj)
+                {
+                    jobj.Remove("IsLoginEnabled");
+                    jobj.Remove("UserId");
+                    jobj.Remove("Password");
+                    json = jsonContent.ToString(Formatting.None, Array.Empty<JsonConverter>());
+                }
+
+                File.WriteAllText(newPath, json);
+            }
+            finally
+            {
+                //reset mac address variables
+                SystemSettings.Value.MacAddress.Value = macAddressVar;
+                SystemSettings.Value.IpAddress.Value = ipAddress;
+                SystemSettings.Value.SubnetMask.Value = subnetMask;
+                SystemSettings.Value.DefaultGateway.Value = defaultGateway;
+                SystemSettings.Value.DanteIpAddress.Value = danteIpAddress;
+                SystemSettings.Value.DanteSubnetMask.Value = danteSubnetMask;
+                SystemSettings.Value.DanteDefaultGateway.Value = danteDefaultGateway;
+            }
 
             return newPath;
         }
