@@ -125,6 +125,18 @@ public class ZALNENIXPresetSystemModel : DmmModel
             UpdatePresetDirtyFlag(true);
         }).AddTo(Disposable);
 
+        IsRemoteControlMuteEnabled.Subscribe(_ =>
+        {
+            UpdateDirtyFlag(true);
+            UpdatePresetDirtyFlag(true);
+        }).AddTo(Disposable);
+
+        IsRemoteControlPresetChangeEnabled.Subscribe(_ =>
+        {
+            UpdateDirtyFlag(true);
+            UpdatePresetDirtyFlag(true);
+        }).AddTo(Disposable);
+
         GpiPortSettingPort1.Subscribe(_ =>
         {
             UpdateDirtyFlag(true);
