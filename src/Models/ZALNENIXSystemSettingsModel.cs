@@ -430,6 +430,14 @@ public class ZALNENIXSystemSettingsModel : DmmModel
             // Leaves the target's camera 1 address at None, matching the source.
             other.Camera1IpAddress.Value = IPAddress.None;
         }
+
+        // カメラ2IPアドレスの設定
+        if (Camera2IpAddress.Value == IPAddress.None)
+        {
+            other.Camera2IpAddress.Value = IPAddress.Any;
+            // Leaves the target's camera 2 address at None, matching the source.
+            other.Camera2IpAddress.Value = IPAddress.None;
+        }
         #endregion
     }
 
