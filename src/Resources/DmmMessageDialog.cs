@@ -20,6 +20,8 @@ namespace DigitalMicrophoneManager.Resources
         /// </summary>
         private static bool _isShowing = false;
 
+        private static readonly object _showLock = new object();
+
         /// <summary>
         /// Show the 'MessageBoxDialog'
         /// </summary>
@@ -30,10 +32,13 @@ namespace DigitalMicrophoneManager.Resources
             if (Application.Current is not PrismApplication)
                 return MessageBoxResult.OK;
             
-            if (_isShowing)
-                return MessageBoxResult.Cancel;
+            lock (_showLock)
+            {
+                if (_isShowing)
+                    return MessageBoxResult.Cancel;
 
-            _isShowing = true;
+                _isShowing = true;
+            }
             var result = MessageBoxResult.None;
 
             ShowWithCallback(messageInfo, res =>
