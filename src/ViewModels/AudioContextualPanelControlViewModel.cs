@@ -71,6 +71,7 @@ namespace DigitalMicrophoneManager.ViewModels
                 editorState.CurrentSelectedDeviceForMiniMap.Value = CurrentDevice.Value;
                 RaisePropertyChanged(null);
             }).AddTo(Disposable);
+            System.Reactive.Disposables.Disposable.Create(() => localDisposable.Dispose()).AddTo(Disposable);
             editorState.CurrentSelectedDeviceForMiniMap.Value = editorState.CurrentSelectedDevice.Value;
             DeviceColorBrushes = device.DeviceColorBrushes.OrderBy(pair=>pair.Key).Select(pair => new BrushContainer { Value = pair.Value }).ToList();
 
