@@ -134,6 +134,7 @@ namespace DigitalMicrophoneManager.ViewModels
         {
             #region ローカルなdisposalを初期化
             CompositeDisposable localDisposable = new();
+            System.Reactive.Disposables.Disposable.Create(() => localDisposable.Dispose()).AddTo(Disposable);
 
             // Xを対数化
             CartesianMapper<ObservablePoint> mapper = Mappers.Xy<ObservablePoint>()
@@ -195,20 +196,20 @@ namespace DigitalMicrophoneManager.ViewModels
                 // 表示ハンドルの表示非表示
                 EQHandleVisibility = setting?.CurrentEQMode.Select(x => x == Enums.EQMode.Expert ? Visibility.Visible : Visibility.Hidden).ToReactiveProperty(Visibility.Visible).AddTo(localDisposable) ?? new ReactiveProperty<Visibility>();
                 // Band1
-                Band1Freq = expert?.Band1.Value.FrequencyIndex.ToReactivePropertyAsSynchronized(p => p.Value, x => EQFrequencyTable.Values[x], x => EQFrequencyTable.ValueToIndex(x)) ?? new ReactiveProperty<double>(0).AddTo(localDisposable);
-                Band2Freq = expert?.Band2.Value.FrequencyIndex.ToReactivePropertyAsSynchronized(p => p.Value, x => EQFrequencyTable.Values[x], x => EQFrequencyTable.ValueToIndex(x)) ?? new ReactiveProperty<double>();
-                Band3Freq = expert?.Band3.Value.FrequencyIndex.ToReactivePropertyAsSynchronized(p => p.Value, x => EQFrequencyTable.Values[x], x => EQFrequencyTable.ValueToIndex(x)) ?? new ReactiveProperty<double>();
-                Band4Freq = expert?.Band4.Value.FrequencyIndex.ToReactivePropertyAsSynchronized(p => p.Value, x => EQFrequencyTable.Values[x], x => EQFrequencyTable.ValueToIndex(x)) ?? new ReactiveProperty<double>();
-                Band1Gain = expert?.Band1.Value.GainIndex.ToReactivePropertyAsSynchronized(p => p.Value, x => EQGainTable.Values[x], x => EQGainTable.ValueToIndex(x)) ?? new ReactiveProperty<double>(0);
-                Band2Gain = expert?.Band2.Value.GainIndex.ToReactivePropertyAsSynchronized(p => p.Value, x => EQGainTable.Values[x], x => EQGainTable.ValueToIndex(x)) ?? new ReactiveProperty<double>(0);
-                Band3Gain = expert?.Band3.Value.GainIndex.ToReactivePropertyAsSynchronized(p => p.Value, x => EQGainTable.Values[x], x => EQGainTable.ValueToIndex(x)) ?? new ReactiveProperty<double>(0);
-                Band4Gain = expert?.Band4.Value.GainIndex.ToReactivePropertyAsSynchronized(p => p.Value, x => EQGainTable.Values[x], x => EQGainTable.ValueToIndex(x)) ?? new ReactiveProperty<double>(0);
-                Band1QValue = expert?.Band1.Value.QValueIndex.ToReactivePropertyAsSynchronized(p => p.Value, x => EQQValueTable.Values[x], x => EQQValueTable.ValueToIndex(x)) ?? new ReactiveProperty<double>(0);
-                Band2QValue = expert?.Band2.Value.QValueIndex.ToReactivePropertyAsSynchronized(p => p.Value, x => EQQValueTable.Values[x], x => EQQValueTable.ValueToIndex(x)) ?? new ReactiveProperty<double>(0);
-                Band3QValue = expert?.Band3.Value.QValueIndex.ToReactivePropertyAsSynchronized(p => p.Value, x => EQQValueTable.Values[x], x => EQQValueTable.ValueToIndex(x)) ?? new ReactiveProperty<double>(0);
-                Band4QValue = expert?.Band4.Value.QValueIndex.ToReactivePropertyAsSynchronized(p => p.Value, x => EQQValueTable.Values[x], x => EQQValueTable.ValueToIndex(x)) ?? new ReactiveProperty<double>(0);
-                Band1FilterType = expert?.Band1.Value.FilterType.ToReactivePropertyAsSynchronized(p=>p.Value) ?? new ReactiveProperty<EQFilterType>().AddTo(localDisposable);
-                Band4FilterType = expert?.Band4.Value.FilterType.ToReactivePropertyAsSynchronized(p => p.Value) ?? new ReactiveProperty<EQFilterType>().AddTo(localDisposable);
+                Band1Freq = (expert?.Band1.Value.FrequencyIndex.ToReactivePropertyAsSynchronized(p => p.Value, x => EQFrequencyTable.Values[x], x => EQFrequencyTable.ValueToIndex(x)) ?? new ReactiveProperty<double>(0)).AddTo(localDisposable);
+                Band2Freq = (expert?.Band2.Value.FrequencyIndex.ToReactivePropertyAsSynchronized(p => p.Value, x => EQFrequencyTable.Values[x], x => EQFrequencyTable.ValueToIndex(x)) ?? new ReactiveProperty<double>()).AddTo(localDisposable);
+                Band3Freq = (expert?.Band3.Value.FrequencyIndex.ToReactivePropertyAsSynchronized(p => p.Value, x => EQFrequencyTable.Values[x], x => EQFrequencyTable.ValueToIndex(x)) ?? new ReactiveProperty<double>()).AddTo(localDisposable);
+                Band4Freq = (expert?.Band4.Value.FrequencyIndex.ToReactivePropertyAsSynchronized(p => p.Value, x => EQFrequencyTable.Values[x], x => EQFrequencyTable.ValueToIndex(x)) ?? new ReactiveProperty<double>()).AddTo(localDisposable);
+                Band1Gain = (expert?.Band1.Value.GainIndex.ToReactivePropertyAsSynchronized(p => p.Value, x => EQGainTable.Values[x], x => EQGainTable.ValueToIndex(x)) ?? new ReactiveProperty<double>(0)).AddTo(localDisposable);
+                Band2Gain = (expert?.Band2.Value.GainIndex.ToReactivePropertyAsSynchronized(p => p.Value, x => EQGainTable.Values[x], x => EQGainTable.ValueToIndex(x)) ?? new ReactiveProperty<double>(0)).AddTo(localDisposable);
+                Band3Gain = (expert?.Band3.Value.GainIndex.ToReactivePropertyAsSynchronized(p => p.Value, x => EQGainTable.Values[x], x => EQGainTable.ValueToIndex(x)) ?? new ReactiveProperty<double>(0)).AddTo(localDisposable);
+                Band4Gain = (expert?.Band4.Value.GainIndex.ToReactivePropertyAsSynchronized(p => p.Value, x => EQGainTable.Values[x], x => EQGainTable.ValueToIndex(x)) ?? new ReactiveProperty<double>(0)).AddTo(localDisposable);
+                Band1QValue = (expert?.Band1.Value.QValueIndex.ToReactivePropertyAsSynchronized(p => p.Value, x => EQQValueTable.Values[x], x => EQQValueTable.ValueToIndex(x)) ?? new ReactiveProperty<double>(0)).AddTo(localDisposable);
+                Band2QValue = (expert?.Band2.Value.QValueIndex.ToReactivePropertyAsSynchronized(p => p.Value, x => EQQValueTable.Values[x], x => EQQValueTable.ValueToIndex(x)) ?? new ReactiveProperty<double>(0)).AddTo(localDisposable);
+                Band3QValue = (expert?.Band3.Value.QValueIndex.ToReactivePropertyAsSynchronized(p => p.Value, x => EQQValueTable.Values[x], x => EQQValueTable.ValueToIndex(x)) ?? new ReactiveProperty<double>(0)).AddTo(localDisposable);
+                Band4QValue = (expert?.Band4.Value.QValueIndex.ToReactivePropertyAsSynchronized(p => p.Value, x => EQQValueTable.Values[x], x => EQQValueTable.ValueToIndex(x)) ?? new ReactiveProperty<double>(0)).AddTo(localDisposable);
+                Band1FilterType = (expert?.Band1.Value.FilterType.ToReactivePropertyAsSynchronized(p=>p.Value) ?? new ReactiveProperty<EQFilterType>()).AddTo(localDisposable);
+                Band4FilterType = (expert?.Band4.Value.FilterType.ToReactivePropertyAsSynchronized(p => p.Value) ?? new ReactiveProperty<EQFilterType>()).AddTo(localDisposable);
                 #endregion
 
                 #region EQのデータをUI反映系に流すやつ
