@@ -6,6 +6,7 @@ using Reactive.Bindings.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 
 namespace DigitalMicrophoneManager.ViewModels;
@@ -50,14 +51,11 @@ public class BeamLibrarySettingsPanelViewModel : DmmDialogViewModelBase
                 return vm;
             }).ToList();
 
-        foreach (var item in Presets)
-        {
-            item.PresetName?.Skip(1)
-                .Subscribe(x => appDataModel.IsDirty.Value = true);
-        }
+        var presetItemsDisposable = new SerialDisposable().AddTo(Disposable);
         ViewRefreshCounter = editorStateModel.ViewRefreshCounter.ToReactiveProperty().AddTo(Disposable);
         ViewRefreshCounter.Subscribe(a =>
         {
+            var presetItems = new CompositeDisposable();
             Presets = Enumerable.Range(0, library.BeamSettings.Count)
                 .Select(i =>
                 {
@@ -65,10 +63,16 @@ public class BeamLibrarySettingsPanelViewModel : DmmDialogViewModelBase
                     {
                         Index = new ReactiveProperty<int>(i + 1),
                         IsSelected = new ReactiveProperty<bool>(i == 0),
-                        PresetName = dialogStateModel.BeamPresetNames[i].ToReactivePropertyAsSynchronized(p => p.Value).AddTo(Disposable),
+                        PresetName = dialogStateModel.BeamPresetNames[i].ToReactivePropertyAsSynchronized(p => p.Value).AddTo(presetItems),
                     };
                     return vm;
                 }).ToList();
+            foreach (var item in Presets)
+            {
+                item.PresetName?.Skip(1)
+                    .Subscribe(x => appDataModel.IsDirty.Value = true).AddTo(presetItems);
+            }
+            presetItemsDisposable.Disposable = presetItems;
         }).AddTo(Disposable);
 
         ImportPresetCommand = library.BeamPresetPath.Select(x => x != "").ToReactiveCommand(true).AddTo(Disposable);
