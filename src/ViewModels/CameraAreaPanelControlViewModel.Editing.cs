@@ -23,6 +23,7 @@ namespace DigitalMicrophoneManager.ViewModels
             CurrentArea = stateModel.CurrentSelectedBeamArea.ToReadOnlyReactiveProperty()!;
 
             var localDisposable = new CompositeDisposable();
+            Disposable.Add(System.Reactive.Disposables.Disposable.Create(() => localDisposable.Dispose()));
 
             CurrentArea.Subscribe(area =>
             {
@@ -41,7 +42,7 @@ namespace DigitalMicrophoneManager.ViewModels
                 this.TitleLabelText = area.Key
                                           .Select(x => $"Camera Area ({x})")
                                           .ToReactiveProperty()
-                                          .AddTo(Disposable);
+                                          .AddTo(localDisposable);
 
                 this.CameraGroupNumberSelectedIndex = area.CameraAreaGroupNumber
                                                           .ToReactivePropertyAsSynchronized(
