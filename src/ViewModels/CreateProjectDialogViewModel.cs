@@ -96,6 +96,20 @@ namespace DigitalMicrophoneManager.ViewModels
                 .ToReadOnlyReactiveProperty("")
                 .AddTo(Disposable);
 
+            roomModel.UnitOfLength
+                .Buffer(2, 1)
+                .Where((units) => units.Count == 2)
+                .Subscribe((units) =>
+                {
+                    var previous = units[0];
+                    if (!RoomWidthString.HasErrors) _roomWidth.Value = Length.FromString(RoomWidthString.Value, previous);
+                    if (!RoomDepthString.HasErrors) _roomDepth.Value = Length.FromString(RoomDepthString.Value, previous);
+                    if (!RoomHeightString.HasErrors) _roomHeight.Value = Length.FromString(RoomHeightString.Value, previous);
+                    if (!RoomOffsetXString.HasErrors) _roomOffsetX.Value = Length.FromString(RoomOffsetXString.Value, previous);
+                    if (!RoomOffsetYString.HasErrors) _roomOffsetY.Value = Length.FromString(RoomOffsetYString.Value, previous);
+                })
+                .AddTo(Disposable);
+
             RoomWidthString = _roomWidth
                 .CombineLatest(roomModel.UnitOfLength, (x, unit) =>
                 {
