@@ -41,7 +41,7 @@ public class DeviceAudioSettingsPanelViewModel : ViewModelBase
             .AddTo(Disposable);
 
         AttenuationLevelText = setting.AttenuationLevelDb
-            .Select(x => x == 0 ? $"-∞" : $"{x - 31:0.0}")
+            .Select(x => x == 0 ? $"-∞" : $"{x - 31}")
             .ToReactiveProperty()
             .AddTo(Disposable);
 
@@ -97,12 +97,12 @@ public class DeviceAudioSettingsPanelViewModel : ViewModelBase
         {
             setting.AttenuationLevelDb.Select(x => x > 0),
             IsAutoAttenuationEnabled
-        }.CombineLatestValuesAreAllTrue().ToReactiveCommand();
+        }.CombineLatestValuesAreAllTrue().ToReactiveCommand().AddTo(Disposable);
         AttenuationLevelIncrementCommand = new[]
         {
             setting.AttenuationLevelDb.Select(x => x < 28),
             IsAutoAttenuationEnabled
-        }.CombineLatestValuesAreAllTrue().ToReactiveCommand();
+        }.CombineLatestValuesAreAllTrue().ToReactiveCommand().AddTo(Disposable);
         AttenuationLevelApplyCommand =
             AttenuationLevelText.ObserveHasErrors.Inverse().ToReactiveCommand().AddTo(Disposable);
 
@@ -110,12 +110,12 @@ public class DeviceAudioSettingsPanelViewModel : ViewModelBase
         {
             setting.AttenuationHoldTime.Select(x => x > 0),
             IsAutoAttenuationEnabled
-        }.CombineLatestValuesAreAllTrue().ToReactiveCommand();
+        }.CombineLatestValuesAreAllTrue().ToReactiveCommand().AddTo(Disposable);
         HoldTimeIncrementCommand = new[]
         {
             setting.AttenuationHoldTime.Select(x => x < 100),
             IsAutoAttenuationEnabled
-        }.CombineLatestValuesAreAllTrue().ToReactiveCommand();
+        }.CombineLatestValuesAreAllTrue().ToReactiveCommand().AddTo(Disposable);
         HoldTimeApplyCommand = HoldTimeText.ObserveHasErrors.Inverse().ToReactiveCommand().AddTo(Disposable);
 
         AttenuationLevelDecrementCommand.Subscribe(() => { setting.AttenuationLevelDb.Value--; }).AddTo(Disposable);
