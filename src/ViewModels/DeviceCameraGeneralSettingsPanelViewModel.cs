@@ -205,6 +205,16 @@ public class DeviceCameraGeneralSettingsPanelViewModel : ViewModelBase
 
         #endregion
 
+        #region Camera2PortNumberApplyCommandコマンド
+
+        Camera2PortNumberApplyCommand = Camera2PortNumber.ObserveHasErrors.Inverse().ToReactiveCommand()
+            .WithSubscribe(() =>
+            {
+            })
+            .AddTo(Disposable);
+
+        #endregion
+
         #region メソッド
 
         Camera1IpTextChanged
