@@ -27,7 +27,8 @@ namespace DigitalMicrophoneManager.ViewModels
             DeviceList = projectModel.ZALNENIXDataList
                 .ToReadOnlyReactiveCollection(
                     deviceDataModel => new DeviceListElementViewModel(projectModel, deviceDataModel, deviceFindService, dialogService)
-                );
+                )
+                .AddTo(Disposable);
 
             // ATNDが1つも登録されていない時はメッセージを表示
             NoDevicesLabelVisibility = new ReactiveProperty<Visibility>(DeviceList.Count == 0 ? System.Windows.Visibility.Visible : System.Windows.Visibility.Hidden);
