@@ -171,7 +171,8 @@ namespace DigitalMicrophoneManager.ViewModels
                 RaisePropertyChanged(nameof(IpAddressString));
                 RaisePropertyChanged(nameof(MacAddressString));
                 RaisePropertyChanged(nameof(FWUpdateAvailablityVisible));
-            });
+            }).AddTo(Disposable);
+            Disposable.Add(System.Reactive.Disposables.Disposable.Create(() => localDisposable.Dispose()));
 
             //デバイス状態
             ConnectedVisible = deviceDataModel.ConnectionState
