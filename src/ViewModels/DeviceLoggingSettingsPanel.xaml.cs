@@ -31,7 +31,8 @@ namespace DigitalMicrophoneManager.ViewModels
             ReactivePropertySlim<ZALNENIXDeviceDataModel> currentDevice = editorStateModel.CurrentSelectedDevice;
 
             IsLoggingEnabled = dialogStateModel.EditingSystemSettings.Value.IsLoggingEnabled
-                .ToReactivePropertyAsSynchronized(x => x.Value);
+                .ToReactivePropertyAsSynchronized(x => x.Value)
+                .AddTo(Disposable);
 
             DestinationSelectedIndex = dialogStateModel.EditingSystemSettings.Value.LogDestination
                 .ToReactivePropertyAsSynchronized(x => x.Value,
@@ -52,7 +53,8 @@ namespace DigitalMicrophoneManager.ViewModels
                         1 => LogDestination.Syslog,
                         _ => throw new ArgumentException(),
                     };
-                });
+                })
+                .AddTo(Disposable);
 
             LoggingVisibility = dialogStateModel.EditingSystemSettings.Value.IsLoggingEnabled
                 .Select(x => x ? Visibility.Visible : Visibility.Hidden)
@@ -61,7 +63,7 @@ namespace DigitalMicrophoneManager.ViewModels
 
             if (currentDevice.Value != null)
             {
-                LogFileDownloadCommand = currentDevice.Value.ConnectionState.Select(x => x == DeviceConnectionState.ConnectedOnline).ToReactiveCommand();
+                LogFileDownloadCommand = currentDevice.Value.ConnectionState.Select(x => x == DeviceConnectionState.ConnectedOnline).ToReactiveCommand().AddTo(Disposable);
             }
             else
             {
