@@ -77,8 +77,9 @@ namespace DigitalMicrophoneManager.ViewModels
                     // DestroyDialogObject
                     OnRequestClose(new DialogResult(ButtonResult.OK));
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    MessageBox.Show(ex.Message);
                 }
             }).AddTo(Disposable);
 
@@ -106,8 +107,9 @@ namespace DigitalMicrophoneManager.ViewModels
 
                     dialogStateModel.IsDialogDirty.Value = false;
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    MessageBox.Show(ex.Message);
                 }
             }).AddTo(Disposable);
 
@@ -278,6 +280,8 @@ namespace DigitalMicrophoneManager.ViewModels
                 DmmMessageDialog.Show(DmmDialogMessage.PasswordValidationAlert);
                 // it may be unnecessary in here, be safe
                 RollbackEditingAuthSetting(targetDevice.SystemSettings.Value, dialogStateModel.EditingSystemSettings.Value);
+                dialogStateModel.EditingSystemSettings.Value.IsLoginEnabled.Value = loginEnabledInDevice;
+                return false;
             }
             else if (HasChangedAuthSettings(dialogStateModel, targetDevice))
             {
