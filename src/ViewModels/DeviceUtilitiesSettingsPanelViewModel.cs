@@ -53,7 +53,7 @@ public class DeviceUtilitiesSettingsPanelViewModel : ViewModelBase, INavigationA
             .ToReactiveProperty("").AddTo(Disposable);
 
         UpdateCommand = FirmwarePath
-            .Select(x => x != null
+            .Select(x => !string.IsNullOrEmpty(x)
                          && currentDevice.NetworkService.Value != null)
             .ToReactiveCommand()
             .AddTo(Disposable);
