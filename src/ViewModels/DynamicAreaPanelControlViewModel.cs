@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using DigitalMicrophoneManager.Domains;
 using DigitalMicrophoneManager.Enums;
@@ -21,8 +22,12 @@ public class DynamicAreaPanelControlViewModel : ViewModelBase,
         CurrentDevice = stateModel.CurrentSelectedDevice.ToReadOnlyReactiveProperty().AddTo(Disposable);
         CurrentArea = stateModel.CurrentSelectedBeamArea.ToReadOnlyReactiveProperty().AddTo(Disposable);
 
+        var areaDisposable = new SerialDisposable().AddTo(Disposable);
         CurrentArea.Subscribe(area =>
         {
+            var areaScope = new CompositeDisposable();
+            areaDisposable.Disposable = areaScope;
+
             if (area == null)
                 return;
 
@@ -33,20 +38,20 @@ public class DynamicAreaPanelControlViewModel : ViewModelBase,
             if (parentDevice == null)
                 return;
 
-            TitleLabelText = area.Key.Select(x => $"Coverage Zone ({x})").ToReactiveProperty("").AddTo(Disposable);
+            TitleLabelText = area.Key.Select(x => $"Coverage Zone ({x})").ToReactiveProperty("").AddTo(areaScope);
             UnitOfLengthLabelString = projectModel.RoomDataModel.Value.UnitOfLength.Select(x => x == UnitOfLength.Millimeter ? "(mm)" :
                             x == UnitOfLength.Feet ? "(feet)" :
-                            throw new ArgumentOutOfRangeException(nameof(x), x, null)).ToReactiveProperty("").AddTo(Disposable);
+                            throw new ArgumentOutOfRangeException(nameof(x), x, null)).ToReactiveProperty("").AddTo(areaScope);
 
             var currentAudioIn = this.CurrentDevice.Value.CurrentPresetData.Value.AudioInputSettings.Value.DynamicChannelSetting.Value;
-            GainDb = currentAudioIn.MicInputGain.ToReactivePropertyAsSynchronized(p => p.Value).AddTo(Disposable);
-            GainDbLabelString = currentAudioIn.MicInputGain.Select(x => $"+{x} dB").ToReactiveProperty("").AddTo(Disposable);
+            GainDb = currentAudioIn.MicInputGain.ToReactivePropertyAsSynchronized(p => p.Value).AddTo(areaScope);
+            GainDbLabelString = currentAudioIn.MicInputGain.Select(x => $"+{x} dB").ToReactiveProperty("").AddTo(areaScope);
             GainText = currentAudioIn.MicInputGain.Select(x => x.ToString()).ToReactiveProperty("")
-                .SetValidateAttribute(() => GainText).AddTo(Disposable);
-            HpfEnabled = currentAudioIn.IsLowCutEnabled.ToReactivePropertyAsSynchronized(p => p.Value).AddTo(Disposable);
-            EqEnabled = currentAudioIn.EQSettings.Value.IsEnabled.ToReactivePropertyAsSynchronized(p => p.Value).AddTo(Disposable);
-            MuteEnabled = currentAudioIn.IsMuteEnabled.ToReactivePropertyAsSynchronized(p => p.Value).AddTo(Disposable);
-            IsLocked = area.IsLocked.ToReactivePropertyAsSynchronized(p => p.Value).AddTo(Disposable);
+                .SetValidateAttribute(() => GainText).AddTo(areaScope);
+            HpfEnabled = currentAudioIn.IsLowCutEnabled.ToReactivePropertyAsSynchronized(p => p.Value).AddTo(areaScope);
+            EqEnabled = currentAudioIn.EQSettings.Value.IsEnabled.ToReactivePropertyAsSynchronized(p => p.Value).AddTo(areaScope);
+            MuteEnabled = currentAudioIn.IsMuteEnabled.ToReactivePropertyAsSynchronized(p => p.Value).AddTo(areaScope);
+            IsLocked = area.IsLocked.ToReactivePropertyAsSynchronized(p => p.Value).AddTo(areaScope);
 
             var deviceCenter = this.CurrentDevice.Value.DeviceSetupData.Value.Center;
             var unit = projectModel.RoomDataModel.Value.UnitOfLength;
@@ -57,9 +62,9 @@ public class DynamicAreaPanelControlViewModel : ViewModelBase,
                 beam.Height.Mm
             ));
             PositionXString = areaCore.CombineLatest(unit, (r, unit) => r.X.ToString(unit)).ToReactiveProperty("")
-                .SetValidateAttribute(() => PositionXString).AddTo(Disposable);
+                .SetValidateAttribute(() => PositionXString).AddTo(areaScope);
             PositionYString = areaCore.CombineLatest(unit, (r, unit) => r.Y.ToString(unit)).ToReactiveProperty("")
-                .SetValidateAttribute(() => PositionXString).AddTo(Disposable);
+                .SetValidateAttribute(() => PositionXString).AddTo(areaScope);
             PositionHeightString = area.ViewLevel.CombineLatest(unit, (x, unit) => x.ToString(unit)).ToReactiveProperty("")
                 .SetValidateNotifyError(x =>
                 {
@@ -69,14 +74,14 @@ public class DynamicAreaPanelControlViewModel : ViewModelBase,
                     }
 
                     return null;
-                }).AddTo(Disposable);
+                }).AddTo(areaScope);
 
             SizeWidthString = areaCore.CombineLatest(unit, (r, unit) => r.Width.ToString(unit)).ToReactiveProperty("")
-                .SetValidateAttribute(() => SizeWidthString).AddTo(Disposable);
+                .SetValidateAttribute(() => SizeWidthString).AddTo(areaScope);
             SizeDepthString = areaCore.CombineLatest(unit, (r, unit) => r.Height.ToString(unit)).ToReactiveProperty("")
-                .SetValidateAttribute(() => SizeDepthString).AddTo(Disposable);
+                .SetValidateAttribute(() => SizeDepthString).AddTo(areaScope);
 
-            LevelMeterValue = currentAudioIn.LevelMeterValue.ToReactiveProperty(0);
+            LevelMeterValue = currentAudioIn.LevelMeterValue.ToReactiveProperty(0).AddTo(areaScope);
 
             ApplyTextBoxCommand = new[]
                 {
@@ -84,7 +89,7 @@ public class DynamicAreaPanelControlViewModel : ViewModelBase,
                     SizeDepthString.ObserveHasErrors
                 }
                 .CombineLatestValuesAreAllFalse()
-                .ToReactiveCommand().AddTo(Disposable);
+                .ToReactiveCommand().AddTo(areaScope);
             ApplyTextBoxCommand.Subscribe(() =>
             {
                 AdjustLengthValue(PositionXString, area.BeamArea, minValueMm: -100000, maxValueMm: 100000, minValueFeet: -328.1, maxValueFeet: 328.1);
@@ -98,11 +103,11 @@ public class DynamicAreaPanelControlViewModel : ViewModelBase,
                 target = target.MmOffset(-deviceCenter.Value.X.Mm, -deviceCenter.Value.Y.Mm);
 
                 area.UpdateBeamArea(target);
-            }).AddTo(Disposable);
+            }).AddTo(areaScope);
 
             ApplyZCommand = new[] { PositionHeightString.ObserveHasErrors }
                 .CombineLatestValuesAreAllFalse()
-                .ToReactiveCommand().AddTo(Disposable);
+                .ToReactiveCommand().AddTo(areaScope);
             ApplyZCommand.Subscribe(() =>
             {
                 AdjustLengthValue(PositionHeightString, area.ViewLevel, minValueMm: 0.0,
@@ -111,7 +116,7 @@ public class DynamicAreaPanelControlViewModel : ViewModelBase,
                 var unit = projectModel.RoomDataModel.Value.UnitOfLength.Value;
 
                 area.UpdateViewLevel(Length.FromString(PositionHeightString.Value, unit));
-            }).AddTo(Disposable);
+            }).AddTo(areaScope);
 
             EraseCommand.Subscribe(async () =>
             {
@@ -119,8 +124,8 @@ public class DynamicAreaPanelControlViewModel : ViewModelBase,
                 if (DmmMessageDialog.Show(DmmDialogMessage.TryToDeleteZone) ==
                     System.Windows.MessageBoxResult.OK)
                     await this.CurrentDevice.Value.CurrentPresetData.Value.BeamSettings.Value.RemoveSelectingArea();
-            }).AddTo(Disposable);
-            GainApplyCommand = this.GainText.ObserveHasErrors.Inverse().ToReactiveCommand().AddTo(Disposable);
+            }).AddTo(areaScope);
+            GainApplyCommand = this.GainText.ObserveHasErrors.Inverse().ToReactiveCommand().AddTo(areaScope);
             GainApplyCommand.Subscribe(() =>
             {
                 if (currentAudioIn == null)
@@ -130,7 +135,7 @@ public class DynamicAreaPanelControlViewModel : ViewModelBase,
                 {
                     GainText.Value = currentAudioIn.MicInputGain.Value.ToString();
                 }
-            }).AddTo(Disposable);
+            }).AddTo(areaScope);
         }).AddTo(Disposable);
     }
 
