@@ -81,7 +81,7 @@ public class EQLibrarySettingsPanelViewModel : DmmDialogViewModelBase
         {
             Presets = Enumerable
                 .Range(0, library.EQSettings.Count)
-                .Select(i => new PresetItem()
+                .Select(i => i < Presets.Count ? Presets[i] : new PresetItem()
                 {
                     Index = new ReactiveProperty<int>(i + 1),
                     IsSelected = new ReactiveProperty<bool>(i == 0),
