@@ -41,10 +41,13 @@ public class ExclusionAreaPanelControlViewModel : ViewModelBase, IRegionMemberLi
 
     public ReadOnlyReactiveProperty<ZALNENIXBeamAreaModel?> CurrentArea { get; }
 
+    private readonly System.Reactive.Disposables.SerialDisposable _areaDisposable = new System.Reactive.Disposables.SerialDisposable();
+
     public ExclusionAreaPanelControlViewModel(ProjectDataModel projectModel, EditorStateModel stateModel)
     {
         CurrentDevice = stateModel.CurrentSelectedDevice.ToReadOnlyReactiveProperty().AddTo(Disposable);
         CurrentArea = stateModel.CurrentSelectedBeamArea.ToReadOnlyReactiveProperty().AddTo(Disposable);
+        _areaDisposable.AddTo(Disposable);
 
         CurrentArea.Subscribe(area =>
         {
@@ -58,19 +61,22 @@ public class ExclusionAreaPanelControlViewModel : ViewModelBase, IRegionMemberLi
             if (parentDevice == null)
                 return;
 
+            var areaDisposables = new System.Reactive.Disposables.CompositeDisposable();
+            _areaDisposable.Disposable = areaDisposables;
+
             TitleLabelText = area.Key.Select(x => $"Exclusion Zone ({x})").ToReactiveProperty("")
-                .AddTo(Disposable);
+                .AddTo(areaDisposables);
             UnitOfLengthLabelString = projectModel.RoomDataModel.Value.UnitOfLength
                 .Select(x => x switch
                 {
                     UnitOfLength.Millimeter => "(mm)",
                     UnitOfLength.Feet => "(feet)",
                     _ => throw new ArgumentOutOfRangeException(nameof(x), x, null)
-                }).ToReactiveProperty("").AddTo(Disposable);
+                }).ToReactiveProperty("").AddTo(areaDisposables);
 
             IsLocked =
                 area.IsLocked.ToReactivePropertyAsSynchronized(p => p.Value)
-                    .AddTo(Disposable);
+                    .AddTo(areaDisposables);
 
             var deviceCenter = CurrentDevice.Value!.DeviceSetupData.Value!.Center;
             var unit = projectModel.RoomDataModel.Value.UnitOfLength;
@@ -84,9 +90,9 @@ public class ExclusionAreaPanelControlViewModel : ViewModelBase, IRegionMemberLi
                         beam.Height.Mm));
 
             this.PositionXString = absoluteBeam.CombineLatest(unit, (r, unit) => r.X.ToString(unit))
-                .ToReactiveProperty("").SetValidateAttribute(() => this.PositionXString).AddTo(Disposable);
+                .ToReactiveProperty("").SetValidateAttribute(() => this.PositionXString).AddTo(areaDisposables);
             this.PositionYString = absoluteBeam.CombineLatest(unit, (r, unit) => r.Y.ToString(unit))
-                .ToReactiveProperty("").SetValidateAttribute(() => this.PositionXString).AddTo(Disposable);
+                .ToReactiveProperty("").SetValidateAttribute(() => this.PositionXString).AddTo(areaDisposables);
             this.PositionHeightString = area.ViewLevel.CombineLatest(unit, (x, unit) => x.ToString(unit))
                 .ToReactiveProperty("")
                 .SetValidateNotifyError(x =>
@@ -98,11 +104,11 @@ public class ExclusionAreaPanelControlViewModel : ViewModelBase, IRegionMemberLi
 
                     return null;
                 })
-                .AddTo(Disposable);
+                .AddTo(areaDisposables);
             this.SizeWidthString = absoluteBeam.CombineLatest(unit, (r, unit) => r.Width.ToString(unit))
-                .ToReactiveProperty("").SetValidateAttribute(() => this.SizeWidthString).AddTo(Disposable);
+                .ToReactiveProperty("").SetValidateAttribute(() => this.SizeWidthString).AddTo(areaDisposables);
             this.SizeDepthString = absoluteBeam.CombineLatest(unit, (r, unit) => r.Height.ToString(unit))
-                .ToReactiveProperty("").SetValidateAttribute(() => this.SizeDepthString).AddTo(Disposable);
+                .ToReactiveProperty("").SetValidateAttribute(() => this.SizeDepthString).AddTo(areaDisposables);
 
             ApplyTextBoxCommand = new[]
                 {
@@ -112,7 +118,7 @@ public class ExclusionAreaPanelControlViewModel : ViewModelBase, IRegionMemberLi
                     SizeDepthString.ObserveHasErrors
                 }.CombineLatestValuesAreAllFalse()
                 .ToReactiveCommand()
-                .AddTo(Disposable);
+                .AddTo(areaDisposables);
 
             ApplyTextBoxCommand.Subscribe(() =>
             {
@@ -127,14 +133,14 @@ public class ExclusionAreaPanelControlViewModel : ViewModelBase, IRegionMemberLi
                 var rect = p.MmOffset(-deviceCenter.Value.X.Mm, -deviceCenter.Value.Y.Mm);
                 
                 area.UpdateBeamArea(rect);
-            }).AddTo(Disposable);
+            }).AddTo(areaDisposables);
 
             ApplyZCommand = new[]
                 {
                     PositionHeightString.ObserveHasErrors,
                 }.CombineLatestValuesAreAllFalse()
                 .ToReactiveCommand()
-                .AddTo(Disposable);
+                .AddTo(areaDisposables);
             ApplyZCommand.Subscribe(() =>
             {
                 AdjustLengthValue(PositionHeightString, area.ViewLevel,
@@ -145,7 +151,7 @@ public class ExclusionAreaPanelControlViewModel : ViewModelBase, IRegionMemberLi
 
                 var unitOfLength = projectModel.RoomDataModel.Value.UnitOfLength.Value;
                 area.UpdateViewLevel(Length.FromString(PositionHeightString.Value, unitOfLength));
-            }).AddTo(Disposable);
+            }).AddTo(areaDisposables);
 
             this.EraseCommand.Subscribe(async () =>
             {
@@ -156,7 +162,7 @@ public class ExclusionAreaPanelControlViewModel : ViewModelBase, IRegionMemberLi
                 {
                     await CurrentDevice.Value.CurrentPresetData.Value!.BeamSettings.Value!.RemoveSelectingArea();
                 }
-            }).AddTo(Disposable);
+            }).AddTo(areaDisposables);
         }).AddTo(Disposable);
     }
 
