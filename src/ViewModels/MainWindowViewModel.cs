@@ -149,7 +149,9 @@ namespace DigitalMicrophoneManager.ViewModels
                     {
                         case MessageBoxResult.None:
                         case MessageBoxResult.Cancel: return;
-                        case MessageBoxResult.Yes: DoSave(project, stateModel);
+                        case MessageBoxResult.Yes:
+                            if (!DoSave(project, stateModel))
+                                return;
                             break;
                     }
                 }
@@ -192,14 +194,22 @@ namespace DigitalMicrophoneManager.ViewModels
                     var ocResult = DmmMessageDialog.Show(DmmDialogMessage.OpenProjectWithoutSaving);
                     switch (ocResult)
                     {
+                        case MessageBoxResult.None:
                         case MessageBoxResult.Cancel:
                             return;
                         case MessageBoxResult.Yes:
-                            DoSave(project, stateModel);
+                            if (!DoSave(project, stateModel))
+                                return;
                             break;
                     }
                 }
                 
+                path ??= DmmFile.ShowOpenFileDialog(string.Join('|', "DMM Project Files(*.dmmproj)", "*.dmmproj"));
+                if (path == null)
+                {
+                    return;
+                }
+
                 //他のプロジェクト
                 foreach (var x in project.ZALNENIXDataList) await x.DisconnectDevice(false);
 
@@ -256,6 +266,7 @@ namespace DigitalMicrophoneManager.ViewModels
                 stateModel.UpdateDeviceSelection(null);
                 stateModel.CurrentBeamEditMode.Value = BeamEditMode.Neutral;
                 stateModel.DeviceTabState.Value = Enums.DeviceTabState.Beam;
+                stateModel.CurrentProjectFilePath.Value = null;
 
                 this.CreateNewProject(dialogService, project, stateModel, false, false);
 
