@@ -86,7 +86,7 @@ public class MicInformationPanelControlViewModel : ViewModelBase, IRegionMemberL
             var presetData = device.CurrentPresetData.Value;
             var presetAudioInputSettings = device.CurrentPresetData.Value.AudioInputSettings.Value;
             //ReactiveProperty
-            DeviceName = device.SystemSettings.Value.DeviceName.ToReactiveProperty("");
+            DeviceName = device.SystemSettings.Value.DeviceName.ToReactiveProperty("").AddTo(localDisposable);
             PositionLabelString = projectModel.RoomDataModel.Value.UnitOfLength
                 .Select(x => x switch
                 {
@@ -212,6 +212,7 @@ public class MicInformationPanelControlViewModel : ViewModelBase, IRegionMemberL
                 UndoManager.Instance?.TakeSnapshot();
             }).AddTo(localDisposable);
         }).AddTo(Disposable);
+        System.Reactive.Disposables.Disposable.Create(() => localDisposable.Dispose()).AddTo(Disposable);
     }
 
     public ReadOnlyReactiveProperty<ZALNENIXDeviceDataModel?> CurrentSelectedDevice { get; }
