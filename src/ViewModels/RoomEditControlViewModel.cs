@@ -51,17 +51,16 @@ namespace DigitalMicrophoneManager.ViewModels
             BaseSizePixel = RoomRectPixel.Select(x => x.Size).ToReadOnlyReactiveProperty<Size>();
 
 
-            stateModel.CurrentProject.Subscribe(x =>
-            {
-                var (w, d) = (x.RoomDataModel.Value.RoomWidth, x.RoomDataModel.Value.RoomDepth);
-                RoomRectPixel = w.CombineLatest(d, scale, (w, d, s) => new Rect(3000, 3000, w.Pixel * s, d.Pixel * s))
-                    .ToReadOnlyReactiveProperty<Rect>()
-                    .AddTo(Disposable);
-                BaseSizePixel = RoomRectPixel
-                    .Select(c => new Size(c.Size.Width + 6000, c.Size.Height + 6000))
-                    .ToReadOnlyReactiveProperty<Size>()
-                    .AddTo(Disposable);
-            }).AddTo(Disposable);
+            RoomRectPixel = stateModel.CurrentProject
+                .Select(x => x.RoomDataModel.Value.RoomWidth.CombineLatest(x.RoomDataModel.Value.RoomDepth, scale,
+                    (w, d, s) => new Rect(3000, 3000, w.Pixel * s, d.Pixel * s)))
+                .Switch()
+                .ToReadOnlyReactiveProperty<Rect>()
+                .AddTo(Disposable);
+            BaseSizePixel = RoomRectPixel
+                .Select(c => new Size(c.Size.Width + 6000, c.Size.Height + 6000))
+                .ToReadOnlyReactiveProperty<Size>()
+                .AddTo(Disposable);
 
             RoomScrollPositionX = stateModel.RoomScrollPositionX.ToReactivePropertyAsSynchronized(p => p.Value)
                 .AddTo(Disposable);
