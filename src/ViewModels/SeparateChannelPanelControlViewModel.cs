@@ -260,35 +260,19 @@ public class SeparateChannelPanelControlViewModel : ViewModelBase, IRegionMember
                     .AddTo(localDisposable);
 
                 var audioSetting = CurrentDevice.Value.CurrentPresetData.Value.AudioInputSettings.Value;
-                
-                switch (area.ChannelNumber.Value)
-                {
-                    case 2:
-                        LevelMeterValue = audioSetting.SeparateChannel1Setting.Value.LevelMeterValue
-                            .ToReactiveProperty()
-                            .AddTo(localDisposable);
-                        break;
-                    case 3:
-                        LevelMeterValue = audioSetting.SeparateChannel2Setting.Value.LevelMeterValue
-                            .ToReactiveProperty()
-                            .AddTo(localDisposable);
-                        break;
-                    case 4:
-                        LevelMeterValue = audioSetting.SeparateChannel3Setting.Value.LevelMeterValue
-                            .ToReactiveProperty()
-                            .AddTo(localDisposable);
-                        break;
-                    case 5:
-                        LevelMeterValue = audioSetting.SeparateChannel4Setting.Value.LevelMeterValue
-                            .ToReactiveProperty()
-                            .AddTo(localDisposable);
-                        break;
-                    case 6:
-                        LevelMeterValue = audioSetting.SeparateChannel5Setting.Value.LevelMeterValue
-                            .ToReactiveProperty()
-                            .AddTo(localDisposable);
-                        break;
-                }
+                LevelMeterValue = area.ChannelNumber
+                    .Select(x => x switch
+                    {
+                        2 => audioSetting.SeparateChannel1Setting.Value.LevelMeterValue,
+                        3 => audioSetting.SeparateChannel2Setting.Value.LevelMeterValue,
+                        4 => audioSetting.SeparateChannel3Setting.Value.LevelMeterValue,
+                        5 => audioSetting.SeparateChannel4Setting.Value.LevelMeterValue,
+                        6 => audioSetting.SeparateChannel5Setting.Value.LevelMeterValue,
+                        _ => Observable.Never<int>(),
+                    })
+                    .Switch()
+                    .ToReactiveProperty()
+                    .AddTo(localDisposable);
 
                 ApplyTextBoxCommand = new[]
                     {
@@ -361,6 +345,9 @@ public class SeparateChannelPanelControlViewModel : ViewModelBase, IRegionMember
                     })
                     .AddTo(localDisposable);
             })
+            .AddTo(Disposable);
+
+        System.Reactive.Disposables.Disposable.Create(() => localDisposable.Dispose())
             .AddTo(Disposable);
     }
 
