@@ -72,7 +72,7 @@ namespace DigitalMicrophoneManager.ViewModels
                 PositionXString = speaker.Center.CombineLatest(projectModel.RoomDataModel.Value.UnitOfLength, (p, unit) => p.X.ToString(unit))
                     .ToReactiveProperty().SetValidateAttribute(() => PositionXString).AddTo(localDisposable);
                 PositionYString = speaker.Center.CombineLatest(projectModel.RoomDataModel.Value.UnitOfLength, (p, unit) => p.Y.ToString(unit))
-                    .ToReactiveProperty().AddTo(localDisposable);
+                    .ToReactiveProperty().SetValidateAttribute(() => PositionYString).AddTo(localDisposable);
                 PositionZString = speaker.InstallationHeight
                     .CombineLatest(projectModel.RoomDataModel.Value.UnitOfLength, (l, u) => l.ToString(u))
                     .ToReactiveProperty().SetValidateAttribute(() => PositionZString).AddTo(localDisposable);
@@ -102,6 +102,7 @@ namespace DigitalMicrophoneManager.ViewModels
                     }
                 }).AddTo(localDisposable);
             }).AddTo(Disposable);
+            System.Reactive.Disposables.Disposable.Create(() => localDisposable.Dispose()).AddTo(Disposable);
 
             IsEditMode = stateModel.IsSpeakerEditMode
                 .ToReadOnlyReactiveProperty().AddTo(Disposable);
