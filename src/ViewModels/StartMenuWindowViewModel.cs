@@ -93,7 +93,8 @@ public class StartMenuWindowViewModel : ViewModelBase
         }
 
         IsDoNotDisplayThisDialogChecked = appDataModel.ApplicationConfig.IsShowTopMenu
-                    .ToReactivePropertyAsSynchronized(p => p.Value, x => !x, x => !x);
+                    .ToReactivePropertyAsSynchronized(p => p.Value, x => !x, x => !x)
+                    .AddTo(Disposable);
 
         CloseWindowCommand.Subscribe(async () =>
         {
