@@ -45,7 +45,7 @@ public class ViewLevelFloatingPanelViewModel : ViewModelBase
 
         FitScalePercentageString = projectModel.RoomDataModel.Value.FitScalePercentage
             .Select(x => $"Zoom To Fit ({x}%)")
-            .ToReadOnlyReactiveProperty();
+            .ToReadOnlyReactiveProperty().AddTo(Disposable);
 
         ViewLevelMax = stateModel.CurrentViewLevelMax.ToReadOnlyReactiveProperty().AddTo(Disposable);
 
@@ -60,7 +60,7 @@ public class ViewLevelFloatingPanelViewModel : ViewModelBase
         
         CurrentUnit = projectModel.RoomDataModel.Value.UnitOfLength.ToReadOnlyReactiveProperty().AddTo(Disposable);
 
-        ApplyViewLevelStringCommand = CurrentViewLevelString.ObserveHasErrors.Inverse().ToReactiveCommand();
+        ApplyViewLevelStringCommand = CurrentViewLevelString.ObserveHasErrors.Inverse().ToReactiveCommand().AddTo(Disposable);
         ApplyViewLevelStringCommand.Subscribe(() =>
         {
             if (double.TryParse(CurrentViewLevelString.Value, out var num) &&
@@ -75,7 +75,7 @@ public class ViewLevelFloatingPanelViewModel : ViewModelBase
             }
         }).AddTo(Disposable);
 
-        ViewLevelMinusCommand = stateModel.CurrentViewLevel.Select(x => 0 < x.Mm).ToReactiveCommand();
+        ViewLevelMinusCommand = stateModel.CurrentViewLevel.Select(x => 0 < x.Mm).ToReactiveCommand().AddTo(Disposable);
         ViewLevelMinusCommand.Subscribe(() =>
         {
             stateModel.CurrentViewLevel.Value = projectModel.RoomDataModel.Value.UnitOfLength.Value switch
@@ -93,7 +93,7 @@ public class ViewLevelFloatingPanelViewModel : ViewModelBase
         }).AddTo(Disposable);
 
         ViewLevelPlusCommand = stateModel.CurrentViewLevel.CombineLatest(ViewLevelMax, (current, max) => current < max)
-            .ToReactiveCommand();
+            .ToReactiveCommand().AddTo(Disposable);
         ViewLevelPlusCommand.Subscribe(() =>
         {
             stateModel.CurrentViewLevel.Value = projectModel.RoomDataModel.Value.UnitOfLength.Value switch
@@ -111,7 +111,7 @@ public class ViewLevelFloatingPanelViewModel : ViewModelBase
         }).AddTo(Disposable);
 
         ZoomTo100Command = stateModel.CurrentZoomScaleFactorPercentage
-            .Select(x => x != 100).ToReactiveCommand();
+            .Select(x => x != 100).ToReactiveCommand().AddTo(Disposable);
         ZoomTo100Command.Subscribe(() => stateModel.CurrentZoomScaleFactorPercentage.Value = 100).AddTo(Disposable);
 
         ZoomSizeToFitCommand.Subscribe(projectModel.RoomDataModel.Value.SizeToFit).AddTo(Disposable);
@@ -120,11 +120,11 @@ public class ViewLevelFloatingPanelViewModel : ViewModelBase
             .AddTo(Disposable);
 
         ZoomScaleDownCommand = stateModel.CurrentZoomScaleFactorPercentage
-            .Select(x => 10 < x).ToReactiveCommand();
+            .Select(x => 10 < x).ToReactiveCommand().AddTo(Disposable);
         ZoomScaleDownCommand.Subscribe(stateModel.ZoomOutStep).AddTo(Disposable);
 
         ZoomScaleUpCommand = stateModel.CurrentZoomScaleFactorPercentage
-            .Select(x => x < 600).ToReactiveCommand();
+            .Select(x => x < 600).ToReactiveCommand().AddTo(Disposable);
         ZoomScaleUpCommand.Subscribe(stateModel.ZoomInStep).AddTo(Disposable);
 
         ApplyZoomScaleStringCommand = ZoomScalePercentageString.ObserveHasErrors.Inverse()
