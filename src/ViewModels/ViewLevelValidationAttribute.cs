@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel.DataAnnotations;
+using System.Globalization;
 using DigitalMicrophoneManager.Domains;
 using DigitalMicrophoneManager.Enums;
 using DigitalMicrophoneManager.Models;
@@ -40,7 +41,7 @@ public class ViewLevelValidationAttribute : ValidationAttribute
                 // max check
                 if (ftLength.Mm > upperBoundLevel) return false;
 
-                var splitted = ftDoubleLevel.ToString("#0.##").Split('.');
+                var splitted = ftDoubleLevel.ToString("#0.###############", CultureInfo.InvariantCulture).Split('.');
                 return splitted.Length switch
                 {
                     1 => true,
