@@ -12,6 +12,7 @@ using System.Reactive.Disposables;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Input;
 using DigitalMicrophoneManager.ViewModels;
 
 namespace DigitalMicrophoneManager.Views
@@ -22,6 +23,8 @@ namespace DigitalMicrophoneManager.Views
     public partial class AudioChannelSectionControl : IDisposable
     {
         private CompositeDisposable Disposable { get; } = new();
+
+        private MouseButtonEventHandler _selectSelfHandler;
 
         public AudioChannelSectionControl()
         {
@@ -34,12 +37,14 @@ namespace DigitalMicrophoneManager.Views
                 var vm = (AudioChannelSectionControlViewModel)args.NewValue;
                 // PreviewMouseDown tunnels, so the strip selects itself before the label, text box
                 // or slider under the pointer handles the press.
-                PreviewMouseDown += (s, e) =>
+                if (_selectSelfHandler != null) PreviewMouseDown -= _selectSelfHandler;
+                _selectSelfHandler = (s, e) =>
                 {
                     // In channel copy mode, presses pass through without changing the selection.
                     if (vm.IsChannelCopyMode.Value) return;
                     vm.SelectSelfCommand.Execute();
                 };
+                PreviewMouseDown += _selectSelfHandler;
                 // Each of the four typed cases sets its own slider style and then jumps to the
                 // Dynamic case for the shared wiring. Dynamic and Separate keep whatever style the
                 // slider already has.
