@@ -29,6 +29,8 @@ namespace DigitalMicrophoneManager.Views
     {
         private CompositeDisposable Disposable { get; } = new();
 
+        private SerialDisposable HandleDisposable { get; } = new();
+
         public AudioEQCurveControl()
         {
             InitializeComponent();
@@ -41,6 +43,7 @@ namespace DigitalMicrophoneManager.Views
             // The view model is read straight from DataContext, so it must already be set when
             // InitializeComponent returns.
             var vm = (AudioEQCurveControlViewModel)DataContext;
+            HandleDisposable.AddTo(Disposable);
             vm.SelectedChIndex.Subscribe(x =>
             {
                 // Index -1 and any index above 6 are ignored. For example, 3 triggers a rebind and
@@ -50,7 +53,7 @@ namespace DigitalMicrophoneManager.Views
                 //platformからviewmodelを再生成するのがわかりやすいので
                 DataContext = null;
                 DataContext = vm;
-                // Each call adds a further set of subscriptions and drag handlers to Disposable.
+                // Each call replaces the previous set of subscriptions and drag handlers.
                 RegisterHandles(vm);
             }).AddTo(Disposable);
 
@@ -59,6 +62,9 @@ namespace DigitalMicrophoneManager.Views
 
         private void RegisterHandles(AudioEQCurveControlViewModel vm)
         {
+            // The set from the previous call is disposed when this one takes its place.
+            var Disposable = new CompositeDisposable();
+            HandleDisposable.Disposable = Disposable;
             //register
             Band1.X = Math.Log10(vm.Band1Freq.Value);
             Band1.Y = vm.Band1Gain.Value;
