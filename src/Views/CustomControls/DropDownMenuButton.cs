@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
@@ -11,20 +12,24 @@ internal class DropDownMenuButton : ToggleButton
 {
     public DropDownMenuButton()
     {
-        DependencyPropertyDescriptor.FromProperty(
+        var descriptor = DependencyPropertyDescriptor.FromProperty(
             DropDownContextMenuProperty,
             typeof(DropDownMenuButton)
-        )
-            .AddValueChanged(
-                this,
-                (s, e) =>
-                {
-                    if (DropDownContextMenu != null)
-                    {
-                        DropDownContextMenu.Closed += DropDownContextMenu_Closed;
-                    }
-                }
-            );
+        );
+        EventHandler handler = (s, e) =>
+        {
+            if (DropDownContextMenu != null)
+            {
+                DropDownContextMenu.Closed += DropDownContextMenu_Closed;
+            }
+        };
+        descriptor.AddValueChanged(this, handler);
+        Loaded += (s, e) =>
+        {
+            descriptor.RemoveValueChanged(this, handler);
+            descriptor.AddValueChanged(this, handler);
+        };
+        Unloaded += (s, e) => descriptor.RemoveValueChanged(this, handler);
     }
 
     public ContextMenu DropDownContextMenu
