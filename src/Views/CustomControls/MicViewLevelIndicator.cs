@@ -92,6 +92,8 @@ public class MicViewLevelIndicator : UserControl
         // Needed because the circle overhangs the bottom whenever the control is shorter than 100
         // pixels, and the mic starts above the top edge.
         ClipToBounds = true;
+        // The change callback does not run for the default value, so size for it here.
+        Height = InstallationHeight / 5_000 * 100;
 
         // MaterialDesignFontExtensionからFontFamilyを取得後、BoldのTypefaceを指定
         var typeFace = ((FontFamily)new MaterialDesignFontExtension().ProvideValue(null!))
