@@ -23,7 +23,7 @@ public partial class NameAndColorSelector
     /// Each flag is bound to one radio button in the four-column grid, filled row by row, so flags
     /// 0–3 are the top row and flags 4–7 the bottom row.
     /// </summary>
-    public ReactivePropertySlim<bool> IsButton0Selected { get; } = new(false);
+    public ReactivePropertySlim<bool> IsButton0Selected { get; } = new(true);
 
     public ReactivePropertySlim<bool> IsButton1Selected { get; } = new(false);
 
