@@ -42,11 +42,13 @@ namespace DigitalMicrophoneManager.Views
 			{
 				return;
 			}
-			// Items in DeviceList when the counter emits are subscribed again.
+			// Items in DeviceList when the counter emits are subscribed again, replacing any earlier subscription.
 			editorStateModel.ViewRefreshCounter.Subscribe(_ =>
 			{
 				foreach (var item in vm.DeviceList)
 				{
+					item.FocusTextBoxRequest.GetEvent<Prism.Events.PubSubEvent<int>>().Unsubscribe(FocusTextBox);
+					item.LostFocusTextBoxRequest.GetEvent<Prism.Events.PubSubEvent<int>>().Unsubscribe(LostFocusTextBox);
 					item.FocusTextBoxRequest.GetEvent<Prism.Events.PubSubEvent<int>>().Subscribe(FocusTextBox);
 					item.LostFocusTextBoxRequest.GetEvent<Prism.Events.PubSubEvent<int>>().Subscribe(LostFocusTextBox);
 				}

@@ -48,6 +48,16 @@ public abstract class EventBase
     {
         lock (_subscriptions) _subscriptions.RemoveAll(s => s.Token == token);
     }
+
+    /// <summary>Ends the first subscription of that action, if there is one.</summary>
+    protected void InternalUnsubscribe(Delegate action)
+    {
+        lock (_subscriptions)
+        {
+            var index = _subscriptions.FindIndex(s => s.Action.Equals(action));
+            if (index >= 0) _subscriptions.RemoveAt(index);
+        }
+    }
 }
 
 /// <summary>Disposing it ends the subscription.</summary>
@@ -79,6 +89,8 @@ public class PubSubEvent<TPayload> : EventBase
 
     /// <summary>Subscribers are always held strongly here, so the flag changes nothing.</summary>
     public SubscriptionToken Subscribe(Action<TPayload> action, bool keepSubscriberReferenceAlive) => InternalSubscribe(action);
+
+    public void Unsubscribe(Action<TPayload> subscriber) => InternalUnsubscribe(subscriber);
 
     public void Publish(TPayload payload)
     {
