@@ -109,10 +109,10 @@ namespace DigitalMicrophoneManager.Views
 		    })
 			    .AddTo(Disposable);
 
-		    // Both edit modes write the same flag, so whichever emitted last decides whether the
-		    // marker takes mouse input.
-		    vm.IsBackgroundEditMode.Subscribe(x => IsHitTestVisible = !x).AddTo(Disposable);
-		    vm.IsSpeakerEditMode.Subscribe(x => IsHitTestVisible = !x).AddTo(Disposable);
+		    // Both edit modes write the same flag, so the marker takes mouse input only while
+		    // neither edit mode is on.
+		    vm.IsBackgroundEditMode.Subscribe(x => IsHitTestVisible = !(x || vm.IsSpeakerEditMode.Value)).AddTo(Disposable);
+		    vm.IsSpeakerEditMode.Subscribe(x => IsHitTestVisible = !(x || vm.IsBackgroundEditMode.Value)).AddTo(Disposable);
 		    
 		    vm.DynamicAreas.CollectionChangedAsObservable().Subscribe(args =>
 		    {
@@ -701,8 +701,8 @@ namespace DigitalMicrophoneManager.Views
 		    }
 
 		    // Otherwise the factor is sqrt(1 - (gap/5000)^2). Example: gap 3000 gives 0.8. A gap
-		    // above 5000 makes the square root argument negative, so the result is NaN.
-		    return Math.Sqrt(1.0  - Math.Pow(heightDiff / 5000.0, 2.0));
+		    // above 5000 collapses the circle to zero.
+		    return Math.Sqrt(Math.Max(0.0, 1.0  - Math.Pow(heightDiff / 5000.0, 2.0)));
 	    }
 	    
 	    /// <summary>
