@@ -191,11 +191,11 @@ public partial class RoomEditControl : IDisposable
                 h => BaseScrollViewer.SizeChanged += h,
                 h => BaseScrollViewer.SizeChanged -= h)
             .Subscribe(e => {
-                // On resize, the view model receives the scroll viewer's new size both as
-                // RoomEditControlSize and as the size of RoomRectInScrollViewerPixel.
+                // On resize, the view model receives the scroll viewer's new size as
+                // RoomEditControlSize, and the room rectangle is recomputed from the canvas.
                 vm.RoomEditControlSize.Value = e.NewSize;
                 var position = RoomCanvas.TranslatePoint(new Point(), BaseScrollViewer);
-                vm.RoomRectInScrollViewerPixel.Value = new Rect(position, e.NewSize);
+                vm.RoomRectInScrollViewerPixel.Value = new Rect(position, new Size(RoomCanvas.Width, RoomCanvas.Height));
             })
             .AddTo(Disposable);
 
