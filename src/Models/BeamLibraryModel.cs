@@ -115,6 +115,7 @@ namespace DigitalMicrophoneManager.Models
             }
             catch (Exception)
             {
+                DmmMessageDialog.Show(DmmDialogMessage.InvalidDataError);
                 return null;
             }
         }

@@ -117,6 +117,7 @@ namespace DigitalMicrophoneManager.Models
             }
             catch (Exception)
             {
+                DmmMessageDialog.Show(DmmDialogMessage.InvalidDataError);
                 return null;
             }
         }

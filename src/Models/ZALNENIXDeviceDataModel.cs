@@ -315,6 +315,7 @@ namespace DigitalMicrophoneManager.Models
             }
             catch (Exception)
             {
+                DmmMessageDialog.Show(DmmDialogMessage.InvalidDataError);
                 return null;
             }
         }
