@@ -199,6 +199,7 @@ namespace DigitalMicrophoneManager.Models
 
                 //copy eq band as json to object
                 EQSettingToExport exSetting = eqLib["EQ1"].ToObject<EQSettingToExport>();
+                if (exSetting.Band1 == null || exSetting.Band2 == null || exSetting.Band3 == null || exSetting.Band4 == null) { return false; }
 
                 //apply to model
                 var model = EQSettings[index].ExpertSetting.Value;
