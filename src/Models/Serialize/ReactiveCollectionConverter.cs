@@ -25,13 +25,13 @@ internal class ReactiveCollectionConverter<T> : JsonConverter
             return ReactiveCollection;
         }
 
+        var ret = serializer.Deserialize<Reactive.Bindings.ReactiveCollection<T>>(reader);
         foreach (var item in ReactiveCollection)
         {
             if (item is DmmModel old) { old.Dispose(); }
         }
         ReactiveCollection.Clear();
 
-        var ret = serializer.Deserialize<Reactive.Bindings.ReactiveCollection<T>>(reader);
         foreach (var item in ret!)
         {
             ReactiveCollection.Add(item);
