@@ -12,7 +12,12 @@ public class HttpZALNENIXCurrentDataModel : HttpZALNENIXDataModel
 {
     public static (HttpZALNENIXCurrentDataModel?, System.Collections.Generic.IReadOnlyList<Exception>) FromJson(string json)
     {
-        var jsonSerializerSettings = CurrentDataConverter.Settings;
+        var jsonSerializerSettings = new JsonSerializerSettings
+        {
+            MetadataPropertyHandling = CurrentDataConverter.Settings.MetadataPropertyHandling,
+            DateParseHandling = CurrentDataConverter.Settings.DateParseHandling,
+            Converters = CurrentDataConverter.Settings.Converters,
+        };
         var errors = new List<Exception>();
 
         jsonSerializerSettings.Error = (_, args) =>
@@ -21,7 +26,7 @@ public class HttpZALNENIXCurrentDataModel : HttpZALNENIXDataModel
             args.ErrorContext.Handled = true;
         };
 
-        return (JsonConvert.DeserializeObject<HttpZALNENIXCurrentDataModel>(json, CurrentDataConverter.Settings), errors);
+        return (JsonConvert.DeserializeObject<HttpZALNENIXCurrentDataModel>(json, jsonSerializerSettings), errors);
     }
 
     [JsonProperty("SYSTEM")]
