@@ -151,7 +151,7 @@ namespace DigitalMicrophoneManager.Models.Network
                 _settingClient = null;
             }));
 
-            Task.Run((() =>
+            Task.Run((async () =>
             {
                 if (_notifyClient?.State == WebSocketState.Closed)
                 {
@@ -160,12 +160,16 @@ namespace DigitalMicrophoneManager.Models.Network
 
                 try
                 {
-                    _notifyClient?.CloseAsync(WebSocketCloseStatus.NormalClosure, "OK", CancellationToken.None);
+                    await (_notifyClient?.CloseAsync(WebSocketCloseStatus.NormalClosure, "OK", CancellationToken.None) ?? Task.CompletedTask);
                 }
                 catch (ObjectDisposedException)
                 {
                     Console.WriteLine("Tried to Access Disposed NotifyClient.");
                 }
+                catch (WebSocketException)
+                {
+                }
+                _notifyClient?.Dispose();
                 _notifyClient = null;
             }));
         }
@@ -387,6 +391,7 @@ namespace DigitalMicrophoneManager.Models.Network
             {
                 try
                 {
+                    _notifyClient?.Dispose();
                     _notifyClient = new ClientWebSocket();
                     await _notifyClient.ConnectAsync(notifyUri.Uri, CancellationToken.None);
                 }
