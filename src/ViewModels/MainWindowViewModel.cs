@@ -376,6 +376,7 @@ namespace DigitalMicrophoneManager.ViewModels
                 var ocResult = DmmMessageDialog.Show(DmmDialogMessage.CloseProjectWithoutSaving);
                 switch (ocResult)
                 {
+                    case MessageBoxResult.None:
                     case MessageBoxResult.Cancel:
                         e.Cancel = true;
                         return;
