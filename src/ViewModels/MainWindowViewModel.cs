@@ -284,6 +284,7 @@ namespace DigitalMicrophoneManager.ViewModels
                 foreach (var x in project.ZALNENIXDataList) Task.Run(() => x.DisconnectDevice(false));
                 project.ZALNENIXDataList.Clear();
                 project.IsDirty.Value = false;
+                stateModel.CurrentProjectFilePath.Value = null;
                 CloseWindowRequest.GetEvent<PubSubEvent>().Publish();
 
             }).AddTo(Disposable);
