@@ -338,6 +338,7 @@ public class AudioEQRegionControlViewModel : ViewModelBase, IRegionMemberLifetim
                 EasyModeVisibility = currentEq.CurrentEQMode.Select(x => x == EQMode.Easy ? Visibility.Visible : Visibility.Collapsed).ToReactiveProperty().AddTo(Disposable);
             })
             .AddTo(Disposable);
+        System.Reactive.Disposables.Disposable.Create(() => localDisposable.Dispose()).AddTo(Disposable);
 
         ApplyGainCommand = new[]
         {
