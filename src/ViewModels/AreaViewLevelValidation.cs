@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel.DataAnnotations;
+using System.Globalization;
 using DigitalMicrophoneManager.Domains;
 using DigitalMicrophoneManager.Enums;
 using DigitalMicrophoneManager.Models;
@@ -29,7 +30,7 @@ public class AreaViewLevelValidation
                 var feetLength = Length.FromFeet(feet);
                 if (0 <= feetLength.Mm && feetLength <= deviceViewLevel - Length.FromFeet(0.3))
                 {
-                    var feetListStr = feet.ToString("#0.##").Split('.');
+                    var feetListStr = feet.ToString("#0.###############", CultureInfo.InvariantCulture).Split('.');
                     switch (feetListStr.Length)
                     {
                         case 1:

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel.DataAnnotations;
+using System.Globalization;
 using DigitalMicrophoneManager.Enums;
 using DigitalMicrophoneManager.Models;
 
@@ -42,7 +43,7 @@ public class LengthValidationAttribute : ValidationAttribute
                 
                 if(_ftMin <= feet && feet <= _ftMax)
                 {
-                    var feetListStr = feet.ToString("#0.##").Split('.');
+                    var feetListStr = feet.ToString("#0.###############", CultureInfo.InvariantCulture).Split('.');
                     switch (feetListStr.Length)
                     {
                         case 1:
