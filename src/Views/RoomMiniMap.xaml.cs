@@ -130,7 +130,7 @@ public partial class RoomMiniMap : UserControl, IDisposable
 
         // For example, a height difference of 4000 at 30 degrees is not below 2500. The result is
         // √(1 − 0.8²) = 0.6.
-        return Math.Sqrt(1 - Math.Pow(installationHeightDiff / 5000, 2));
+        return Math.Sqrt(Math.Max(0, 1 - Math.Pow(installationHeightDiff / 5000, 2)));
     }
 
     private void DrawDevice(DrawingContext drawingContext, MiniMapDeviceViewModel device, double scale, double xOffset, double yOffset)
