@@ -11,9 +11,6 @@ namespace DeviceStandIn;
 
 public sealed partial class StandInDevice
 {
-    /// <summary>The client reads every device message into a fixed 1024-byte buffer; nothing longer is sent.</summary>
-    public const int MaxMessageBytes = 1024;
-
     // errorcode values of an answer (WebSocketResponseResult).
     const int GrammarError = 1, InvalidCommand = 2, WsParameterError = 4, OtherError = 99;
 
@@ -113,16 +110,10 @@ public sealed partial class StandInDevice
         }
     }
 
-    /// <summary>Sends one text message unless it is longer than <see cref="MaxMessageBytes"/>.</summary>
+    /// <summary>Sends one text message; false if the connection is gone.</summary>
     async Task<bool> SendAsync(Connection connection, JObject message, CancellationToken token)
     {
-        var text = message.ToString(Formatting.None);
-        var bytes = Encoding.UTF8.GetBytes(text);
-        if (bytes.Length > MaxMessageBytes)
-        {
-            Log($"not sent ({bytes.Length} bytes > {MaxMessageBytes}): {text[..Math.Min(text.Length, 120)]}");
-            return false;
-        }
+        var bytes = Encoding.UTF8.GetBytes(message.ToString(Formatting.None));
 
         await connection.Gate.WaitAsync(token);
         try

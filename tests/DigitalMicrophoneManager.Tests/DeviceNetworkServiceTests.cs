@@ -30,6 +30,18 @@ public class DeviceNetworkServiceTests() : StandInTest("127.0.0.32")
     }
 
     [Fact]
+    public async Task DeviceNameLongerThanTheReceiveBufferIsReadWhole()
+    {
+        var service = await Connect();
+        var name = new string('n', 1100);
+        var detail = new SetDeviceDetailCommandParams { DeviceName = name };
+        Assert.Equal(WebSocketResponseResult.OK, (await service.SendSetWebSocketCommand(WebSocketCommand.Create(detail), detail.Name.GetHashCode())).Result);
+
+        Assert.True(await service.FetchDeviceInformationAsync().WaitAsync(Timeout));
+        Assert.Equal(name, service.Name.Value);
+    }
+
+    [Fact]
     public async Task SetCommandIsAcknowledgedAndItsNoticeReceived()
     {
         var service = await Connect();
