@@ -90,6 +90,7 @@ public class DeviceLoginTests() : StandInTest("127.0.0.51", loginEnabled: true)
         // What DmmLoginService.ExecuteWithAuthentication reacts to: the download's Result and the upload reply's rcode.
         var http = new DmmHttpService(Ip);
         Assert.Equal(HttpResponseResult.AuthenticationError, (await http.DownloadCurrentDataAsync()).Result);
+        Assert.Equal(HttpResponseResult.AuthenticationError, (await http.DownloadPresetDataAsync(0)).Result);
         Assert.Equal(-16, DmmHttpService.GetRcodeFromContent((await http.UploadCurrentDataAsync(new HttpZALNENIXCurrentDataModel())).Content));
 
         Assert.Equal(HttpResponseResult.OK, (await http.HttpLoginAsync("admin", "admin")).Result);
