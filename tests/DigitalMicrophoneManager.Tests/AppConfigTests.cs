@@ -1,4 +1,6 @@
 using DigitalMicrophoneManager.Models;
+using DigitalMicrophoneManager.Models.SettingParameters;
+using Newtonsoft.Json.Linq;
 
 namespace DigitalMicrophoneManager.Tests;
 
@@ -69,5 +71,18 @@ public class AppConfigTests : IDisposable
         _app.SaveConfigForDialog();
         Assert.True(_app.ApplicationConfig.IsAutoReconnectEnabled.Value);
         Assert.False(_app.IsDirty.Value);
+    }
+
+    [Fact]
+    public async Task BehaviorFileIsWrittenWithTheDefaultsOnlyWhenMissing()
+    {
+        // MainWindowViewModel reads ApplicationBehavior.json at start: a file it cannot read is kept as it is.
+        var path = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\DorveNex\DMM\ApplicationBehavior.json";
+        await new ApplicationBehavior().ReadFromFile();
+        Assert.Equal(10000, (int)JObject.Parse(File.ReadAllText(path))["HttpTimeoutMs"]!);
+
+        File.WriteAllText(path, """{"HttpTimeoutMs":9000,""");
+        await new ApplicationBehavior().ReadFromFile();
+        Assert.Equal("""{"HttpTimeoutMs":9000,""", File.ReadAllText(path));
     }
 }
