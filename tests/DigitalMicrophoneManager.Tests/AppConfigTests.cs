@@ -28,7 +28,7 @@ public class AppConfigTests : IDisposable
     [Fact]
     public async Task StartMenuChoiceIsReadFromTheConfigFile()
     {
-        // J02: App.CreateShell opens MainWindow only when LoadAsync succeeds and IsShowTopMenu is false.
+        // App.CreateShell opens MainWindow only when LoadAsync succeeds and IsShowTopMenu is false.
         Assert.False(await _app.LoadAsync());
 
         File.WriteAllText(_app.ConfigPath, """{"ApplicationConfig":{"IsShowTopMenu":false}}""");
@@ -40,7 +40,7 @@ public class AppConfigTests : IDisposable
     [Fact]
     public async Task RecentProjectAlreadyListedKeepsItsPlace()
     {
-        // J12: the list is read back from Config.json; registering a listed path adds nothing.
+        // The list is read back from Config.json; registering a listed path adds nothing.
         File.WriteAllText(_app.ConfigPath, """{"RecentOpenedProjectPaths":["b.dmmproj","a.dmmproj"]}""");
         Assert.True(await _app.LoadAsync());
 
@@ -52,7 +52,7 @@ public class AppConfigTests : IDisposable
     [Fact]
     public void SettingsDialogEditsACopyUntilApplied()
     {
-        // J07: the dialog edits a copy; Cancel asks while IsDirty; OK/Apply copies it back.
+        // The dialog edits a copy; Cancel asks while IsDirty; OK/Apply copies it back.
         // It first reloads Config.json, unawaited, on the UI thread that File > Recent Projects binds the list on:
         // the list is refilled there before the dialog goes on.
         File.WriteAllText(_app.ConfigPath, """{"RecentOpenedProjectPaths":["b.dmmproj","a.dmmproj"]}""");

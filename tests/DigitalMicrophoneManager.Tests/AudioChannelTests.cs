@@ -13,7 +13,7 @@ public class AudioEqTests
     [Fact]
     public void ExpertBandBoostShowsInTheEqCurveAtItsFrequencyOnly()
     {
-        // J56: the band's table indexes become frequency, gain and Q; BiQuadFilter makes EQPlotData over EQFrequencyTable.
+        // The band's table indexes become frequency, gain and Q; BiQuadFilter makes EQPlotData over EQFrequencyTable.
         var eq = new ATNDEQSettingsModel();
         var band = eq.ExpertSetting.Value.Band3.Value;
         band.FrequencyIndex.Value = EQFrequencyTable.ValueToIndex(1000);
@@ -29,7 +29,7 @@ public class AudioEqTests
     [Fact]
     public void ChannelEqSavedAsLibraryPresetIsRecalledOntoAnotherChannel()
     {
-        // J51: AudioEQRegionControlViewModel's save/recall copy between a channel EQ and EQLibraryModel.EQSettings[i].
+        // AudioEQRegionControlViewModel's save/recall copy between a channel EQ and EQLibraryModel.EQSettings[i].
         var library = new EQLibraryModel();
         var channel = new ATNDEQSettingsModel();
         channel.ExpertSetting.Value.Band2.Value.GainIndex.Value = 50;
@@ -48,7 +48,7 @@ public class AudioEqTests
     [Fact]
     public void EqLibraryAndOnePresetAreExportedWithTheirBands()
     {
-        // J52: the "EQLIB" files of the library and of one preset. (Import can show DmmMessageDialog: WPF.)
+        // The "EQLIB" files of the library and of one preset. (Import can show DmmMessageDialog: WPF.)
         var library = new EQLibraryModel();
         var preset = library.EQSettings[2].ExpertSetting.Value;
         preset.PresetName.Value = "Hall";
@@ -73,7 +73,7 @@ public class AudioEqTests
     [Fact]
     public void ChannelSettingsAreCopiedToAnotherChannelAndResetThere()
     {
-        // J57: DoAudioChCopy copies with CopyTo, ChannelResetCommand calls Reset. (AudioEditorStateModel needs WPF.)
+        // DoAudioChCopy copies with CopyTo, ChannelResetCommand calls Reset. (AudioEditorStateModel needs WPF.)
         var input = ModelTestData.EditedAudioInput();
         var target = input.SeparateChannel4Setting.Value;
 
@@ -95,7 +95,7 @@ public class AudioChannelDeviceTests() : StandInTest("127.0.0.41")
     [Fact]
     public async Task ChannelGainAndLowCutReachTheDeviceUnderTheChannelKey()
     {
-        // J55: Priority 2 is SeparateChannel2Setting, channel key 3 of s_beamch_setting.
+        // Priority 2 is SeparateChannel2Setting, channel key 3 of s_beamch_setting.
         var channel = new ZALNENIXAudioInputSettingsModel().SeparateChannel2Setting.Value;
         channel.MicInputGain.Value = 24;
         channel.IsLowCutEnabled.Value = true;

@@ -81,7 +81,7 @@ public class DeviceHttpTests() : StandInTest("127.0.0.31")
     }
 }
 
-/// <summary>A device with login on (as J63 sets it): its data CGIs answer -16 until a login (J36) gives the session.</summary>
+/// <summary>A device with login on: its data CGIs answer -16 until a login gives the session.</summary>
 public class DeviceLoginTests() : StandInTest("127.0.0.51", loginEnabled: true)
 {
     [Fact]

@@ -83,14 +83,14 @@ public class DeviceNetworkServiceTests() : StandInTest("127.0.0.32")
     [Fact]
     public async Task DeviceThatDoesNotAnswerIsNotFetched()
     {
-        // J28: nothing listens there, so the device is not added.
+        // Nothing listens there, so the device is not added.
         Assert.False(await new ZALNENIXDeviceNetworkService(IPAddress.Parse("127.0.0.59"), "").FetchDeviceInformationAsync());
     }
 
     [Fact]
     public async Task DisconnectClosesTheDeviceConnections()
     {
-        // J33: DiscardNetworkService closes both WebSockets and ends keep-login.
+        // DiscardNetworkService closes both WebSockets and ends keep-login.
         var service = await Connect();
         service.StartReceiveNotify();
         await Until(() => Device.NotifyConnectionCount == 1);
@@ -105,7 +105,7 @@ public class DeviceNetworkServiceTests() : StandInTest("127.0.0.32")
     [Fact]
     public async Task ReloadReadsTheDeviceDataAndItsCurrentPreset()
     {
-        // J35: SyncDeviceToApp downloads the current data through the login service, then asks for the preset in use.
+        // SyncDeviceToApp downloads the current data through the login service, then asks for the preset in use.
         var service = await Connect();
         service.InitializeHttpService(Ip);
 
@@ -131,7 +131,7 @@ public class DeviceNetworkServiceTests() : StandInTest("127.0.0.32")
     [Fact]
     public async Task PowerSaveModeReachesTheDevice()
     {
-        // J37: TurnOnPowerSaveMode sends SetPowerSaveModeCommandParams.
+        // TurnOnPowerSaveMode sends SetPowerSaveModeCommandParams.
         var service = await Connect();
 
         await service.SendSetWebSocketCommand(WebSocketCommand.Create(new SetPowerSaveModeCommandParams { IsPowerSaveModeOn = true }), 0);
@@ -142,7 +142,7 @@ public class DeviceNetworkServiceTests() : StandInTest("127.0.0.32")
     [Fact]
     public async Task ErrorIndicationIsReadAndCleared()
     {
-        // J39: UpdateIndicatorState reads the error; ClearErrorIndication deletes that code.
+        // UpdateIndicatorState reads the error; ClearErrorIndication deletes that code.
         Device.IndicatorError = 544;
         var service = await Connect();
 
@@ -156,7 +156,7 @@ public class DeviceNetworkServiceTests() : StandInTest("127.0.0.32")
     [Fact]
     public async Task PresetRecallReachesTheDevice()
     {
-        // J54: RecallPreset(index) sends recall_preset with bank index + 1.
+        // RecallPreset(index) sends recall_preset with bank index + 1.
         var service = await Connect();
 
         await service.SendSetWebSocketCommand(WebSocketCommand.Create(new SetRecallPresetCommandParams { BankNumber = 4 }), 0);
@@ -167,7 +167,7 @@ public class DeviceNetworkServiceTests() : StandInTest("127.0.0.32")
     [Fact]
     public async Task FactoryResetReachesTheDevice()
     {
-        // J70: DeviceUtilitiesSettingsPanel's ResetCommand.
+        // DeviceUtilitiesSettingsPanel's ResetCommand.
         var service = await Connect();
 
         await service.SendFactoryResetCommand();

@@ -11,7 +11,7 @@ public class DeviceSettingsTests
     [Fact]
     public void SettingsFileIsRecognisedAndSaysWhichSettingsToSend()
     {
-        // J68: ImportFromFile refuses a file without the identifier and keeps the device's general and network
+        // ImportFromFile refuses a file without the identifier and keeps the device's general and network
         // settings unless the file's SystemSettings switch them on.
         const string file = """{"Identifier":"ZALNENIXDevice","SystemSettings":{"IsSendGeneralSettingsToDevice":true,"IsSendNetworkSettingsToDevice":false}}""";
 
@@ -26,7 +26,7 @@ public class DeviceSettingsTests
     [Fact]
     public void NetworkAddressEntryIsValidOnlyAsFourByteParts()
     {
-        // J62: the panel's Is*Perfection flags, which J60 checks before applying; an empty entry means no address.
+        // The panel's Is*Perfection flags, which the device settings dialog checks before applying; an empty entry means no address.
         Assert.True(Misc.ParseIPAddress("192.168.1.20", out var address));
         Assert.Equal(IPAddress.Parse("192.168.1.20"), address);
         Assert.True(Misc.ParseIPAddress("...", out address));

@@ -29,7 +29,7 @@ public class PresetDataTests
     [Fact]
     public void EasyEqToneSetsTheExpertBandsFromTheTable()
     {
-        // The easy settings of a loaded project (J09) replace the constructed ones: the tone must still reach the bands.
+        // The easy settings of a loaded project replace the constructed ones: the tone must still reach the bands.
         var eq = new ATNDEQSettingsModel();
         JsonConvert.PopulateObject("""{"EasySetting":{"EQTone":3}}""", eq);
         eq.SetupChildren();

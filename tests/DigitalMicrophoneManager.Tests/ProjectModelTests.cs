@@ -7,14 +7,14 @@ namespace DigitalMicrophoneManager.Tests;
 
 // ProjectDataModel, the devices, their presets (ZALNENIXPresetSystemModel's brushes) and zones (Rect, Color),
 // EditorStateModel and UndoManager (MessageBoxResult) need WPF assemblies at run time, which are absent here;
-// these tests run the deepest parts of each job that do not. Beam presets (J48/J49) copy zone settings by
+// these tests run the deepest parts of each job that do not. Beam presets copy zone settings by
 // serializing them (ReactivePropertyConverter.WriteJson), so no part of them runs here.
 public class ProjectModelTests
 {
     [Fact]
     public void ProjectFilePresetAudioSettingsAreReadBack()
     {
-        // J09: DoDeserialize populates the models from Project.json through their property converters.
+        // DoDeserialize populates the models from Project.json through their property converters.
         // (Writing, DoSerialize, runs ReactivePropertyConverter.WriteJson, which tests for WPF Point/Rect/Size.)
         const string json = """
             {"DynamicChannelSetting":{"MicInputGain":12,"EQSettings":{"ExpertSetting":{"Band2":{"GainIndex":44}}}},
@@ -30,7 +30,7 @@ public class ProjectModelTests
     [Fact]
     public void UndoStackKeepsTheLatestTwentySnapshots()
     {
-        // J14: UndoManager's undo stack, a Deque<Memento> of 20.
+        // UndoManager's undo stack, a Deque<Memento> of 20.
         var undoStack = new Deque<Memento>(20);
         var snapshots = Enumerable.Range(0, 21).Select(i => new Memento { Project = { ProjectName = $"step {i}" } }).ToList();
         snapshots.ForEach(undoStack.PushBack);
@@ -43,7 +43,7 @@ public class ProjectModelTests
     [Fact]
     public void ZonesPastSixteenDynamicAreasAreRefused()
     {
-        // J42: the zones go through CartesianToPolar to the device's polar data, which takes at most 16 per kind.
+        // The zones go through CartesianToPolar to the device's polar data, which takes at most 16 per kind.
         var zone = new CartesianToPolar.BeamArea { StateTypeDynamic = 1, StateHeight = 1.5, X1 = -1, X2 = 1, Y1 = -1, Y2 = 1 };
         var buffer = new CartesianToPolar.AngleStateBuffer();
 
@@ -55,7 +55,7 @@ public class ProjectModelTests
     [Fact]
     public void SpeakersTakeTheLowestFreeKeyUpToSixteen()
     {
-        // J18: AddSpeaker keys a new speaker with IssueNewKey while IsIssuable. (It then selects it in EditorStateModel: WPF.)
+        // AddSpeaker keys a new speaker with IssueNewKey while IsIssuable. (It then selects it in EditorStateModel: WPF.)
         var markers = new RoomSpeakerMarkersModel();
         for (var i = 0; i < 20 && markers.IsIssuable.Value; i++)
         {
@@ -71,7 +71,7 @@ public class ProjectModelTests
     [Fact]
     public void TalkerMarkersStopAtSixteenUntilCleared()
     {
-        // J27: MarkerPositionProvider numbers the markers AddMarker drops; ClearAllPositionMarkers resets it.
+        // MarkerPositionProvider numbers the markers AddMarker drops; ClearAllPositionMarkers resets it.
         // (The talker position itself is a WPF Point.)
         var provider = new MarkerPositionProvider();
         var issued = Enumerable.Range(0, 16).Select(_ => provider.Issue(new LengthPoint()).MarkerIndex).ToList();

@@ -4,7 +4,7 @@ using DigitalMicrophoneManager.Models.Update;
 
 namespace DigitalMicrophoneManager.Tests;
 
-/// <summary>The application (issue 7) and firmware update checks against the stand-in's update routes.</summary>
+/// <summary>The application and firmware update checks against the stand-in's update routes.</summary>
 public class UpdateCheckTests : StandInTest, IDisposable
 {
     readonly string? _server = Environment.GetEnvironmentVariable("DMM_UPDATE_SERVER");
@@ -39,7 +39,7 @@ public class UpdateCheckTests : StandInTest, IDisposable
     [Fact]
     public async Task SameVersionServedIsLatest()
     {
-        // J01: App.CreateShell's check; an equal version counts as latest.
+        // App.CreateShell's check; an equal version counts as latest.
         Device.LatestAppVersion = new ApplicationInfo().Version.ToString();
 
         Assert.True(await _update.IsLatestCurrentVersionAsync());

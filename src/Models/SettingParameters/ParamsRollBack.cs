@@ -141,7 +141,7 @@ public static class ParamsRollBack
             }
         }
 
-        //  bug #328 カメラコントロール指令とDevice Linkが両方設定されてしまう場合への対応
+        //  カメラコントロール指令とDevice Linkが両方設定されてしまう場合への対応
         if (gpiportGCVersion.CompareVersion(networkService.FirmwareVersion.Value) > 0)
         {
             // 現在選択されているプリセットの処理
