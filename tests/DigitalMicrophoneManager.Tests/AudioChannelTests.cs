@@ -81,7 +81,13 @@ public class AudioEqTests
         Assert.Equal((12, 44), (target.MicInputGain.Value, target.EQSettings.Value.ExpertSetting.Value.Band2.Value.GainIndex.Value));
 
         target.Reset();
-        Assert.Equal((0, 36), (target.MicInputGain.Value, target.EQSettings.Value.ExpertSetting.Value.Band2.Value.GainIndex.Value));
+        Assert.Equal((0, 36, AnalogInputSource.Mic), (target.MicInputGain.Value, target.EQSettings.Value.ExpertSetting.Value.Band2.Value.GainIndex.Value, target.InputSource.Value));
+
+        // Each channel goes back to the input source it is built with: the analog input to Line.
+        var analog = input.AnalogChannelSetting.Value;
+        analog.InputSource.Value = AnalogInputSource.Mic;
+        analog.Reset();
+        Assert.Equal(AnalogInputSource.Line, analog.InputSource.Value);
     }
 }
 
