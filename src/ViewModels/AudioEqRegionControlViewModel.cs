@@ -178,141 +178,141 @@ public class AudioEQRegionControlViewModel : ViewModelBase, IRegionMemberLifetim
                     .ToReactivePropertyAsSynchronized(m => m.Value)
                     .AddTo(localDisposable);
 
-                Band1Freq = expertSetting?.Band1.Value.FrequencyIndex
+                Band1Freq = (expertSetting?.Band1.Value.FrequencyIndex
                     .ToReactivePropertyAsSynchronized(p => p.Value, x => DigitalMicrophoneManager.Domains.Tables.EQFrequencyTable.Values[x], x => DigitalMicrophoneManager.Domains.Tables.EQFrequencyTable.ValueToIndex(x))
-                            ?? new ReactiveProperty<double>().AddTo(localDisposable);
+                            ?? new ReactiveProperty<double>()).AddTo(localDisposable);
                 Band1FreqString = Band1Freq
                     .Select(x => x.ToString())
                     .ToReactiveProperty()
                     .SetValidateAttribute(() => Band1FreqString)
                     .AddTo(localDisposable);
 
-                Band2Freq = expertSetting?.Band2.Value.FrequencyIndex
+                Band2Freq = (expertSetting?.Band2.Value.FrequencyIndex
                     .ToReactivePropertyAsSynchronized(p => p.Value, x => DigitalMicrophoneManager.Domains.Tables.EQFrequencyTable.Values[x], x => DigitalMicrophoneManager.Domains.Tables.EQFrequencyTable.ValueToIndex(x))
-                            ?? new ReactiveProperty<double>();
+                            ?? new ReactiveProperty<double>()).AddTo(localDisposable);
                 Band2FreqString = Band2Freq
                     .Select(x => x.ToString())
                     .ToReactiveProperty()
                     .SetValidateAttribute(() => Band2FreqString)
                     .AddTo(localDisposable);
 
-                Band3Freq = expertSetting?.Band3.Value.FrequencyIndex
+                Band3Freq = (expertSetting?.Band3.Value.FrequencyIndex
                     .ToReactivePropertyAsSynchronized(p => p.Value, x => DigitalMicrophoneManager.Domains.Tables.EQFrequencyTable.Values[x], x => DigitalMicrophoneManager.Domains.Tables.EQFrequencyTable.ValueToIndex(x))
-                            ?? new ReactiveProperty<double>();
+                            ?? new ReactiveProperty<double>()).AddTo(localDisposable);
                 Band3FreqString = Band3Freq
                     .Select(x => x.ToString())
                     .ToReactiveProperty()
                     .SetValidateAttribute(() => Band3FreqString)
                     .AddTo(localDisposable);
 
-                Band4Freq = expertSetting?.Band4.Value.FrequencyIndex
+                Band4Freq = (expertSetting?.Band4.Value.FrequencyIndex
                     .ToReactivePropertyAsSynchronized(p => p.Value, x => DigitalMicrophoneManager.Domains.Tables.EQFrequencyTable.Values[x], x => DigitalMicrophoneManager.Domains.Tables.EQFrequencyTable.ValueToIndex(x))
-                            ?? new ReactiveProperty<double>();
+                            ?? new ReactiveProperty<double>()).AddTo(localDisposable);
                 Band4FreqString = Band4Freq
                     .Select(x => x.ToString())
                     .ToReactiveProperty()
                     .SetValidateAttribute(() => Band4FreqString)
                     .AddTo(localDisposable);
 
-                Band1Gain = expertSetting?.Band1.Value.GainIndex
+                Band1Gain = (expertSetting?.Band1.Value.GainIndex
                     .ToReactivePropertyAsSynchronized(p => p.Value, x => DigitalMicrophoneManager.Domains.Tables.EQGainTable.Values[x], x => DigitalMicrophoneManager.Domains.Tables.EQGainTable.ValueToIndex(x))
-                            ?? new ReactiveProperty<double>();
+                            ?? new ReactiveProperty<double>()).AddTo(localDisposable);
                 Band1GainString = Band1Gain
                     .Select(x => x.ToString())
                     .ToReactiveProperty()
                     .SetValidateAttribute(() => Band1GainString)
                     .AddTo(localDisposable);
 
-                Band2Gain = expertSetting?.Band2.Value.GainIndex
+                Band2Gain = (expertSetting?.Band2.Value.GainIndex
                     .ToReactivePropertyAsSynchronized(p => p.Value, x => DigitalMicrophoneManager.Domains.Tables.EQGainTable.Values[x], x => DigitalMicrophoneManager.Domains.Tables.EQGainTable.ValueToIndex(x))
-                            ?? new ReactiveProperty<double>();
+                            ?? new ReactiveProperty<double>()).AddTo(localDisposable);
                 Band2GainString = Band2Gain
                     .Select(x => x.ToString())
                     .ToReactiveProperty()
                     .SetValidateAttribute(() => Band2GainString)
                     .AddTo(localDisposable);
 
-                Band3Gain = expertSetting?.Band3.Value.GainIndex
+                Band3Gain = (expertSetting?.Band3.Value.GainIndex
                     .ToReactivePropertyAsSynchronized(p => p.Value, x => DigitalMicrophoneManager.Domains.Tables.EQGainTable.Values[x], x => DigitalMicrophoneManager.Domains.Tables.EQGainTable.ValueToIndex(x))
-                            ?? new ReactiveProperty<double>();
+                            ?? new ReactiveProperty<double>()).AddTo(localDisposable);
                 Band3GainString = Band3Gain
                     .Select(x => x.ToString())
                     .ToReactiveProperty()
                     .SetValidateAttribute(() => Band3GainString)
                     .AddTo(localDisposable);
 
-                Band4Gain = expertSetting?.Band4.Value.GainIndex
+                Band4Gain = (expertSetting?.Band4.Value.GainIndex
                     .ToReactivePropertyAsSynchronized(p => p.Value, x => DigitalMicrophoneManager.Domains.Tables.EQGainTable.Values[x], x => DigitalMicrophoneManager.Domains.Tables.EQGainTable.ValueToIndex(x))
-                            ?? new ReactiveProperty<double>();
+                            ?? new ReactiveProperty<double>()).AddTo(localDisposable);
                 Band4GainString = Band4Gain
                     .Select(x => x.ToString())
                     .ToReactiveProperty()
                     .SetValidateAttribute(() => Band4GainString)
                     .AddTo(localDisposable);
 
-                Band1QValue = expertSetting?.Band1.Value.QValueIndex
+                Band1QValue = (expertSetting?.Band1.Value.QValueIndex
                     .ToReactivePropertyAsSynchronized(p => p.Value, x => DigitalMicrophoneManager.Domains.Tables.EQQValueTable.Values[x], x => DigitalMicrophoneManager.Domains.Tables.EQQValueTable.ValueToIndex(x))
-                            ?? new ReactiveProperty<double>();
+                            ?? new ReactiveProperty<double>()).AddTo(localDisposable);
                 Band1QValueString = Band1QValue
                     .Select(x => x.ToString())
                     .ToReactiveProperty()
                     .SetValidateAttribute(() => Band1QValueString)
                     .AddTo(localDisposable);
 
-                Band2QValue = expertSetting?.Band2.Value.QValueIndex
+                Band2QValue = (expertSetting?.Band2.Value.QValueIndex
                     .ToReactivePropertyAsSynchronized(p => p.Value, x => DigitalMicrophoneManager.Domains.Tables.EQQValueTable.Values[x], x => DigitalMicrophoneManager.Domains.Tables.EQQValueTable.ValueToIndex(x))
-                            ?? new ReactiveProperty<double>();
+                            ?? new ReactiveProperty<double>()).AddTo(localDisposable);
                 Band2QValueString = Band2QValue
                     .Select(x => x.ToString())
                     .ToReactiveProperty()
                     .SetValidateAttribute(() => Band2QValueString)
                     .AddTo(localDisposable);
 
-                Band3QValue = expertSetting?.Band3.Value.QValueIndex
+                Band3QValue = (expertSetting?.Band3.Value.QValueIndex
                     .ToReactivePropertyAsSynchronized(p => p.Value, x => DigitalMicrophoneManager.Domains.Tables.EQQValueTable.Values[x], x => DigitalMicrophoneManager.Domains.Tables.EQQValueTable.ValueToIndex(x))
-                            ?? new ReactiveProperty<double>();
+                            ?? new ReactiveProperty<double>()).AddTo(localDisposable);
                 Band3QValueString = Band3QValue
                     .Select(x => x.ToString())
                     .ToReactiveProperty()
                     .SetValidateAttribute(() => Band3QValueString)
                     .AddTo(localDisposable);
 
-                Band4QValue = expertSetting?.Band4.Value.QValueIndex
+                Band4QValue = (expertSetting?.Band4.Value.QValueIndex
                     .ToReactivePropertyAsSynchronized(p => p.Value, x => DigitalMicrophoneManager.Domains.Tables.EQQValueTable.Values[x], x => DigitalMicrophoneManager.Domains.Tables.EQQValueTable.ValueToIndex(x))
-                            ?? new ReactiveProperty<double>();
+                            ?? new ReactiveProperty<double>()).AddTo(localDisposable);
                 Band4QValueString = Band4QValue
                     .Select(x => x.ToString())
                     .ToReactiveProperty()
                     .SetValidateAttribute(() => Band4QValueString)
                     .AddTo(localDisposable);
 
-                Band1FilterSelectedIndex = expertSetting?.Band1.Value.FilterType
+                Band1FilterSelectedIndex = (expertSetting?.Band1.Value.FilterType
                     .ToReactivePropertyAsSynchronized(x => x.Value, x => (int)x, x => (EQFilterType)x)
-                            ?? new ReactiveProperty<int>().AddTo(localDisposable);
+                            ?? new ReactiveProperty<int>()).AddTo(localDisposable);
 
-                Band4FilterSelectedIndex = expertSetting?.Band4.Value.FilterType
+                Band4FilterSelectedIndex = (expertSetting?.Band4.Value.FilterType
                     .ToReactivePropertyAsSynchronized(x => x.Value, x => (int)x, x => (EQFilterType)x)
-                            ?? new ReactiveProperty<int>().AddTo(localDisposable);
+                            ?? new ReactiveProperty<int>()).AddTo(localDisposable);
 
                 //プロパティの生成
-                IsBand1GainEnabled = expertSetting?.Band1.Value.FilterType
+                IsBand1GainEnabled = (expertSetting?.Band1.Value.FilterType
                             .Select(x => x != EQFilterType.HPFOrLPF).ToReactiveProperty()
-                            ?? new ReactiveProperty<bool>().AddTo(Disposable); //関連するフィルターを選択していない場合Gain変更を出来ないようにする
-                IsBand4GainEnabled = expertSetting?.Band4.Value.FilterType
-                            .Select(x => x != EQFilterType.HPFOrLPF).ToReactiveProperty() ?? new ReactiveProperty<bool>().AddTo(Disposable);
+                            ?? new ReactiveProperty<bool>()).AddTo(localDisposable); //関連するフィルターを選択していない場合Gain変更を出来ないようにする
+                IsBand4GainEnabled = (expertSetting?.Band4.Value.FilterType
+                            .Select(x => x != EQFilterType.HPFOrLPF).ToReactiveProperty() ?? new ReactiveProperty<bool>()).AddTo(localDisposable);
 
-                IsBand1QValueEnabled = expertSetting?.Band1.Value.FilterType
-                            .Select(x => x == EQFilterType.PEQ).ToReactiveProperty() ?? new ReactiveProperty<bool>().AddTo(Disposable); //関連するフィルターを選択していない場合QValue変更を出来ないようにする
-                IsBand4QValueEnabled = expertSetting?.Band4.Value.FilterType.Select(x => x == EQFilterType.PEQ).ToReactiveProperty() ?? new ReactiveProperty<bool>().AddTo(Disposable);
+                IsBand1QValueEnabled = (expertSetting?.Band1.Value.FilterType
+                            .Select(x => x == EQFilterType.PEQ).ToReactiveProperty() ?? new ReactiveProperty<bool>()).AddTo(localDisposable); //関連するフィルターを選択していない場合QValue変更を出来ないようにする
+                IsBand4QValueEnabled = (expertSetting?.Band4.Value.FilterType.Select(x => x == EQFilterType.PEQ).ToReactiveProperty() ?? new ReactiveProperty<bool>()).AddTo(localDisposable);
 
-                ComboBoxSelectedIndex = easySetting?.EQType.ToReactivePropertyAsSynchronized(p => p.Value, x => (int)x, x => (EQEasyType)x)
-                                        ?? new ReactiveProperty<int>().AddTo(localDisposable);
+                ComboBoxSelectedIndex = (easySetting?.EQType.ToReactivePropertyAsSynchronized(p => p.Value, x => (int)x, x => (EQEasyType)x)
+                                        ?? new ReactiveProperty<int>()).AddTo(localDisposable);
 
-                ToneSliderValue = easySetting?.EQTone.ToReactivePropertyAsSynchronized(
+                ToneSliderValue = (easySetting?.EQTone.ToReactivePropertyAsSynchronized(
                                                         p => p.Value,
                                                         x => x,
                                                         x => System.Math.Clamp(x, SliderMin.Value, SliderMax.Value)
-                                                    ) ?? new ReactiveProperty<int>().AddTo(localDisposable);
+                                                    ) ?? new ReactiveProperty<int>()).AddTo(localDisposable);
                 ToneLabelText = easySetting?.EQTone
                     .Select(x => x switch
                     {
