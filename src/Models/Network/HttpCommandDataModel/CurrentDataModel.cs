@@ -264,7 +264,7 @@ namespace DigitalMicrophoneManager.Models.Network.HttpCommandDataModel
     }
     internal static class CurrentDataConverter
     {
-        public static readonly JsonSerializerSettings Settings = new JsonSerializerSettings
+        public static JsonSerializerSettings Settings => new JsonSerializerSettings
         {
             MetadataPropertyHandling = MetadataPropertyHandling.Ignore,
             DateParseHandling = DateParseHandling.None,

@@ -12,12 +12,7 @@ public class HttpZALNENIXCurrentDataModel : HttpZALNENIXDataModel
 {
     public static (HttpZALNENIXCurrentDataModel?, System.Collections.Generic.IReadOnlyList<Exception>) FromJson(string json)
     {
-        var jsonSerializerSettings = new JsonSerializerSettings
-        {
-            MetadataPropertyHandling = CurrentDataConverter.Settings.MetadataPropertyHandling,
-            DateParseHandling = CurrentDataConverter.Settings.DateParseHandling,
-            Converters = CurrentDataConverter.Settings.Converters,
-        };
+        var jsonSerializerSettings = CurrentDataConverter.Settings;
         var errors = new List<Exception>();
 
         jsonSerializerSettings.Error = (_, args) =>

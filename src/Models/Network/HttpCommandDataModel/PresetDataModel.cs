@@ -8,12 +8,7 @@ namespace DigitalMicrophoneManager.Models.Network.HttpCommandDataModel
     {
         public static (HttpZALNENIXPresetDataModel, IEnumerable<Exception>) FromJson(string json)
         {
-            JsonSerializerSettings s = new JsonSerializerSettings
-            {
-                MetadataPropertyHandling = PresetDataConverter.Settings.MetadataPropertyHandling,
-                DateParseHandling = PresetDataConverter.Settings.DateParseHandling,
-                Converters = PresetDataConverter.Settings.Converters,
-            };
+            JsonSerializerSettings s = PresetDataConverter.Settings;
             var errors = new List<Exception>();
             s.Error = delegate (object _, Newtonsoft.Json.Serialization.ErrorEventArgs args) {
                 errors.Add(args.ErrorContext.Error);
@@ -57,7 +52,7 @@ namespace DigitalMicrophoneManager.Models.Network.HttpCommandDataModel
     }
     internal static class PresetDataConverter
     {
-        public static readonly JsonSerializerSettings Settings = new JsonSerializerSettings
+        public static JsonSerializerSettings Settings => new JsonSerializerSettings
         {
             MetadataPropertyHandling = MetadataPropertyHandling.Ignore,
             DateParseHandling = DateParseHandling.None,
