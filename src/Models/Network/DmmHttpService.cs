@@ -649,17 +649,10 @@ public class DmmHttpService
       {
          await Task.Run(() =>
          {
-            try
-            {
-               _client.BaseUrl = new Uri(domain);
-               var request = new RestRequest(filepath);
+            _client.BaseUrl = new Uri(domain);
+            var request = new RestRequest(filepath);
 
-               response = _client.DownloadData(request, true);
-            }
-            catch (Exception)
-            {
-               throw;
-            }
+            response = _client.DownloadData(request, true);
          });
       }
       finally

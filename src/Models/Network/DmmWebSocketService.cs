@@ -35,7 +35,6 @@ namespace DigitalMicrophoneManager.Models.Network
         public bool IsSendStarted;
         public bool IsEndRequested;
         private readonly CompositeDisposable _disposable = new CompositeDisposable();
-        private bool _isMessageReceiving;
 
         public DmmWebSocketService(Action discardDeviceAction)
         {
@@ -304,7 +303,6 @@ namespace DigitalMicrophoneManager.Models.Network
             }
 
             await _semaphore.WaitAsync();
-            _isMessageReceiving = true;
             try
             {
                 var messageBuffer = new ArraySegment<byte>(Encoding.UTF8.GetBytes(messageToSend));
@@ -348,7 +346,6 @@ namespace DigitalMicrophoneManager.Models.Network
                 if (result.MessageType == WebSocketMessageType.Close)
                 {
                     await client.CloseAsync(WebSocketCloseStatus.NormalClosure, "OK", CancellationToken.None);
-                    _isMessageReceiving = false;
                     return "";
                 }
 
@@ -366,13 +363,11 @@ namespace DigitalMicrophoneManager.Models.Network
                 }
 
                 string receivedMessage = Encoding.UTF8.GetString(buffer, 0, areaLength);
-                _isMessageReceiving = false;
 
                 return receivedMessage;
             }
             finally
             {
-                _isMessageReceiving = false;
                 _semaphore.Release();
             }
         }
