@@ -103,7 +103,7 @@ public class BiQuadFilter {
                 a1 = -2.0 * cos,
                 a2 = 1.0 - alpha
             },
-            FilterType.LSH => new FilterCoefficients {
+            FilterType.HSH => new FilterCoefficients {
                 b0 = a * ((a + 1.0) + (a - 1.0) * cos + 2.0 * Math.Sqrt(a) * alpha),
                 b1 = -2.0 * a * ((a - 1.0) + (a + 1.0) * cos),
                 b2 = a * ((a + 1.0) + (a - 1.0) * cos - 2.0 * Math.Sqrt(a) * alpha),
@@ -111,7 +111,7 @@ public class BiQuadFilter {
                 a1 = 2.0 * ((a - 1.0) - (a + 1.0) * cos),
                 a2 = (a + 1.0) - (a - 1.0) * cos - 2.0 * Math.Sqrt(a) * alpha
             },
-            FilterType.HSH => new FilterCoefficients {
+            FilterType.LSH => new FilterCoefficients {
                 b0 = a * ((a + 1.0) - (a - 1.0) * cos + 2.0 * Math.Sqrt(a) * alpha),
                 b1 = 2.0 * a * ((a - 1.0) - (a + 1.0) * cos),
                 b2 = a * ((a + 1.0) - (a - 1.0) * cos - 2.0 * Math.Sqrt(a) * alpha),

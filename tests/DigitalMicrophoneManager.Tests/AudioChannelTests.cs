@@ -1,3 +1,4 @@
+using DigitalMicrophoneManager.Domains;
 using DigitalMicrophoneManager.Domains.Tables;
 using DigitalMicrophoneManager.Enums;
 using DigitalMicrophoneManager.Models;
@@ -24,6 +25,25 @@ public class AudioEqTests
         Assert.Equal(6.0, curve[EQFrequencyTable.ValueToIndex(1000)], 0.01);
         Assert.Equal(0.0, curve[EQFrequencyTable.ValueToIndex(20)], 0.1);
         Assert.Equal(0.0, curve[EQFrequencyTable.ValueToIndex(20000)], 0.1);
+    }
+
+    [Fact]
+    public void ShelfBandsRaiseTheirOwnEndOfTheEqCurve()
+    {
+        // Band 1's shelf is a low shelf and band 4's a high shelf, so each moves its own end of the curve.
+        var eq = new ATNDEQSettingsModel();
+        var (low, high) = (eq.ExpertSetting.Value.Band1.Value, eq.ExpertSetting.Value.Band4.Value);
+        (low.FrequencyIndex.Value, low.GainIndex.Value, low.FilterType.Value) = (EQFrequencyTable.ValueToIndex(1000), EQGainTable.ValueToIndex(6), EQFilterType.LSHOrHSH);
+        (high.FrequencyIndex.Value, high.GainIndex.Value, high.FilterType.Value) = (EQFrequencyTable.ValueToIndex(1000), EQGainTable.ValueToIndex(-6), EQFilterType.LSHOrHSH);
+
+        var curve = eq.EQPlotData.Value!;
+        Assert.Equal(6.0, curve[EQFrequencyTable.ValueToIndex(20)], 0.1);
+        Assert.Equal(-6.0, curve[EQFrequencyTable.ValueToIndex(20000)], 0.1);
+
+        // BiQuadFilter's LSH alone lifts the low end only.
+        var lowShelf = new BiQuadFilter().MakePlotDataY(new[] { new FilterBand { FilterType = FilterType.LSH, Frequency = 1000, Gain = 6 } });
+        Assert.Equal(6.0, lowShelf[EQFrequencyTable.ValueToIndex(20)], 0.1);
+        Assert.Equal(0.0, lowShelf[EQFrequencyTable.ValueToIndex(20000)], 0.1);
     }
 
     [Fact]

@@ -285,7 +285,7 @@ public class ATNDEQSettingsModel : DmmModel
                 FilterType filter1 = type1 switch
                 {
                     EQFilterType.HPFOrLPF => FilterType.HPF,
-                    EQFilterType.LSHOrHSH => FilterType.HSH,
+                    EQFilterType.LSHOrHSH => FilterType.LSH,
                     EQFilterType.PEQ => FilterType.PEQ,
                     _ => throw new ArgumentOutOfRangeException()
                 };
@@ -317,7 +317,7 @@ public class ATNDEQSettingsModel : DmmModel
                 FilterType filter4 = type4 switch
                 {
                     EQFilterType.HPFOrLPF => FilterType.LPF,
-                    EQFilterType.LSHOrHSH => FilterType.LSH,
+                    EQFilterType.LSHOrHSH => FilterType.HSH,
                     EQFilterType.PEQ => FilterType.PEQ,
                     _ => throw new ArgumentOutOfRangeException()
                 };
