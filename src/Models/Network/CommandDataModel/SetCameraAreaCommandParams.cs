@@ -75,6 +75,6 @@ public class SetCameraAreaCommandParams : IDmmWebSocketCommandParams
         /// preset値がnullの場合, カメラプリセット設定は削除されます
         /// </summary>
         [JsonProperty("preset", NullValueHandling = NullValueHandling.Ignore)]
-        public int Preset { get; set; }
+        public int? Preset { get; set; }
     }
 }
