@@ -90,10 +90,13 @@ namespace DigitalMicrophoneManager.ViewModels
 
                     AdjustLengthValue(PositionXString, speaker.Center, -5000d, 100000d, -16.4, 328.1);
                     AdjustLengthValue(PositionYString, speaker.Center, -5000d, 100000d, -16.4, 328.1);
+                    AdjustLengthValue(PositionZString, speaker.InstallationHeight, 1000d, 7600d, 3.3, 24.9);
 
                     var pos = LengthPoint.FromString(PositionXString.Value, PositionYString.Value, unit);
-                    var hasChange = speaker.Center.Value != pos;
+                    var height = Length.FromString(PositionZString.Value, unit);
+                    var hasChange = speaker.Center.Value != pos || speaker.InstallationHeight.Value != height;
                     speaker.Center.Value = pos;
+                    speaker.InstallationHeight.Value = height;
 
                     if (hasChange)
                     {
