@@ -140,6 +140,7 @@ namespace DigitalMicrophoneManager.Models
             }
             catch (Exception)
             {
+                DmmMessageDialog.Show(DmmDialogMessage.ProjectFileSaveFailedError);
                 return null;
             }
         }
@@ -164,6 +165,7 @@ namespace DigitalMicrophoneManager.Models
             }
             catch (Exception)
             {
+                DmmMessageDialog.Show(DmmDialogMessage.ProjectFileSaveFailedError);
                 return null;
             }
         }

@@ -143,6 +143,7 @@ namespace DigitalMicrophoneManager.Models
             }
             catch (Exception)
             {
+                DmmMessageDialog.ShowWithContinuation(DmmDialogMessage.ProjectFileSaveFailedError, () => { });
                 return null;
             }
         }
@@ -168,6 +169,7 @@ namespace DigitalMicrophoneManager.Models
             }
             catch (Exception)
             {
+                DmmMessageDialog.ShowWithContinuation(DmmDialogMessage.ProjectFileSaveFailedError, () => { });
                 return null;
             }
         }

@@ -326,12 +326,14 @@ namespace DigitalMicrophoneManager.Models
             {
                 string filter = string.Join('|', "System Preset Files(*.json)", "*.json");
                 string newPath = path ?? DmmFile.ShowSaveFileDialog(filter, SystemPresetDataList[bankIndex].PresetName.Value);
+                if (newPath is null) { return null; }
                 var dataModel = SystemPresetDataList[bankIndex].ExportToHttp();
                 File.WriteAllText(newPath, PresetDataSerializer.ToJson(dataModel));
                 return newPath;
             }
             catch (Exception)
             {
+                DmmMessageDialog.Show(DmmDialogMessage.ProjectFileSaveFailedError);
                 return null;
             }
         }
